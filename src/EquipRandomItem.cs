@@ -1,0 +1,23 @@
+using UnityEngine;
+
+[AddComponentMenu("NGUI/Examples/Equip Random Item")]
+public class EquipRandomItem : MonoBehaviour
+{
+	public InvEquipment equipment;
+
+	void OnClick ()
+	{
+		if (equipment == null) return;
+		// Picks only from the first database, and the list index is used as the item ID.
+		var keys = InvDatabase.list[0].items;
+		if (keys.Count == 0) return;
+
+		int qualityRange = 12;
+		int index = Random.Range(0, keys.Count);
+		InvBaseItem bi = keys[index];
+		InvGameItem item = new InvGameItem(index, bi);
+		item.quality = (InvGameItem.Quality)Random.Range(0, qualityRange);
+		item.itemLevel = NGUITools.RandomRange(bi.minItemLevel, bi.maxItemLevel);
+		equipment.Equip(item);
+	}
+}

@@ -1,0 +1,8 @@
+namespace FFmpeg.AutoGen {
+    /// <summary>
+    /// Holds a 32-bit unsigned value, so sizes above uint.MaxValue do not fit.
+    /// </summary>
+    public struct size_t {
+        public uint value;
+    }
+}

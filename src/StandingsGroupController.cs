@@ -1,0 +1,33 @@
+using UnityEngine;
+using I2.Loc;
+
+public class StandingsGroupController : MonoBehaviour
+{
+
+    public UILabel Label;
+    public UIGrid TeamsStandingsGrid;
+    public UITable StageGrid;
+    public GameObject TeamStandingPrerfab;
+
+    internal void create(Group _group)
+    {
+
+        Label.text = LocalizationManager.FixRTL_IfNeeded(_group.name.GetStringByLocPrefs(), 0, false);
+        if (LocalizationManager.IsRight2Left == true)
+            Label.alignment = NGUIText.Alignment.Right;
+        else
+            Label.alignment = NGUIText.Alignment.Left;
+
+        if (StageGrid == null)
+            StageGrid = NGUITools.FindInParents<UITable>(this.gameObject);
+
+        foreach (Standing s in _group.teams)
+        {
+            GameObject matchItem = NGUITools.AddChild(StageGrid.gameObject, TeamStandingPrerfab);
+            matchItem.name = s.teamId;
+            TeamStandingController tmc = matchItem.GetComponent<TeamStandingController>();
+            tmc.create(s);
+        }
+
+    }
+}
