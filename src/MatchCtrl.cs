@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using LordezaRest;
+using BedbugRest;
 using BestHTTP;
 using LitJson;
 using System.Net.Sockets;
@@ -443,7 +443,7 @@ public class MatchCtrl : View
 
             Debug.Log("-- The user is a free user. We have to follow the free user route.");
 
-			LordezaRest.API.GetOne(Main.Settings.apis["gamecards"] + "/time", (HTTPRequest req, HTTPResponse res) => {
+			BedbugRest.API.GetOne(Main.Settings.apis["gamecards"] + "/time", (HTTPRequest req, HTTPResponse res) => {
 				if (res.IsSuccess) {
 
 					JsonData serverTime = JsonMapper.ToObject(res.DataAsText);
@@ -601,9 +601,9 @@ public class MatchCtrl : View
 
     void setUserEligible(string eligible)
     {
-        LordezaRest.API.GetOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id + "/match/" + match_id + "/prizeseligible/" + eligible, (req, res) =>
+        BedbugRest.API.GetOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id + "/match/" + match_id + "/prizeseligible/" + eligible, (req, res) =>
         {
-            LordezaRest.API.Log(res.DataAsText);
+            BedbugRest.API.Log(res.DataAsText);
         });
     }
 
@@ -648,9 +648,9 @@ public class MatchCtrl : View
 
     private void StartPrizeEligibilityQuestions()
     {
-        LordezaRest.API.GetAll(Main.Settings.apis["data"] + "/inquestions/" + match_id + "/match", (req, res) =>
+        BedbugRest.API.GetAll(Main.Settings.apis["data"] + "/inquestions/" + match_id + "/match", (req, res) =>
         {
-            LordezaRest.API.Log(res.DataAsText);
+            BedbugRest.API.Log(res.DataAsText);
 
             if (res.IsSuccess)
             {
@@ -672,7 +672,7 @@ public class MatchCtrl : View
 	/// <param name="res">Res.</param>
 	private void OnGetmatchData(HTTPRequest req, HTTPResponse res)
     {
-        LordezaRest.API.Log(res.DataAsText);
+        BedbugRest.API.Log(res.DataAsText);
 
         hasLoaded = true;
         pauseAnimations = true;
@@ -695,16 +695,16 @@ public class MatchCtrl : View
 		// Calculate the server time offset
 		server_time_offset = DateTime.UtcNow - liveMatch.matchData.server_time.ToUniversalTime();
 
-		home_name = LordeZaTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en"}, liveMatch.matchData.home_team.name);
-		away_name = LordeZaTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en"}, liveMatch.matchData.away_team.name);
+		home_name = BedBugTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en"}, liveMatch.matchData.home_team.name);
+		away_name = BedBugTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en"}, liveMatch.matchData.away_team.name);
 
-        stats_team1.text = LordeZaTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en" }, liveMatch.matchData.home_team.name);
-        stats_team2.text = LordeZaTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en" }, liveMatch.matchData.away_team.name);
+        stats_team1.text = BedBugTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en" }, liveMatch.matchData.home_team.name);
+        stats_team2.text = BedBugTools.GetStringByOrder(new List<string> { "abbr", "short", I2.Loc.LocalizationManager.CurrentLanguageCode, "en" }, liveMatch.matchData.away_team.name);
 
         PopulateStats(liveMatch.matchData.stats);
 
-        LordeZaTools.loadImageOnUITextureAndResize(home_team.GetComponentInChildren<UITexture>(), liveMatch.matchData.home_team.logo, 128, 128, FadeInOnLoad);
-        LordeZaTools.loadImageOnUITextureAndResize(away_team.GetComponentInChildren<UITexture>(), liveMatch.matchData.away_team.logo, 128, 128, FadeInOnLoad);
+        BedBugTools.loadImageOnUITextureAndResize(home_team.GetComponentInChildren<UITexture>(), liveMatch.matchData.home_team.logo, 128, 128, FadeInOnLoad);
+        BedBugTools.loadImageOnUITextureAndResize(away_team.GetComponentInChildren<UITexture>(), liveMatch.matchData.away_team.logo, 128, 128, FadeInOnLoad);
         CalculateTime(liveMatch.matchData.state);
 
 
@@ -845,7 +845,7 @@ public class MatchCtrl : View
                 go = NGUITools.AddChild(match_table.gameObject, EventPrefab);
 
                 NGUITools.SetActive(go, true);
-                LordeZaTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(aEvent.team), 128, 128, FadeInOnLoad);
+                BedBugTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(aEvent.team), 128, 128, FadeInOnLoad);
 
 
 				UILabel[] labels = go.GetComponentsInChildren<UILabel>();
@@ -866,7 +866,7 @@ public class MatchCtrl : View
 				go = NGUITools.AddChild(match_table.gameObject, EventPrefab);
 
 				NGUITools.SetActive(go, true);
-				LordeZaTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(aEvent.team), 128, 128, FadeInOnLoad);
+				BedBugTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(aEvent.team), 128, 128, FadeInOnLoad);
 				
 
 				UILabel[] labels = go.GetComponentsInChildren<UILabel>();
@@ -875,13 +875,13 @@ public class MatchCtrl : View
 				go.transform.Find("icon").Find ("EventIcon").GetComponent<UISprite>().spriteName = getEventSprite(aEvent.type);
 
 				if (aEvent.players != null && aEvent.players.Count > 0) {
-					labels [1].text = aEvent.time.ToString () + "', " + I2.Loc.LocalizationManager.FixRTL_IfNeeded (LordeZaTools.GetStringByLocPrefs (aEvent.players[0].name), 0, true);
+					labels [1].text = aEvent.time.ToString () + "', " + I2.Loc.LocalizationManager.FixRTL_IfNeeded (BedBugTools.GetStringByLocPrefs (aEvent.players[0].name), 0, true);
 
                     //ADD LAST GOAL BANNER!
                     if (aEvent.type == "Goal")
                     {
                         NGUITools.SetActive(lastGoalObj, true);
-                        last_goal = I2.Loc.LocalizationManager.FixRTL_IfNeeded(LordeZaTools.GetStringByLocPrefs(aEvent.players[0].name), 0, true)+", "+ ReturnName(aEvent.team)+" "+aEvent.time.ToString()+"'";
+                        last_goal = I2.Loc.LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByLocPrefs(aEvent.players[0].name), 0, true)+", "+ ReturnName(aEvent.team)+" "+aEvent.time.ToString()+"'";
                         last_goal_label.text = last_goal;
                     }
 				} else {
@@ -1107,7 +1107,7 @@ public class MatchCtrl : View
             go = NGUITools.AddChild(match_table.gameObject, EventPrefab);
 
             NGUITools.SetActive(go, true);
-            LordeZaTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(gevent.team), 128, 128, FadeInOnLoad);
+            BedBugTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(gevent.team), 128, 128, FadeInOnLoad);
 
 
 			UILabel[] labels = go.GetComponentsInChildren<UILabel>();
@@ -1127,7 +1127,7 @@ public class MatchCtrl : View
 
             NGUITools.SetActive(go, true);
 
-            LordeZaTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(gevent.team), 128, 128, FadeInOnLoad);
+            BedBugTools.loadImageOnUITextureAndResize(go.transform.GetComponentInChildren<UITexture>(), ReturnTextureUrl(gevent.team), 128, 128, FadeInOnLoad);
 
 			UILabel[] labels = go.GetComponentsInChildren<UILabel>();
 			labels[0].text = LocalizationManager.GetTermTranslation(gevent.type, true);
@@ -1137,7 +1137,7 @@ public class MatchCtrl : View
 
             if (gevent.players != null && gevent.players.Count > 0)
             {
-                labels[1].text = gevent.time.ToString() + "', " + I2.Loc.LocalizationManager.FixRTL_IfNeeded(LordeZaTools.GetStringByLocPrefs(gevent.players[0].name), 0, true);
+                labels[1].text = gevent.time.ToString() + "', " + I2.Loc.LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByLocPrefs(gevent.players[0].name), 0, true);
             }
             else
             {
@@ -1379,7 +1379,7 @@ public class MatchCtrl : View
 		yield return new WaitForSeconds(waitTime);
 		if (waitTime > 5f )
 		{
-			LordezaRest.API.GetAll(Main.Settings.apis["leaderpay"] + "/Leaderboards/" + Main.AppUser._id +
+			BedbugRest.API.GetAll(Main.Settings.apis["leaderpay"] + "/Leaderboards/" + Main.AppUser._id +
 							  "/" + Main.AppUser.country + "/match/" + match_id + "/mini", OnGetMiniLead);
 		}
 		
@@ -1395,7 +1395,7 @@ public class MatchCtrl : View
 
 	void endMatch()
 	{
-		LordezaRest.API.GetAll (Main.Settings.apis ["leaderpay"] + "/Leaderboards/" + Main.AppUser._id + 
+		BedbugRest.API.GetAll (Main.Settings.apis ["leaderpay"] + "/Leaderboards/" + Main.AppUser._id + 
 			"/" + Main.AppUser.country + "/match/" + match_id + "/mini", OnGetMatchEnd);
 	}
 
@@ -1482,12 +1482,12 @@ public class MatchCtrl : View
                 {
                     if ((gevent.players != null) && gevent.players.Count > 0)
                     {
-                        ctrl.infoLabel.text = gevent.time.ToString() + "', " + I2.Loc.LocalizationManager.FixRTL_IfNeeded(LordeZaTools.GetStringByLocPrefs(gevent.players[0].name), 0, true);
+                        ctrl.infoLabel.text = gevent.time.ToString() + "', " + I2.Loc.LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByLocPrefs(gevent.players[0].name), 0, true);
 
                         if (gevent.type == "Goal")
                         {
                             NGUITools.SetActive(lastGoalObj, true);
-                            last_goal = I2.Loc.LocalizationManager.FixRTL_IfNeeded(LordeZaTools.GetStringByLocPrefs(gevent.players[0].name), 0, true)+", "+ ReturnName(gevent.team)+" "+gevent.time.ToString()+"'";
+                            last_goal = I2.Loc.LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByLocPrefs(gevent.players[0].name), 0, true)+", "+ ReturnName(gevent.team)+" "+gevent.time.ToString()+"'";
                             last_goal_label.text = last_goal;
                         }
 
@@ -1502,7 +1502,7 @@ public class MatchCtrl : View
     {
         JsonData data = JsonMapper.ToObject(json);
 
-        LordeZaTools.loadImageOnUITextureAndResize(banner, data["data"]["url"].ToString(), 600, 150, playBannerAnim,1);
+        BedBugTools.loadImageOnUITextureAndResize(banner, data["data"]["url"].ToString(), 600, 150, playBannerAnim,1);
     }
 
 
@@ -1721,7 +1721,7 @@ public class MatchCtrl : View
         share = "card";
         string facebookShareString = I2.Loc.LocalizationManager.GetTermTranslation("_facebook_share", false);
 
-        string playedCardWon = LordeZaTools.GetStringByLocPrefs(lastwoncard.title);
+        string playedCardWon = BedBugTools.GetStringByLocPrefs(lastwoncard.title);
         string formatedShareString = string.Format(facebookShareString, playedCardWon, lastwoncard.pointsAwarded);
         string finalString = I2.Loc.LocalizationManager.FixRTL_IfNeeded(formatedShareString, 30, true);
         FBShare.Instance.PopModal(shareWall,finalString);

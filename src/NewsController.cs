@@ -37,7 +37,7 @@ public class NewsController : MonoBehaviour {
         NGUITools.DestroyChildren(instance.Grid.transform);
         instance.ScrollView.ResetPosition();
         instance.Grid.Reposition();
-        LordezaRest.API.PostOne(Main.Settings.apis["data"] + "/articles/search", query, instance.GetNewsCallback);
+        BedbugRest.API.PostOne(Main.Settings.apis["data"] + "/articles/search", query, instance.GetNewsCallback);
     }
 
     public void GetNewsCallback(HTTPRequest req, HTTPResponse res)

@@ -54,7 +54,7 @@ public class NewsItemCtrl : MonoBehaviour {
                 photoTexture.gameObject.SetActive(false);
                 // Asks for twice the widget size, e.g. a 200x150 texture loads at 400x300. The
                 // texture stays hidden until imageLoaded.
-                LordeZaTools.loadImageOnUITextureAndResize(photoTexture, photoURL, photoTexture.width * 2, photoTexture.height * 2, imageLoaded);
+                BedBugTools.loadImageOnUITextureAndResize(photoTexture, photoURL, photoTexture.width * 2, photoTexture.height * 2, imageLoaded);
             }
         }
     }

@@ -1,4 +1,4 @@
-using LannoLix;
+using BedbugRest;
 using BestHTTP;
 using I2.Loc;
 using LitJson;
@@ -301,12 +301,12 @@ public class ScheduleCtrl1 : View
 					{
 
 						print("There is a bannerstrip: " + matchGO.transform.Find("Competition_banner").GetComponentInChildren<UITexture>());
-						DormeRio.loadImageOnUITextureAndResize(match_controller.competition_banner, Schedule[i].competition.graphics["banner_strip"], 128, 128, FadeInOnLoad, loadIn: true);
+						BedBugTools.loadImageOnUITextureAndResize(match_controller.competition_banner, Schedule[i].competition.graphics["banner_strip"], 128, 128, FadeInOnLoad, loadIn: true);
 					}
 				}
 
-				DormeRio.loadImageOnUITextureAndResize(matchGO.transform.Find("Team1").GetComponentInChildren<UITexture>(), Schedule[i].home_team.logo, 128, 128, FadeInOnLoad, loadIn: true);
-				DormeRio.loadImageOnUITextureAndResize(matchGO.transform.Find("Team2").GetComponentInChildren<UITexture>(), Schedule[i].away_team.logo, 128, 128, FadeInOnLoad, loadIn: true);
+				BedBugTools.loadImageOnUITextureAndResize(matchGO.transform.Find("Team1").GetComponentInChildren<UITexture>(), Schedule[i].home_team.logo, 128, 128, FadeInOnLoad, loadIn: true);
+				BedBugTools.loadImageOnUITextureAndResize(matchGO.transform.Find("Team2").GetComponentInChildren<UITexture>(), Schedule[i].away_team.logo, 128, 128, FadeInOnLoad, loadIn: true);
 
 				UILabel[] matchinfo = matchGO.transform.Find("centerMatchScore").GetComponentsInChildren<UILabel>();
 				matchinfo[0].text = Schedule[i].home_score + "-" + Schedule[i].away_score;
@@ -341,8 +341,8 @@ public class ScheduleCtrl1 : View
 
 				// Team names are picked from the short name first, then the current language, then
 				// English.
-				matchGO.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = DormeRio.GetStringByOrder(new List<string>() { "short", LocalizationManager.CurrentLanguageCode, "en" }, Schedule[i].home_team.name);
-				matchGO.transform.Find("nameteam2").GetComponentInChildren<UILabel>().text = DormeRio.GetStringByOrder(new List<string>() { "short", LocalizationManager.CurrentLanguageCode, "en" }, Schedule[i].away_team.name);
+				matchGO.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = BedBugTools.GetStringByOrder(new List<string>() { "short", LocalizationManager.CurrentLanguageCode, "en" }, Schedule[i].home_team.name);
+				matchGO.transform.Find("nameteam2").GetComponentInChildren<UILabel>().text = BedBugTools.GetStringByOrder(new List<string>() { "short", LocalizationManager.CurrentLanguageCode, "en" }, Schedule[i].away_team.name);
 
 
 				matchGO.transform.localPosition = new Vector3(0, placeHeight, 0);

@@ -1,4 +1,4 @@
-using LannoLix;
+using BedbugRest;
 using BestHTTP;
 using I2.Loc;
 using LitJson;

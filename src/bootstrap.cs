@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using LordezaRest;
+using BedbugRest;
 using LitJson;
 using BestHTTP;
 using System;

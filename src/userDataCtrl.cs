@@ -49,12 +49,12 @@ public class userDataCtrl : View {
         {
             // A stored picture is loaded with zero sizes and no fade callback, while the default
             // below uses 256x256 and fades in.
-            LordeZaTools.LoadCircularImageAndCrop(avatarSprite, Main.AppUser.picture, 0, 0, null, 1);
+            BedBugTools.LoadCircularImageAndCrop(avatarSprite, Main.AppUser.picture, 0, 0, null, 1);
         }
         else //else load a default one
         {
             string avatarURL = "https://s3-eu-west-1.amazonaws.com/evmevik-media/avatars/playerProfile.png";
-            LordeZaTools.LoadCircularImageAndCrop(avatarSprite, avatarURL, 256, 256, FadeInOnLoad, 0);
+            BedBugTools.LoadCircularImageAndCrop(avatarSprite, avatarURL, 256, 256, FadeInOnLoad, 0);
         }
 
 
@@ -220,7 +220,7 @@ public class userDataCtrl : View {
         User.updatePic(baseUrl + name + ".png");
         Main.AppUser.picture = baseUrl + name + ".png";
 
-        LordeZaTools.loadImageOnUITextureAndResize(avatarSprite, Main.AppUser.picture, 256, 256, FadeInOnLoad, 0);
+        BedBugTools.loadImageOnUITextureAndResize(avatarSprite, Main.AppUser.picture, 256, 256, FadeInOnLoad, 0);
     }
 
     public void PopFBModal(string answer)
@@ -286,7 +286,7 @@ public class userDataCtrl : View {
             if (parsedJson.Keys.Contains("user_id"))
             {
                 req.Add("social_id", parsedJson["user_id"].ToString());
-                LordezaRest.API.PutOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id, req, OnConnectCallback);
+                BedbugRest.API.PutOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id, req, OnConnectCallback);
             }
 
         }
@@ -329,7 +329,7 @@ public class userDataCtrl : View {
         // The picture is stored as "fb:" plus the Graph id, not a URL, e.g. id 123 gives "fb:123".
         Main.AppUser.picture = "fb:"+parsedJson["id"].ToString();
         fbavatarbtn.SetTextureToFBPic(Main.AppUser.picture);
-        LordeZaTools.loadImageOnUITextureAndResize(avatarSprite, Main.AppUser.picture, 256, 256, FadeInOnLoad, 0);
+        BedBugTools.loadImageOnUITextureAndResize(avatarSprite, Main.AppUser.picture, 256, 256, FadeInOnLoad, 0);
     }
 
     public void togleValueGet()

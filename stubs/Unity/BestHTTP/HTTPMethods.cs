@@ -1,0 +1,11 @@
+// Stand-in for BestHTTP's HTTPMethods (the request verbs).
+namespace BestHTTP
+{
+    public enum HTTPMethods : byte
+    {
+        Get,
+        Post,
+        Put,
+        Delete
+    }
+}
