@@ -1,0 +1,101 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Builds what the two scenes hold: the bootstrap object and the app-wide modules before the first
+/// scene loads, and the Main object with one child per view when "Main" loads. Serialized fields are
+/// left to the engine's placeholders; only what no placeholder can guess is set here.
+/// </summary>
+public static class GameStart
+{
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    static void BuildBootstrap()
+    {
+        SceneManager.sceneLoaded += OnSceneLoaded;
+
+        GameObject app = new GameObject("App");
+        Object.DontDestroyOnLoad(app);
+        Hide(Add<Loader>(app).spinner, Add<MessagePanel>(app).panel, Add<Coach>(app).bubble,
+            Add<InformationLoader>(app).panel, Add<ConfirmationModalController>(app).modal,
+            Add<QuestionModalController>(app).modal, Add<FBModal>(app).modal, Add<FBShare>(app).modal,
+            Add<VipFreeInfoController>(app).vipInfoGameObject);
+        Add<StorePurchaseModule>(app);
+        Add<ConnectionManager>(app);
+        Add<UserNotificationsModule>(app);
+        Add<AdsManager>(app);
+        Add<BlockInput>(app).utilWidget.alpha = 0;
+        Add<UserModalController>(app).mainWidget.alpha = 0;
+
+        PaymentModule pay = Add<PaymentModule>(app);
+        MobilePayModule mobile = pay._mobilePayModule;
+        Hide(pay.OutOfMatchFeature, pay.OutOfMatchFeature_NoAds, pay.MatchFeature, pay.MatchFeature_NoAds,
+            pay.MatchPlay, pay.MatchPlay_NoAds, pay.EnterMatch, pay.EnterMatch_NoAds, pay.DisableFocus,
+            pay.Payment_method, pay.Payment_method_subscription, pay.subscriptionInfo, pay.subscriptionCancelInfo,
+            mobile.gameObject, mobile.payment_info, mobile.confirmation, mobile.enter_pin, mobile.invalid_pin,
+            mobile.pin_resend_success, mobile.successful, mobile.successful_match, mobile.unsuccessful);
+
+        bootstrap boot = new GameObject("bootstrap").AddComponent<bootstrap>();
+        Hide(boot.updateWarning, boot.ConnectionErrorPopup, boot._maintanceWidget.gameObject);
+    }
+
+    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name != "Main")
+            return;
+
+        GameObject main = new GameObject("Main");
+        AddView<ScheduleCtrl>(main, "matches");
+        AddView<LeadersCtrl>(main, "leaders");
+        AddView<StandingsCtrl>(main, "standings");
+        AddView<NewsView>(main, "news");
+        AddView<profilectrl>(main, "userview").isUserView = true;
+        AddView<profilectrl>(main, "profile");
+        AddView<MatchCtrl>(main, "match");
+        AddView<MailCtrl>(main, "mail");
+        AddView<StarsController>(main, "stars");
+        AddView<AchievsCtrl>(main, "achievements");
+        AddView<SettingsCtrl>(main, "settings");
+        AddView<userDataCtrl>(main, "userdata");
+        AddView<LoginCtrl>(main, "login2");
+
+        // The top bar of the schedule: its popup hands the value to the view.
+        TopMenuCtrl top = Add<TopMenuCtrl>(main.transform.Find("matches").gameObject);
+        UIPopupList popup = Add<UIPopupList>(top.gameObject);
+        EventDelegate.Add(popup.onChange, top.selectionChanged);
+
+        // The e-mail sign-up view: its first sub view shows on opening; the code sub view is named.
+        GameObject signup = AddView<View>(main, "signup").gameObject;
+        AddSubView<SubView>(signup, "Email").isMainSubView = true;
+        AddSubView<submittedSubViewController>(signup, "Submitted").showTweens = new UITweener[0];
+        AddSubView<SubView>(signup, "Code");
+
+        Add<btmMenuCtrl>(main);
+        Add<NewsController>(main).panel.alpha = 0;
+        main.AddComponent<Main>();
+    }
+
+    static T Add<T>(GameObject parent) where T : Component
+    {
+        return AddView<T>(parent, typeof(T).Name);
+    }
+
+    static T AddView<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go.AddComponent<T>();
+    }
+
+    static T AddSubView<T>(GameObject view, string name) where T : SubView
+    {
+        T sub = AddView<T>(view, name);
+        sub.SubViewName = name;
+        return sub;
+    }
+
+    static void Hide(params GameObject[] popups)
+    {
+        foreach (GameObject popup in popups)
+            popup.SetActive(false);
+    }
+}

@@ -1,0 +1,67 @@
+using UnityEngine;
+
+/// <summary>
+/// A screen under Main. Main opens it by its object's name and sends it the transition calls.
+/// </summary>
+public class View : MonoBehaviour
+{
+    public bool hasLoaded = false;
+
+    public SubView _currentSubViewOpen;
+
+    /// <summary>
+    /// Makes this view the parent of the SubViews below it.
+    /// </summary>
+    public virtual void Init()
+    {
+        foreach (SubView sub in GetComponentsInChildren<SubView>(true))
+        {
+            sub._parentView = this;
+        }
+    }
+
+    public virtual void selectionChanged(string selection)
+    {
+        Debug.Log(name + " selection: " + selection);
+    }
+
+    public virtual void onTransitionInStart(viewData _viewData = null)
+    {
+    }
+
+    public virtual void onTransitionOutStart()
+    {
+    }
+
+    /// <summary>
+    /// Shows the SubView with that name and hides the others.
+    /// </summary>
+    public void OpenSubView(string subViewName)
+    {
+        foreach (SubView sub in GetComponentsInChildren<SubView>(true))
+        {
+            if (sub.SubViewName == subViewName)
+            {
+                _currentSubViewOpen = sub;
+                sub.show();
+            }
+            else
+            {
+                sub.hide();
+            }
+        }
+    }
+}
+
+/// <summary>
+/// What a view is opened with (a match id, a user id, a query...).
+/// </summary>
+public class viewData
+{
+    public object data;
+
+    public viewData(object data)
+    {
+        this.data = data;
+    }
+}
