@@ -28,7 +28,7 @@ public class StandingsKnockoutMatchController : MonoBehaviour {
         if (_matchData.state < (uint)EventState.Played )
             DateLabel.text = _matchData.start.ToShortDateString()+"\n"+ _matchData.start.ToShortTimeString();
 
-        MatchScore.text = _matchData.home_score + " - " + _matchData.awayscore;
+        MatchScore.text = _matchData.home_score + " - " + _matchData.away_score;
 
         DateLabel.gameObject.SetActive(_matchData.state < (uint)EventState.Played);
         MatchScore.gameObject.SetActive(_matchData.state >= (uint)EventState.Played);
