@@ -19,15 +19,6 @@ public class ProfileStats
     }
 }
 
-/// <summary>A user's best rank and best score, each with the match it was made in.</summary>
-public class RankingStats
-{
-    public int bestRank;
-    public ScheduledMatch bestRankMatch;
-    public int bestScore;
-    public ScheduledMatch bestScoreMatch;
-}
-
 public class Achievement
 {
     public string icon;

@@ -4,9 +4,4 @@ public class historyOverlayItem
     public string viewName;
     public string overlayName;
 
-    public historyOverlayItem(string viewName, string overlayName)
-    {
-        this.viewName = viewName;
-        this.overlayName = overlayName;
-    }
 }
