@@ -3,5 +3,4 @@ public class historyOverlayItem
 {
     public string viewName;
     public string overlayName;
-
 }
