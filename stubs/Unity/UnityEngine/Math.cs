@@ -1,5 +1,6 @@
 // Stand-in for Unity's math value types (Vector2/3/4, Quaternion, Color, Color32, Rect, Bounds, Mathf, Random).
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -241,6 +242,17 @@ namespace UnityEngine
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Sign(float f) => f >= 0 ? 1 : -1;
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Exp(float p) => (float)Math.Exp(p);
+        public static float Log(float f) => (float)Math.Log(f);
+        public static float Log10(float f) => (float)Math.Log10(f);
+        public static float Tan(float f) => (float)Math.Tan(f);
+        public static float Asin(float f) => (float)Math.Asin(f);
+        public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Atan(float f) => (float)Math.Atan(f);
+        public static float Min(params float[] values) => values.Length == 0 ? 0 : values.Min();
+        public static float Max(params float[] values) => values.Length == 0 ? 0 : values.Max();
+        public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
+        public static bool IsPowerOfTwo(int v) => v > 0 && (v & (v - 1)) == 0;
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
