@@ -55,7 +55,8 @@ public static class BedBugTools
             if (!image.LoadImage(res.Data))
                 return;
             Texture2D sized = Sized(image, width > 0 ? width : image.width, height > 0 ? height : image.height, crop, round);
-            sized.name = url;
+            sized.url = url;
+            sized.name = round ? url + " (round)" : url;
             texture.mainTexture = sized;
             if (loadIn)
             {

@@ -30,9 +30,9 @@ namespace BedbugRest
             Send(url.TrimEnd('/') + "/" + id.TrimStart('/'), HTTPMethods.Get, null, callback, null);
         }
 
-        public static void PostOne(string url, object body, OnRequestFinishedDelegate callback)
+        public static void PostOne(string url, object body, OnRequestFinishedDelegate callback, string token = null)
         {
-            Send(url, HTTPMethods.Post, body, callback, null);
+            Send(url, HTTPMethods.Post, body, callback, token);
         }
 
         public static void PostOneCard(string url, object body, OnRequestFinishedDelegate callback)
