@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The paywall part of the scenes that no placeholder can guess: the buttons each paywall screen
+/// holds, the controllers of the subscription panels, the phone number input of the mobile payment
+/// and the VIP slides on the VIP info panel; in the Main scene, the settings' VIP badge and Play
+/// Games toggle. Runs after the start built the bootstrap objects.
+/// </summary>
+public static class PaymentScreensStart
+{
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+    static void SetUp()
+    {
+        SceneManager.sceneLoaded += OnSceneLoaded;
+
+        PaymentModule pay = Object.FindObjectOfType<PaymentModule>();
+        if (pay == null)
+            return;
+
+        // Every product screen offers VIP and a way out; those with ads also a video.
+        GameObject[] withAds = { pay.OutOfMatchFeature, pay.MatchFeature, pay.MatchPlay, pay.EnterMatch };
+        GameObject[] noAds = { pay.OutOfMatchFeature_NoAds, pay.MatchFeature_NoAds, pay.MatchPlay_NoAds, pay.EnterMatch_NoAds };
+        foreach (GameObject screen in withAds)
+            Button<paymentWatchVideoButton>(screen, "WatchVideo");
+        foreach (GameObject screen in withAds)
+            AddProductButtons(screen);
+        foreach (GameObject screen in noAds)
+            AddProductButtons(screen);
+
+        // Entering a match also offers a free ticket and unlocking that match alone.
+        foreach (GameObject screen in new[] { pay.EnterMatch, pay.EnterMatch_NoAds })
+        {
+            Button<paymentFreeTicketButton>(screen, "FreeTicket");
+            Button<paymentUnlockMatchButton>(screen, "UnlockMatch");
+        }
+
+        // The payment method: by the store or by the mobile operator.
+        foreach (GameObject screen in new[] { pay.Payment_method, pay.Payment_method_subscription })
+        {
+            Button<paymentUseStoreButton>(screen, "Store");
+            Button<paymentUseMobileButton>(screen, "Mobile");
+            Button<cancelPaymentProcess>(screen, "Cancel");
+        }
+
+        pay.subscriptionInfo.AddComponent<subscriptionInfoController>();
+        pay.subscriptionCancelInfo.AddComponent<CancelSubscriptionInfoController>();
+        Button<UIInput>(pay._mobilePayModule.payment_info, "phoneNumber");
+
+        VipFreeInfoController vipInfo = Object.FindObjectOfType<VipFreeInfoController>();
+        if (vipInfo != null)
+            vipInfo.vipInfoGameObject.AddComponent<VipCtrl>();
+    }
+
+    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        GameObject main = GameObject.Find("Main");
+        if (scene.name != "Main" || main == null)
+            return;
+
+        Transform settings = main.transform.Find("settings");
+        if (settings == null)
+            return;
+        // The badge shows for a VIP, the offer for everyone else.
+        GameObject vipCheck = Placeholders.Make("VIPCheck", settings);
+        vipCheck.SetActive(false);
+        VIPCheckToggle vip = vipCheck.AddComponent<VIPCheckToggle>();
+        vip.ToActivate = new List<GameObject> { Placeholders.Make("vipBadge", vipCheck.transform) };
+        vip.ToDeactivate = new List<GameObject> { Placeholders.Make("getVip", vipCheck.transform) };
+        vipCheck.SetActive(true);
+        Button<PGSButton>(settings.gameObject, "PGS");
+    }
+
+    static void AddProductButtons(GameObject screen)
+    {
+        Button<paymentVIPSubscriptionButton>(screen, "VIP");
+        Button<cancelPaymentProcess>(screen, "Cancel");
+    }
+
+    static T Button<T>(GameObject screen, string name) where T : Component
+    {
+        return Placeholders.Make(name, screen.transform).AddComponent<T>();
+    }
+}
