@@ -19,13 +19,17 @@ namespace I2.Loc
 		static List<Language> mLanguages;
 		static Dictionary<string, Dictionary<string, string>> mTerms;
 
-		/// <summary>The terms file: beside the program, else src/Resources of the folder holding Game.csproj above it.</summary>
-		static string FindTermsFile ()
+		/// <summary>
+		/// The terms file: beside the program, else src/Resources of the folder holding Game.csproj
+		/// above the program, the working folder or this source file.
+		/// </summary>
+		static string FindTermsFile ([System.Runtime.CompilerServices.CallerFilePath] string source = "")
 		{
 			string here = Path.Combine(AppContext.BaseDirectory, TermsFile);
 			if (File.Exists(here)) return here;
-			foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+			foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory(), Path.GetDirectoryName(source) })
 			{
+				if (string.IsNullOrEmpty(start) || !Directory.Exists(start)) continue;
 				for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
 				{
 					if (!File.Exists(Path.Combine(d.FullName, "Game.csproj"))) continue;

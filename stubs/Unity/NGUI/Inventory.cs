@@ -19,7 +19,6 @@ public class InvBaseItem
 	public GameObject attachment;
 }
 
-[System.Serializable]
 public class InvGameItem
 {
 	public enum Quality { Broken, Cursed, Damaged, Worn, Sturdy, Polished, Improved, Crafted, Superior, Enchanted, Epic, Legendary, _LastDoNotUse }
@@ -219,7 +218,7 @@ public class UIItemStorage : MonoBehaviour
 			{
 				if (count >= maxItemCount) return;
 				GameObject go = NGUITools.AddChild(gameObject, template);
-				go.name = "Slot " + count;
+				go.name = "Slot" + count;
 				go.transform.localPosition = new Vector3(padding + (x + 0.5f) * spacing, -padding - (y + 0.5f) * spacing, 0f);
 				UIStorageSlot slot = go.GetComponent<UIStorageSlot>();
 				if (slot != null)
