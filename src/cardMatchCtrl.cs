@@ -125,9 +125,13 @@ public class cardMatchCtrl : MonoBehaviour
         DateTime? activation = card.GetActivationTime();
         activationLeft = activation == null ? 0 : Math.Max(0, (int)Math.Ceiling((activation.Value.ToUniversalTime() - now).TotalSeconds));
 
-        windowLeft = 0;
+        // The window ends at the termination time, or the card's duration (minutes) after activation.
+        DateTime? end = null;
         if (!string.IsNullOrEmpty(card.terminationTime))
-            windowLeft = Math.Max(0, (int)Math.Ceiling((DateTime.Parse(card.terminationTime).ToUniversalTime() - now).TotalSeconds) - activationLeft);
+            end = DateTime.Parse(card.terminationTime).ToUniversalTime();
+        else if (card.cardType != "Overall" && card.duration > 0 && activation != null)
+            end = activation.Value.ToUniversalTime().AddMinutes(card.duration);
+        windowLeft = end == null ? 0 : Math.Max(0, (int)Math.Ceiling((end.Value - now).TotalSeconds) - activationLeft);
 
         ShowTimer();
         if (activationLeft > 0 || windowLeft > 0)
