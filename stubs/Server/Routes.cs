@@ -112,8 +112,7 @@ namespace GameServer
             string name = req.BodyString("event"), room = req.BodyString("room");
             if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(room))
                 return Reply.Text(400, "event and room are required");
-            JsonNode data = req.Body["data"];
-            ApplyLiveEvent(name, room, data);
+            JsonNode data = ApplyLiveEvent(name, room, req.Body["data"]);
             return Reply.Json(new JsonObject { ["delivered"] = host.Push(name, room, data) });
         }
 
@@ -127,6 +126,7 @@ namespace GameServer
             o.Remove("admin");
             o.Remove("online");
             o.Remove("prizeseligible");
+            o.Remove("visits");
             o["server_time"] = Store.Iso(DateTime.UtcNow);
             return o;
         }

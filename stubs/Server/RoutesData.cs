@@ -125,12 +125,15 @@ namespace GameServer
                 .Distinct().ToList();
         }
 
-        /// <summary>A pushed live event applied to the match it names (room = match id).</summary>
-        void ApplyLiveEvent(string name, string room, JsonNode data)
+        /// <summary>
+        /// A pushed live event applied to the match it names (room = match id). Answers the data to
+        /// send: a timeline event gets the _id, created and state it lacks.
+        /// </summary>
+        JsonNode ApplyLiveEvent(string name, string room, JsonNode data)
         {
             JsonObject m = db.Find("matches", room);
             if (m == null)
-                return;
+                return data;
             if (name == "GameEvent" && data is JsonObject e && e["type"] != null)
             {
                 JsonObject stored = (JsonObject)e.DeepClone();
@@ -145,6 +148,7 @@ namespace GameServer
                     string side = Store.Str(stored, "team") == "home_team" ? "home_score" : "away_score";
                     m[side] = Store.Int(m, side) + 1;
                 }
+                return stored.DeepClone();
             }
             else if (name == "SegmentEvent")
                 m["state"] = Math.Min(4, Store.Int(m, "state") + 1);
@@ -155,6 +159,7 @@ namespace GameServer
                 m["state"] = 4;
                 m["completed"] = true;
             }
+            return data;
         }
 
         // ---- standings ----

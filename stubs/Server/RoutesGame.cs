@@ -66,7 +66,7 @@ namespace GameServer
             JsonNode list = req.Body == null ? null : req.Body["friends"];
             if (!(list is JsonArray))
                 return null;
-            List<string> ids = Store.Strings(list);
+            List<string> ids = Store.Strings(list).Where(i => i != "").ToList();
             HashSet<string> users = new HashSet<string>(db.Rows("users").Where(u => ids.Contains(Store.Str(u, "social_id") ?? "")).Select(u => Store.Str(u, "_id")));
             users.Add(uid);
             return users;

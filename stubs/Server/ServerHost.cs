@@ -223,9 +223,12 @@ namespace GameServer
         public string ContentType = "application/json; charset=utf-8";
         public byte[] Body = new byte[0];
 
+        // Letters outside ASCII (Arabic, accents) are written as they are.
+        static readonly System.Text.Json.JsonSerializerOptions Plain = new System.Text.Json.JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
         public static Reply Json(JsonNode node, int status = 200)
         {
-            return new Reply { Status = status, Body = Encoding.UTF8.GetBytes(node == null ? "null" : node.ToJsonString()) };
+            return new Reply { Status = status, Body = Encoding.UTF8.GetBytes(node == null ? "null" : node.ToJsonString(Plain)) };
         }
 
         public static Reply Text(int status, string text)
@@ -240,7 +243,7 @@ namespace GameServer
 
         // A 1x1 transparent PNG.
         static readonly byte[] BlankPng = Convert.FromBase64String(
-            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 
         public static Reply Png()
         {

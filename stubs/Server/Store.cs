@@ -47,13 +47,21 @@ namespace GameServer
             if (node is JsonObject o)
             {
                 foreach (string key in o.Select(p => p.Key).ToList())
-                    o[key] = Resolve(o[key]);
+                {
+                    JsonNode r = Resolve(o[key]);
+                    if (r != o[key])
+                        o[key] = r;
+                }
                 return o;
             }
             if (node is JsonArray a)
             {
                 for (int i = 0; i < a.Count; i++)
-                    a[i] = Resolve(a[i]);
+                {
+                    JsonNode r = Resolve(a[i]);
+                    if (r != a[i])
+                        a[i] = r;
+                }
                 return a;
             }
             if (node is JsonValue v && v.TryGetValue(out string s))
