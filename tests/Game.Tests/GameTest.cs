@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +10,10 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
     protected readonly string DataDir;
+
+    /// <summary>The checkout's root (from this file's place when built), wherever the build output went.</summary>
+    protected static readonly string RepoDir = FindRepo();
+    static string FindRepo([CallerFilePath] string source = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
 
     protected GameTest()
     {

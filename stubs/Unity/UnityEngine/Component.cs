@@ -85,7 +85,7 @@ namespace UnityEngine
             Vector3 wp = position; Quaternion wr = rotation;
             if (m_parent != null) m_parent.m_children.Remove(this); else Player.Roots.Remove(go);
             m_parent = p;
-            if (p != null) { p.m_children.Add(this); if (p.gameObject.m_placeholder) go.m_placeholder = true; }
+            if (p != null) p.m_children.Add(this);
             else if (!go.m_asset) Player.Roots.Add(go);
             if (worldPositionStays) { position = wp; rotation = wr; }
             bool now = go.activeInHierarchy;

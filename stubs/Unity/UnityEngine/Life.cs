@@ -412,6 +412,7 @@ namespace UnityEngine
         /// <summary>The type itself when it can be made, else its first concrete subclass by full name.</summary>
         internal static Type Concrete(Type t)
         {
+            if (t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) return null;
             if (!t.IsAbstract && !t.IsInterface) return t;
             if (concrete.TryGetValue(t, out var c)) return c;
             c = t.Assembly.GetTypes().Where(x => t.IsAssignableFrom(x) && !x.IsAbstract && !x.IsInterface && !x.IsGenericTypeDefinition)

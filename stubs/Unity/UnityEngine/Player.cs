@@ -56,7 +56,7 @@ namespace UnityEngine
         public static void Frame(float dt)
         {
             Time.Advance(dt);
-            while (posted.TryDequeue(out var a))
+            for (int n = posted.Count; n > 0 && posted.TryDequeue(out var a); n--)
                 try { a(); } catch (Exception e) { Debug.LogException(e); }
             SceneManagement.SceneManager.Progress();
             Each(null);
