@@ -21,17 +21,10 @@ public class NguiTests : GameTest
         return go;
     }
 
-    static string RepoDir([System.Runtime.CompilerServices.CallerFilePath] string source = "")
-    {
-        var d = new DirectoryInfo(Path.GetDirectoryName(source));
-        while (!File.Exists(Path.Combine(d.FullName, "Game.csproj"))) d = d.Parent;
-        return d.FullName;
-    }
-
     [Fact]
     public void LinkTapOpensTheLinkInAWebViewOtherTapsRunTheAction()
     {
-        using var server = GameServer.ServerHost.Start(0, Path.Combine(RepoDir(), "stubs", "Server", "data"));
+        using var server = GameServer.ServerHost.Start(0, Path.Combine(RepoDir, "stubs", "Server", "data"));
         Environment.SetEnvironmentVariable("GAME_SERVER", server.BaseUrl);
         try
         {

@@ -108,7 +108,8 @@ public class UILabel : UIWidget
 
 	public override string ScreenText ()
 	{
-		return "\"" + processedText + "\"" + AlphaText();
+		string t = processedText;
+		return t.Length > 0 ? "\"" + t + "\"" + AlphaText() : base.ScreenText();
 	}
 }
 

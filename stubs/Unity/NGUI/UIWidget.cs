@@ -160,7 +160,9 @@ public class UISprite : UIBasicSprite
 
 	public override string ScreenText ()
 	{
-		return "sprite " + (mSpriteName ?? "-") + FillText() + AlphaText();
+		bool named = !string.IsNullOrEmpty(mSpriteName);
+		if (!named && FillText().Length == 0) return base.ScreenText();
+		return (named ? "sprite " + mSpriteName : "sprite") + FillText() + AlphaText();
 	}
 }
 
@@ -172,7 +174,8 @@ public class UITexture : UIBasicSprite
 
 	public override string ScreenText ()
 	{
-		string what = mTexture == null ? "none" : (string.IsNullOrEmpty(mTexture.name) ? mTexture.width + "x" + mTexture.height : mTexture.name);
+		if (mTexture == null) return base.ScreenText();
+		string what = string.IsNullOrEmpty(mTexture.name) ? mTexture.width + "x" + mTexture.height : mTexture.name;
 		return "texture " + what + FillText() + AlphaText();
 	}
 }
