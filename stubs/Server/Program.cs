@@ -22,6 +22,7 @@ namespace GameServer
             }
             using (ServerHost host = ServerHost.Start(port, dataDir))
             {
+                host.LogRequests = true;
                 Console.WriteLine("Game server stand-in on " + host.BaseUrl + " (data: " + Path.GetFullPath(dataDir) + ")");
                 host.Wait();
             }

@@ -33,6 +33,7 @@ namespace GameServer
             r.Add("GET", "/users/search/{name}", s.SearchUsers);
             r.Add("GET", "/users/{id}/stats", s.UserStats);
             r.Add("GET", "/users/{id}/messages", s.Messages);
+            r.Add("POST", "/users/{id}/messages", s.SendMessage);
             r.Add("DELETE", "/users/{id}/messages/{mid}", s.DeleteMessage);
             r.Add("GET", "/users/{id}/block/{target}/{value}", s.Block);
             r.Add("GET", "/users/{id}/match/{mid}/prizeseligible/{value}", s.PrizesEligible);
@@ -325,6 +326,25 @@ namespace GameServer
                 list.Add(o);
             }
             return Reply.Json(list);
+        }
+
+        /// <summary>A taunt {"from":{_id,username,picture},"term"} put in the user's mail box.</summary>
+        Reply SendMessage(Request req)
+        {
+            string term = req.BodyString("term");
+            JsonObject from = req.Body == null ? null : req.Body["from"] as JsonObject;
+            if (db.Find("users", req["id"]) == null || from == null || string.IsNullOrEmpty(term))
+                return db.Find("users", req["id"]) == null ? Missing("User") : Reply.Text(400, "from and term are required");
+            string name = Store.Str(from, "username");
+            JsonObject m = new JsonObject
+            {
+                ["_id"] = db.NewId("msg"), ["to"] = req["id"], ["from"] = from.DeepClone(), ["term"] = term, ["welcome"] = false,
+                ["created"] = Store.Iso(DateTime.UtcNow), ["img"] = Store.Str(from, "picture"),
+                ["title"] = new JsonObject { ["en"] = name, ["ar"] = name, ["fr"] = name },
+                ["msg"] = new JsonObject { ["en"] = term, ["ar"] = term, ["fr"] = term },
+            };
+            db.Table("messages").Add(m);
+            return Reply.Json(m.DeepClone());
         }
 
         Reply DeleteMessage(Request req)

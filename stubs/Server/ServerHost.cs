@@ -34,6 +34,8 @@ namespace GameServer
         public string BaseUrl { get; private set; }
         public int Port { get; private set; }
         public Store Data { get; private set; }
+        /// <summary>When set (the Exe sets it), every request is written to the console with its answer's status.</summary>
+        public bool LogRequests;
 
         WebApplication app;
         readonly Router router = new Router();
@@ -106,6 +108,8 @@ namespace GameServer
             try { lock (Data) reply = router.Dispatch(req); }
             catch (Exception e) { reply = Reply.Text(500, "Server error: " + e.Message); }
 
+            if (LogRequests)
+                Console.WriteLine(req.Method + " " + (req.Host ?? "") + req.Path + " -> " + reply.Status);
             http.Response.StatusCode = reply.Status;
             http.Response.ContentType = reply.ContentType;
             await http.Response.Body.WriteAsync(reply.Body, 0, reply.Body.Length);
