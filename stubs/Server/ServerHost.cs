@@ -109,7 +109,7 @@ namespace GameServer
             catch (Exception e) { reply = Reply.Text(500, "Server error: " + e.Message); }
 
             if (LogRequests)
-                Console.WriteLine(req.Method + " " + (req.Host ?? "") + req.Path + " -> " + reply.Status);
+                Console.WriteLine(req.Method + " " + (req.Host ?? "") + req.Path + " -> " + reply.Status + (reply.Status >= 400 && req.Text != "" ? " (sent " + req.Text + ")" : ""));
             http.Response.StatusCode = reply.Status;
             http.Response.ContentType = reply.ContentType;
             await http.Response.Body.WriteAsync(reply.Body, 0, reply.Body.Length);
