@@ -39,14 +39,16 @@ public static class PaymentScreensStart
         // The payment method: by the store or by the mobile operator.
         foreach (GameObject screen in new[] { pay.Payment_method, pay.Payment_method_subscription })
         {
-            Button<paymentUseStoreButton>(screen, "Store");
-            Button<paymentUseMobileButton>(screen, "Mobile");
+            paymentUseStoreButton store = Button<paymentUseStoreButton>(screen, "Store");
+            store.Button = store.GetComponent<UIButton>();
+            paymentUseMobileButton mobile = Button<paymentUseMobileButton>(screen, "Mobile");
+            mobile.thisButton = mobile.GetComponent<UIButton>();
             Button<cancelPaymentProcess>(screen, "Cancel");
         }
 
         pay.subscriptionInfo.AddComponent<subscriptionInfoController>();
         pay.subscriptionCancelInfo.AddComponent<CancelSubscriptionInfoController>();
-        Button<UIInput>(pay._mobilePayModule.payment_info, "phoneNumber");
+        Placeholders.Make("phoneNumber", pay._mobilePayModule.payment_info.transform).AddComponent<UIInput>();
 
         VipFreeInfoController vipInfo = Object.FindObjectOfType<VipFreeInfoController>();
         if (vipInfo != null)
@@ -69,7 +71,8 @@ public static class PaymentScreensStart
         vip.ToActivate = new List<GameObject> { Placeholders.Make("vipBadge", vipCheck.transform) };
         vip.ToDeactivate = new List<GameObject> { Placeholders.Make("getVip", vipCheck.transform) };
         vipCheck.SetActive(true);
-        Button<PGSButton>(settings.gameObject, "PGS");
+        GameObject pgs = Placeholders.Make("PGS", settings);
+        EventDelegate.Add(pgs.AddComponent<UIButton>().onClick, new EventDelegate(pgs.AddComponent<PGSButton>(), "toggleConnection"));
     }
 
     static void AddProductButtons(GameObject screen)
@@ -78,8 +81,13 @@ public static class PaymentScreensStart
         Button<cancelPaymentProcess>(screen, "Cancel");
     }
 
-    static T Button<T>(GameObject screen, string name) where T : Component
+    /// <summary>A button on the screen whose click runs the component's click_button.</summary>
+    static T Button<T>(GameObject screen, string name) where T : MonoBehaviour
     {
-        return Placeholders.Make(name, screen.transform).AddComponent<T>();
+        GameObject button = Placeholders.Make(name, screen.transform);
+        UIButton uiButton = button.AddComponent<UIButton>();
+        T handler = button.AddComponent<T>();
+        EventDelegate.Add(uiButton.onClick, new EventDelegate(handler, "click_button"));
+        return handler;
     }
 }
