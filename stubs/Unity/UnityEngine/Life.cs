@@ -337,7 +337,7 @@ namespace UnityEngine
     public static class Placeholders
     {
         const int MaxDepth = 8;
-        static readonly List<Type> chain = new List<Type>();
+        static readonly List<Component> chain = new List<Component>();
         static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>();
 
         /// <summary>A new placeholder object under parent (a root when parent is null).</summary>
@@ -362,15 +362,15 @@ namespace UnityEngine
             return g;
         }
 
-        /// <summary>Fills the component's empty GameObject/Component fields (and the empty elements of sized arrays/lists).</summary>
+        /// <summary>Fills the component's empty GameObject/Component fields (and the empty elements of sized arrays/lists).
+        /// A field whose type the component itself, or one being filled above it, has points at that one (a back reference).</summary>
         public static void Fill(Component c)
         {
-            var type = c.GetType();
-            if (chain.Count >= MaxDepth || chain.Contains(type)) return;
-            chain.Add(type);
+            if (chain.Count >= MaxDepth || chain.Contains(c)) return;
+            chain.Add(c);
             try
             {
-                foreach (var f in Serialization.Fields(type))
+                foreach (var f in Serialization.Fields(c.GetType()))
                 {
                     if (f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine")) continue;
                     var ft = f.FieldType;
@@ -378,7 +378,7 @@ namespace UnityEngine
                     {
                         if (f.GetValue(c) as Object == null)
                         {
-                            var made = MakeFor(ft, f.Name, c.transform);
+                            var made = Owner(ft) ?? MakeFor(ft, f.Name, c.transform);
                             if (made != null) f.SetValue(c, made);
                         }
                     }
@@ -395,6 +395,14 @@ namespace UnityEngine
                 }
             }
             finally { chain.RemoveAt(chain.Count - 1); }
+        }
+
+        static Component Owner(Type t)
+        {
+            if (!typeof(MonoBehaviour).IsAssignableFrom(t)) return null;
+            for (int i = chain.Count - 1; i >= 0; i--)
+                if (t.IsInstanceOfType(chain[i])) return chain[i];
+            return null;
         }
 
         static bool IsFillable(Type t) => t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
