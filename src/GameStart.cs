@@ -2,9 +2,9 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Builds what the two scenes hold: the bootstrap object and the app-wide modules before the first
-/// scene loads, and the Main object with one child per view when "Main" loads. Serialized fields are
-/// left to the engine's placeholders; only what no placeholder can guess is set here.
+/// Builds what the two scenes hold: the app-wide modules before the first scene loads, the bootstrap
+/// object when "bootstrap" loads, and the Main object with one child per view when "Main" loads.
+/// Serialized fields are left to the engine's placeholders; only what no placeholder can guess is set here.
 /// </summary>
 public static class GameStart
 {
@@ -33,13 +33,15 @@ public static class GameStart
             pay.Payment_method, pay.Payment_method_subscription, pay.subscriptionInfo, pay.subscriptionCancelInfo,
             mobile.gameObject, mobile.payment_info, mobile.confirmation, mobile.enter_pin, mobile.invalid_pin,
             mobile.pin_resend_success, mobile.successful, mobile.successful_match, mobile.unsuccessful);
-
-        bootstrap boot = new GameObject("bootstrap").AddComponent<bootstrap>();
-        Hide(boot.updateWarning, boot.ConnectionErrorPopup, boot._maintanceWidget.gameObject);
     }
 
     static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
+        if (scene.name == "bootstrap")
+        {
+            bootstrap boot = new GameObject("bootstrap").AddComponent<bootstrap>();
+            Hide(boot.updateWarning, boot.ConnectionErrorPopup, boot._maintanceWidget.gameObject);
+        }
         if (scene.name != "Main")
             return;
 
@@ -70,7 +72,12 @@ public static class GameStart
         AddSubView<SubView>(signup, "Code");
 
         Add<btmMenuCtrl>(main);
-        Add<NewsController>(main).panel.alpha = 0;
+        // The news panel starts hidden, its list inside it; a news row is a prefab.
+        NewsController news = Add<NewsController>(main);
+        news.panel.alpha = 0;
+        news.ScrollView.transform.SetParent(news.panel.transform, false);
+        news.Grid.transform.SetParent(news.ScrollView.transform, false);
+        Placeholders.AsPrefab(news.newsItem);
         main.AddComponent<Main>();
     }
 

@@ -7,6 +7,7 @@ public class View : MonoBehaviour
 {
     public bool hasLoaded = false;
 
+    [System.NonSerialized]
     public SubView _currentSubViewOpen;
 
     /// <summary>

@@ -12,6 +12,6 @@ public class interactionMessageController
         message.Add("from", from);
         message.Add("term", termId);
         BedbugRest.API.PostOne(Main.Settings.apis["users"] + "/" + to._id + "/messages", message,
-            (req, res) => Debug.Log("Taunt " + termId + " to " + to.username + ": " + (res != null && res.IsSuccess ? "sent" : "failed")), Main.AppUser.token);
+            (req, res) => Debug.Log("Taunt " + termId + " to " + to.username + ": " + (res != null && res.IsSuccess ? "sent" : "failed")));
     }
 }

@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using GameServer;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The game started the player's way against an in-process server stand-in.</summary>
+public abstract class StartedGameTest : GameTest
+{
+    protected ServerHost Server;
+
+    protected static string ServerData()
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            if (Directory.Exists(Path.Combine(dir.FullName, "stubs/Server/data")))
+                return Path.Combine(dir.FullName, "stubs/Server/data");
+        throw new DirectoryNotFoundException("stubs/Server/data");
+    }
+
+    /// <summary>Starts the server with the named settings file (null: settings.json), then the game.</summary>
+    protected void StartGame(string settings = null)
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVER_SETTINGS", settings);
+        Server = ServerHost.Start(0, ServerData());
+        Environment.SetEnvironmentVariable("GAME_SERVER", Server.BaseUrl);
+        Player.Start();
+        Player.Settle();
+    }
+
+    protected void StartSignedIn()
+    {
+        PlayerPrefs.SetString("username", "ahmed");
+        PlayerPrefs.SetString("password", "free123");
+        StartGame();
+    }
+
+    protected static GameObject Find(string path) => Player.FindPath(path);
+
+    protected static T Get<T>(string path) where T : Component => Player.FindPath(path).GetComponent<T>();
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        if (Server != null) Server.Dispose();
+        Environment.SetEnvironmentVariable("GAME_SERVER", null);
+        Environment.SetEnvironmentVariable("GAME_SERVER_SETTINGS", null);
+    }
+}
+
+public class StartTests : StartedGameTest
+{
+    [Fact]
+    public void SettingsFetchedThenMainSceneOpensTheSchedule()
+    {
+        StartSignedIn();
+
+        Assert.Equal(Server.BaseUrl + "/users", Main.Settings.apis["users"]);
+        Assert.Null(Find("bootstrap"));
+        Assert.IsType<ScheduleCtrl>(Main.Instance.viewSelected);
+        Assert.True(Find("Main/matches").activeInHierarchy);
+        Assert.False(Find("Main/leaders").activeSelf);
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
+    public void NewerBuildShowsUpdateWarningAndStoreOpens()
+    {
+        StartGame("update");
+
+        Assert.True(Find("bootstrap/updateWarning").activeSelf);
+        Assert.Null(Find("Main"));
+        Player.Execute("call bootstrap bootstrap.gotoStore");
+        Assert.StartsWith("https://play.google.com/store/apps/details?id=", Assert.Single(Application.openedURLs));
+    }
+
+    [Fact]
+    public void MaintenanceShowsServerMessageInCurrentLanguage()
+    {
+        StartGame("maintenance");
+
+        JsonData settings = JsonMapper.ToObject(File.ReadAllText(Path.Combine(ServerData(), "settings-maintenance.json")));
+        string expected = (string)settings["build_settings"]["30"]["status"]["server_message"][I2.Loc.LocalizationManager.CurrentLanguageCode];
+        Assert.True(Find("bootstrap/_maintanceWidget").activeSelf);
+        Assert.Equal(expected, Get<MaintanceWidget>("bootstrap/_maintanceWidget").MaintanceText.text);
+        Assert.Null(Find("Main"));
+    }
+
+    [Fact]
+    public void NoServerShowsConnectionErrorAndExitQuits()
+    {
+        var gone = ServerHost.Start(0, ServerData());
+        string address = gone.BaseUrl;
+        gone.Dispose();
+        Environment.SetEnvironmentVariable("GAME_SERVER", address);
+        Player.Start();
+
+        Assert.True(Find("bootstrap/ConnectionErrorPopup").activeSelf);
+        Assert.False(Find("bootstrap/updateWarning").activeSelf);
+        Player.Execute("call bootstrap bootstrap.ExitApp");
+        Assert.True(Application.quitRequested);
+    }
+}
