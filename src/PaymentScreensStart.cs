@@ -46,9 +46,21 @@ public static class PaymentScreensStart
             Button<cancelPaymentProcess>(screen, "Cancel");
         }
 
-        pay.subscriptionInfo.AddComponent<subscriptionInfoController>();
+        // Subscription info: one panel with the subscription and its actions, one without.
+        subscriptionInfoController info = pay.subscriptionInfo.AddComponent<subscriptionInfoController>();
+        info.SubscriptionInfoPanel = Placeholders.Make("SubscriptionInfoPanel", pay.subscriptionInfo.transform);
+        info.NoSubscriptionInfoPanel = Placeholders.Make("NoSubscriptionInfoPanel", pay.subscriptionInfo.transform);
+        Transform withSub = info.SubscriptionInfoPanel.transform;
+        info.ProviderInfoLabel = Placeholders.Make("ProviderInfoLabel", withSub).AddComponent<UILabel>();
+        info.StatusInfoLabel = Placeholders.Make("StatusInfoLabel", withSub).AddComponent<UILabel>();
+        info.ValidUntilInfoLabel = Placeholders.Make("ValidUntilInfoLabel", withSub).AddComponent<UILabel>();
+        info.ReEvaluateButton = Clickable(withSub, "ReEvaluateButton", info, "reEvaluateSubscription").gameObject;
+        info.cancelButton = Clickable(withSub, "cancelButton", info, "cancelSubscription").gameObject;
+        info.ResendSMSButton = Clickable(info.NoSubscriptionInfoPanel.transform, "ResendSMSButton", info, "enterPinCode");
+        info.ResendSMSButtonShadow = Placeholders.Make("ResendSMSButtonShadow", info.NoSubscriptionInfoPanel.transform);
         pay.subscriptionCancelInfo.AddComponent<CancelSubscriptionInfoController>();
         Placeholders.Make("phoneNumber", pay._mobilePayModule.payment_info.transform).AddComponent<UIInput>();
+        pay._mobilePayModule.phoneErrorObject.SetActive(false);
 
         VipFreeInfoController vipInfo = Object.FindObjectOfType<VipFreeInfoController>();
         if (vipInfo != null)
@@ -71,8 +83,8 @@ public static class PaymentScreensStart
         vip.ToActivate = new List<GameObject> { Placeholders.Make("vipBadge", vipCheck.transform) };
         vip.ToDeactivate = new List<GameObject> { Placeholders.Make("getVip", vipCheck.transform) };
         vipCheck.SetActive(true);
-        GameObject pgs = Placeholders.Make("PGS", settings);
-        EventDelegate.Add(pgs.AddComponent<UIButton>().onClick, new EventDelegate(pgs.AddComponent<PGSButton>(), "toggleConnection"));
+        PGSButton pgs = Placeholders.Make("PGS", settings).AddComponent<PGSButton>();
+        EventDelegate.Add(pgs.gameObject.AddComponent<UIButton>().onClick, new EventDelegate(pgs, "toggleConnection"));
     }
 
     static void AddProductButtons(GameObject screen)
@@ -89,5 +101,12 @@ public static class PaymentScreensStart
         T handler = button.AddComponent<T>();
         EventDelegate.Add(uiButton.onClick, new EventDelegate(handler, "click_button"));
         return handler;
+    }
+
+    static UIButton Clickable(Transform parent, string name, MonoBehaviour target, string method)
+    {
+        UIButton button = Placeholders.Make(name, parent).AddComponent<UIButton>();
+        EventDelegate.Add(button.onClick, new EventDelegate(target, method));
+        return button;
     }
 }
