@@ -127,7 +127,7 @@ namespace GameServer
 
         /// <summary>
         /// A pushed live event applied to the match it names (room = match id). Answers the data to
-        /// send: a timeline event gets the _id, created and state it lacks.
+        /// send: a timeline event gets the _id, created, state and timeline_event it lacks.
         /// </summary>
         JsonNode ApplyLiveEvent(string name, string room, JsonNode data)
         {
@@ -140,6 +140,7 @@ namespace GameServer
                 if (stored["_id"] == null) stored["_id"] = db.NewId("ev");
                 if (stored["created"] == null) stored["created"] = Store.Iso(DateTime.UtcNow);
                 if (stored["state"] == null) stored["state"] = Store.Int(m, "state");
+                if (stored["timeline_event"] == null) stored["timeline_event"] = true;
                 if (!(m["events"] is JsonArray))
                     m["events"] = new JsonArray();
                 ((JsonArray)m["events"]).Add(stored);
