@@ -72,7 +72,8 @@ public class UIGrid : UILayout
 {
 	public enum Arrangement { Horizontal, Vertical }
 
-	public Arrangement arrangement = Arrangement.Horizontal;
+	/// <summary>Vertical unless set: the game's grids are lists.</summary>
+	public Arrangement arrangement = Arrangement.Vertical;
 	public int maxPerLine = 0;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
@@ -96,7 +97,8 @@ public class UITable : UILayout
 {
 	public enum Direction { Down, Up }
 
-	public int columns = 0;
+	/// <summary>0 puts every child in one row; 1 unless set, as the game's tables are lists.</summary>
+	public int columns = 1;
 	public Direction direction = Direction.Down;
 	public Vector2 padding = Vector2.zero;
 

@@ -7,7 +7,8 @@ public class UIScrollView : MonoBehaviour
 
 	public delegate void OnDragNotification ();
 
-	public Movement movement = Movement.Horizontal;
+	/// <summary>Vertical unless set: most of the game's scroll views are lists.</summary>
+	public Movement movement = Movement.Vertical;
 	public bool restrictWithinPanel = true;
 
 	public OnDragNotification onDragStarted;
@@ -99,7 +100,7 @@ public class SpringPanel : MonoBehaviour
 	{
 		Transform t = transform;
 		Vector3 before = t.localPosition;
-		Vector3 after = Vector3.Lerp(before, target, 1f - (float)System.Math.Exp(-strength * Time.deltaTime));
+		Vector3 after = Vector3.Lerp(before, target, 1f - Mathf.Exp(-strength * Time.deltaTime));
 		bool done = (after - target).sqrMagnitude < 0.01f;
 		if (done) after = target;
 		t.localPosition = after;

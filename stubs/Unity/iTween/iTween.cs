@@ -146,7 +146,7 @@ public class iTween : MonoBehaviour
 	{
 		string name = type.ToString();
 		if (type == EaseType.linear) return t;
-		if (type == EaseType.spring) return 1f - (float)System.Math.Exp(-6f * t) * Mathf.Cos(3f * Mathf.PI * t);
+		if (type == EaseType.spring) return 1f - Mathf.Exp(-6f * t) * Mathf.Cos(3f * Mathf.PI * t);
 		if (type == EaseType.punch) return Mathf.Sin(Mathf.PI * t) * (1f - t);
 		if (name.StartsWith("easeInOut")) return t < 0.5f ? In(name.Substring(9), 2f * t) * 0.5f : 1f - In(name.Substring(9), 2f - 2f * t) * 0.5f;
 		if (name.StartsWith("easeIn")) return In(name.Substring(6), t);
