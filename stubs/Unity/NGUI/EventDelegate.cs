@@ -54,9 +54,6 @@ public class EventDelegate
 	public MonoBehaviour target { get { return mTarget; } set { mTarget = value; mParameters = null; } }
 	public string methodName { get { return mMethodName; } set { mMethodName = value; mParameters = null; } }
 
-	public bool isValid { get { return mCachedCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
-	public bool isEnabled { get { return isValid && (mTarget == null || mTarget.enabled); } }
-
 	MethodInfo FindMethod ()
 	{
 		if (mTarget == null || string.IsNullOrEmpty(mMethodName)) return null;
@@ -155,61 +152,16 @@ public class EventDelegate
 		}
 	}
 
-	public static bool IsValid (List<EventDelegate> list)
-	{
-		if (list != null) foreach (EventDelegate del in list) if (del != null && del.isValid) return true;
-		return false;
-	}
-
-	public static EventDelegate Set (List<EventDelegate> list, Callback callback)
+	public static EventDelegate Add (List<EventDelegate> list, Callback callback)
 	{
 		if (list == null) return null;
 		EventDelegate del = new EventDelegate(callback);
-		list.Clear();
 		list.Add(del);
 		return del;
 	}
 
-	public static void Set (List<EventDelegate> list, EventDelegate del)
+	public static void Add (List<EventDelegate> list, EventDelegate ev)
 	{
-		if (list == null) return;
-		list.Clear();
-		list.Add(del);
-	}
-
-	public static EventDelegate Add (List<EventDelegate> list, Callback callback) { return Add(list, callback, false); }
-
-	public static EventDelegate Add (List<EventDelegate> list, Callback callback, bool oneShot)
-	{
-		if (list == null) return null;
-		EventDelegate del = new EventDelegate(callback);
-		del.oneShot = oneShot;
-		list.Add(del);
-		return del;
-	}
-
-	public static void Add (List<EventDelegate> list, EventDelegate ev) { Add(list, ev, ev.oneShot); }
-
-	public static void Add (List<EventDelegate> list, EventDelegate ev, bool oneShot)
-	{
-		if (list == null || ev == null) return;
-		ev.oneShot = oneShot;
-		list.Add(ev);
-	}
-
-	public static bool Remove (List<EventDelegate> list, Callback callback)
-	{
-		if (list == null) return false;
-		for (int i = 0; i < list.Count; ++i)
-		{
-			EventDelegate del = list[i];
-			if (del != null && del.mCachedCallback == callback) { list.RemoveAt(i); return true; }
-		}
-		return false;
-	}
-
-	public static bool Remove (List<EventDelegate> list, EventDelegate ev)
-	{
-		return list != null && list.Remove(ev);
+		if (list != null && ev != null) list.Add(ev);
 	}
 }
