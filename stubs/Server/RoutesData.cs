@@ -127,7 +127,8 @@ namespace GameServer
 
         /// <summary>
         /// A pushed live event applied to the match it names (room = match id). Answers the data to
-        /// send: a timeline event gets the _id, created, state and timeline_event it lacks.
+        /// send: a timeline event gets the _id, created, state and timeline_event it lacks, a segment
+        /// event the next segment, a card event (with a played card's id) the whole updated card.
         /// </summary>
         JsonNode ApplyLiveEvent(string name, string room, JsonNode data)
         {
@@ -152,7 +153,50 @@ namespace GameServer
                 return stored.DeepClone();
             }
             else if (name == "SegmentEvent")
-                m["state"] = Math.Min(4, Store.Int(m, "state") + 1);
+            {
+                int state = Math.Min(4, Store.Int(m, "state") + 1);
+                m["state"] = state;
+                JsonObject d = data as JsonObject ?? new JsonObject();
+                if (d["segment"] == null)
+                {
+                    JsonObject text = new JsonObject { ["en"] = SegmentTexts[state][0], ["ar"] = SegmentTexts[state][1], ["fr"] = SegmentTexts[state][2] };
+                    d["segment"] = new JsonObject
+                    {
+                        ["timed"] = state == 1 || state == 3, ["start"] = Store.Iso(DateTime.UtcNow),
+                        ["sport_start_time"] = SportStart[state], ["text"] = text, ["name"] = text.DeepClone(),
+                    };
+                }
+                return d;
+            }
+            else if (data is JsonObject c && (c["id"] ?? c["_id"]) != null && db.Find("played", (c["id"] ?? c["_id"]).ToString()) is JsonObject card)
+            {
+                // A card event names a played card: the card takes it and the whole card is sent.
+                string now = Store.Iso(DateTime.UtcNow);
+                if (name == "CardWonEvent")
+                {
+                    card["status"] = 2;
+                    card["wonTime"] = now;
+                    card["terminationTime"] = now;
+                    card["pointsAwarded"] = Store.Int(card, "startPoints") * (Store.Bool(card, "isDoublePoints") ? 2 : 1);
+                }
+                else if (name == "CardLostEvent")
+                {
+                    card["status"] = 2;
+                    card["terminationTime"] = now;
+                    card["pointsAwarded"] = 0;
+                }
+                else if (name == "CardResumedEvent")
+                    card["resumeTime"] = now;
+                else if (name == "PresetActivated")
+                {
+                    card["status"] = 1;
+                    card["activationTime"] = now;
+                }
+                foreach (KeyValuePair<string, JsonNode> f in c)
+                    if (f.Key != "id" && f.Key != "_id")
+                        card[f.Key] = Store.Copy(f.Value);
+                return CardView(card);
+            }
             else if (name == "StatsEvent" && data is JsonArray)
                 m["stats"] = data.DeepClone();
             else if (name == "Finalized")

@@ -206,6 +206,11 @@ namespace GameServer
             foreach (KeyValuePair<string, JsonNode> f in played)
                 o[f.Key] = Store.Copy(f.Value);
             o["gamecardDefenitionId"] = Store.Str(played, "gamecardDefinitionId");
+            JsonObject specials = o["specials"] as JsonObject ?? new JsonObject();
+            foreach (string special in new[] { "DoublePoints", "DoubleTime" })
+                if (specials[special] == null)
+                    specials[special] = new JsonObject { ["_id"] = null, ["creationTime"] = null, ["activationTime"] = null, ["activationLatency"] = 0, ["status"] = 0 };
+            o["specials"] = specials;
             return o;
         }
 
