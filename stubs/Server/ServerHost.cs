@@ -49,6 +49,7 @@ namespace GameServer
 
             WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.ClearProviders();
+            builder.Services.Configure<Microsoft.Extensions.Hosting.HostOptions>(o => o.ShutdownTimeout = TimeSpan.FromSeconds(2));
             builder.WebHost.UseKestrel(o => o.Listen(IPAddress.Loopback, port));
             host.app = builder.Build();
             host.app.UseWebSockets();
