@@ -37,7 +37,6 @@ namespace GameServer
             r.Add("DELETE", "/users/{id}/messages/{mid}", s.DeleteMessage);
             r.Add("GET", "/users/{id}/block/{target}/{value}", s.Block);
             r.Add("GET", "/users/{id}/match/{mid}/prizeseligible/{value}", s.PrizesEligible);
-            r.Add("GET", "/users/{id}", s.GetUser);
             r.Add("PUT", "/users/{id}", s.PutUser);
             // data
             r.Add("GET", "/data/schedule/country/{country}", s.Schedule);
@@ -191,12 +190,6 @@ namespace GameServer
             foreach (JsonObject u in db.Rows("users").Where(u => (Store.Str(u, "username") ?? "").ToLowerInvariant().Contains(name)))
                 found.Add(PublicUser(u));
             return Reply.Json(found);
-        }
-
-        Reply GetUser(Request req)
-        {
-            JsonObject u = db.Find("users", req["id"]);
-            return u == null ? Missing("User") : Reply.Json(PublicUser(u));
         }
 
         /// <summary>
