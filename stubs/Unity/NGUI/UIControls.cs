@@ -171,7 +171,6 @@ public class UIPopupList : MonoBehaviour
 	public static UIPopupList current;
 
 	public List<string> items = new List<string>();
-	public List<object> itemData = new List<object>();
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] string mSelectedItem;
@@ -192,19 +191,9 @@ public class UIPopupList : MonoBehaviour
 		}
 	}
 
-	public void Clear ()
-	{
-		items.Clear();
-		itemData.Clear();
-	}
+	public void Clear () { items.Clear(); }
 
-	public void AddItem (string text) { AddItem(text, null); }
-
-	public void AddItem (string text, object data)
-	{
-		items.Add(text);
-		itemData.Add(data);
-	}
+	public void AddItem (string text) { items.Add(text); }
 
 	public override string ScreenText ()
 	{

@@ -21,18 +21,6 @@ public abstract class UIRect : MonoBehaviour
 
 	public abstract float alpha { get; set; }
 
-	/// <summary>Own alpha times the alpha of every rect above it.</summary>
-	public float finalAlpha
-	{
-		get
-		{
-			float a = alpha;
-			Transform t = cachedTransform != null ? cachedTransform.parent : null;
-			UIRect p = t != null ? NGUITools.FindInParents<UIRect>(t.gameObject) : null;
-			return p != null ? a * p.finalAlpha : a;
-		}
-	}
-
 	public Transform cachedTransform { get { return transform; } }
 	public GameObject cachedGameObject { get { return gameObject; } }
 
@@ -113,6 +101,7 @@ public class UIWidget : UIRect
 		}
 	}
 
+	/// <summary>Without an atlas the native size is unknown: the size is kept, the position rounded to whole pixels.</summary>
 	public virtual void MakePixelPerfect ()
 	{
 		Vector3 pos = cachedTransform.localPosition;
@@ -125,14 +114,11 @@ public class UIWidget : UIRect
 public abstract class UIBasicSprite : UIWidget
 {
 	public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
-	public enum FillDirection { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
 	[SerializeField] protected Type mType = Type.Simple;
 	[SerializeField] protected float mFillAmount = 1f;
 
 	public Type type { get { return mType; } set { mType = value; } }
-	public FillDirection fillDirection = FillDirection.Horizontal;
-	public bool invert = false;
 
 	public float fillAmount
 	{
@@ -151,12 +137,6 @@ public class UISprite : UIBasicSprite
 	[SerializeField] string mSpriteName;
 
 	public string spriteName { get { return mSpriteName; } set { mSpriteName = value; } }
-
-	/// <summary>Without an atlas the native size is unknown; the size is kept, the position rounded.</summary>
-	public override void MakePixelPerfect ()
-	{
-		base.MakePixelPerfect();
-	}
 
 	public override string ScreenText ()
 	{
