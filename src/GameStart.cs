@@ -71,7 +71,9 @@ public static class GameStart
         AddSubView<submittedSubViewController>(signup, "Submitted").showTweens = new UITweener[0];
         AddSubView<SubView>(signup, "Code");
 
-        Add<btmMenuCtrl>(main);
+        // The bottom menu starts with the schedule's line lit.
+        btmMenuCtrl menu = Add<btmMenuCtrl>(main);
+        Hide(menu.Lines[1], menu.Lines[2], menu.Lines[3], menu.Lines[4]);
         // The news panel starts hidden, its list inside it; a news row is a prefab.
         NewsController news = Add<NewsController>(main);
         news.panel.alpha = 0;

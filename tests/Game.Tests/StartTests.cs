@@ -10,13 +10,8 @@ public abstract class StartedGameTest : GameTest
 {
     protected ServerHost Server;
 
-    protected static string ServerData()
-    {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            if (Directory.Exists(Path.Combine(dir.FullName, "stubs/Server/data")))
-                return Path.Combine(dir.FullName, "stubs/Server/data");
-        throw new DirectoryNotFoundException("stubs/Server/data");
-    }
+    /// <summary>The server's data files, copied beside the tests by the build.</summary>
+    protected static string ServerData() => Path.Combine(AppContext.BaseDirectory, "data");
 
     /// <summary>Starts the server with the named settings file (null: settings.json), then the game.</summary>
     protected void StartGame(string settings = null)
