@@ -1,0 +1,77 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// What the Main scene holds for the leaders, standings, achievements, profile, settings, user
+/// modal and social feed screens that no placeholder can guess: objects whose names the code
+/// compares, lists with their length, and which object sits inside which. Runs after the start
+/// has built the views.
+/// </summary>
+public static class ScreensStart
+{
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+    static void Hook()
+    {
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name != "Main")
+            return;
+        Transform main = GameObject.Find("Main").transform;
+
+        // The leaders tabs are named by their filter and hold their underline.
+        LeadersCtrl leaders = main.Find("leaders").GetComponent<LeadersCtrl>();
+        string[] filters = { "all", "friends", "custom" };
+        for (int i = 0; i < filters.Length; i++)
+        {
+            GameObject tab = Child(leaders.transform, filters[i]);
+            leaders.tabsLines[i].name = "line";
+            leaders.tabsLines[i].transform.SetParent(tab.transform, false);
+        }
+
+        // One flag per league; its name is the league id.
+        StandingsCtrl standings = main.Find("standings").GetComponent<StandingsCtrl>();
+        Child(standings.flags.transform, "c-super");
+        Child(standings.flags.transform, "c-cup");
+
+        // Achievement lists scroll; profiles show five recent results.
+        AchievsCtrl achievs = main.Find("achievements").GetComponent<AchievsCtrl>();
+        achievs.ach_grid.transform.SetParent(Child(achievs.transform, "achievsScroll").AddComponent<UIScrollView>().transform, false);
+        foreach (string name in new[] { "profile", "userview" })
+        {
+            profilectrl profile = main.Find(name).GetComponent<profilectrl>();
+            profile.ach_grid.transform.SetParent(profile.achievsScroll.transform, false);
+            profile.last_games = new UISprite[5];
+            for (int i = 0; i < profile.last_games.Length; i++)
+                profile.last_games[i] = Child(profile.transform, "last_games[" + i + "]").AddComponent<UISprite>();
+        }
+
+        // The notification switches are named by the push setting they change.
+        SettingsCtrl settings = main.Find("settings").GetComponent<SettingsCtrl>();
+        settings.allNot.gameObject.name = "all";
+        foreach (string push in new[] { "goals", "cards" })
+            settings.notToggles.Add(Child(settings.nots.transform, push).AddComponent<UIToggle>());
+
+        // The user modal's timeline and stats buttons have three looks each.
+        UserModalController modal = Object.FindObjectOfType<UserModalController>(true);
+        foreach (ButtonStates button in new[] { modal.timelineButtonState, modal.statsButtonState })
+        {
+            button.states = new GameObject[3];
+            for (int i = 0; i < button.states.Length; i++)
+                button.states[i] = Child(button.transform, "states[" + i + "]");
+        }
+
+        // The social feed and its row prefab.
+        MainTwitter feed = Child(main, "MainTwitter").AddComponent<MainTwitter>();
+        Placeholders.AsPrefab(feed.tweetGridPrefab);
+    }
+
+    static GameObject Child(Transform parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+}
