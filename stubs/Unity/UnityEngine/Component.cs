@@ -33,9 +33,8 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_gameObject.GetComponentsInChildren(type, includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_gameObject.GetComponentsInChildren(includeInactive, results);
+
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
-        public Component GetComponentInParent(Type type) => m_gameObject.GetComponentInParent(type);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_gameObject.GetComponentsInParent<T>(includeInactive);
 
         public void SendMessage(string methodName) => m_gameObject.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => m_gameObject.SendMessage(methodName, value);
@@ -45,7 +44,6 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName, object parameter) => m_gameObject.BroadcastMessage(methodName, parameter);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => m_gameObject.BroadcastMessage(methodName, options);
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => m_gameObject.BroadcastMessage(methodName, parameter, options);
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_gameObject.SendMessageUpwards(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -61,7 +59,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb) Life.EnabledChanged(mb);
             }
         }
-        public bool isActiveAndEnabled => m_Enabled && m_gameObject != null && m_gameObject.activeInHierarchy;
     }
 
     public enum Space { World = 0, Self = 1 }
@@ -103,14 +100,7 @@ namespace UnityEngine
             get => m_parent == null ? localRotation : m_parent.rotation * localRotation;
             set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale);
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 forward => rotation * Vector3.forward;
-        public Matrix4x4 localToWorldMatrix => new Matrix4x4(this, false);
-        public Matrix4x4 worldToLocalMatrix => new Matrix4x4(this, true);
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
@@ -121,32 +111,10 @@ namespace UnityEngine
             return new Vector3(s.x != 0 ? v.x / s.x : 0, s.y != 0 ? v.y / s.y : 0, s.z != 0 ? v.z / s.z : 0);
         }
         public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public void Translate(Vector3 t) => Translate(t, Space.Self);
-        public void Translate(Vector3 t, Space space) => position += space == Space.Self ? TransformDirection(t) : t;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void LookAt(Transform target) { }
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-        public int GetSiblingIndex() => m_parent != null ? m_parent.m_children.IndexOf(this) : Player.Roots.IndexOf(gameObject);
-        public void SetSiblingIndex(int i)
-        {
-            var list = m_parent?.m_children; if (list == null) return;
-            list.Remove(this); list.Insert(Math.Max(0, Math.Min(i, list.Count)), this);
-        }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null); }
-        public bool hasChanged { get; set; }
-
         /// <summary>A child by name or by a path "a/b/c". On a placeholder the missing children are made.</summary>
         public Transform Find(string n) => Find(n, false, true);
         internal Transform FindActive(string n) => Find(n, true, false);
@@ -168,19 +136,8 @@ namespace UnityEngine
             }
             return t;
         }
-        [Obsolete] public Transform FindChild(string n) => Find(n);
 
         public IEnumerator GetEnumerator() => m_children.ToList().GetEnumerator();
     }
 
-    /// <summary>Only what Transform's matrices are asked for: points in and out of a transform's space.</summary>
-    public struct Matrix4x4
-    {
-        readonly Transform t; readonly bool inverse;
-        internal Matrix4x4(Transform t, bool inverse) { this.t = t; this.inverse = inverse; }
-        public static Matrix4x4 identity => default;
-        public Vector3 MultiplyPoint(Vector3 p) => t == null ? p : inverse ? t.InverseTransformPoint(p) : t.TransformPoint(p);
-        public Vector3 MultiplyPoint3x4(Vector3 p) => MultiplyPoint(p);
-        public Vector3 MultiplyVector(Vector3 v) => t == null ? v : inverse ? t.InverseTransformDirection(v) : t.TransformVector(v);
-    }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         string m_goName;
         public string tag = "Untagged";
         public int layer;
-        public bool isStatic;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
@@ -108,14 +107,6 @@ namespace UnityEngine
                         if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.m_parent)
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
         /// <summary>This object and its descendants, depth first, parents before children.</summary>
         internal IEnumerable<GameObject> Descend(bool includeInactive)
@@ -145,52 +136,22 @@ namespace UnityEngine
             if (!any && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            for (var t = transform; t != null; t = t.m_parent) any |= Life.Send(t.gameObject, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
-        }
-
         // ---- finding ----
-        /// <summary>An active object by name, or by a path "a/b" ("/a/b" from a root).</summary>
+        /// <summary>An active object by name, or by a path "a/b" (from any active object; "/a/b" from a root).</summary>
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
-            bool rooted = name.StartsWith("/");
             string path = name.TrimStart('/');
             int slash = path.IndexOf('/');
-            foreach (var root in Player.Roots.ToArray())
+            string first = slash < 0 ? path : path.Substring(0, slash);
+            foreach (var g in name.StartsWith("/") ? Player.Roots.ToArray() : Player.AllGameObjects())
             {
-                if (!root.activeInHierarchy) continue;
-                if (rooted || slash >= 0)
-                {
-                    string first = slash < 0 ? path : path.Substring(0, slash);
-                    if (root.name != first) continue;
-                    if (slash < 0) return root;
-                    var t = root.transform.FindActive(path.Substring(slash + 1));
-                    if (t != null) return t.gameObject;
-                    if (rooted) continue;
-                }
-                foreach (var g in root.Descend(false))
-                    if (slash < 0 && g.name == path) return g;
+                if (g.name != first || !g.activeInHierarchy) continue;
+                var t = slash < 0 ? g.transform : g.transform.FindActive(path.Substring(slash + 1));
+                if (t != null) return t.gameObject;
             }
-            if (!rooted && slash > 0)
-                foreach (var g in Player.AllGameObjects())
-                    if (g.activeInHierarchy)
-                    {
-                        var t = g.transform.FindActive(path);
-                        if (t != null) return t.gameObject;
-                    }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Player.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Player.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
-
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

@@ -79,8 +79,7 @@ namespace UnityEngine
             }
             if (type == typeof(Transform)) return go.transform;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (t != null && go.GetComponents(t).Length == 0) AddComponent(go, Placeholders.Concrete(t) ?? t, fill);
+                if (go.GetComponents(rc.m_Type0).Length == 0) AddComponent(go, Placeholders.Concrete(rc.m_Type0) ?? rc.m_Type0, fill);
             Component c;
             try { c = (Component)Activator.CreateInstance(type, true); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); c = (Component)RuntimeHelpers.GetUninitializedObject(type); }
@@ -350,7 +349,6 @@ namespace UnityEngine
 
         /// <summary>Marks an object (and what is later made under it) as a placeholder.</summary>
         public static GameObject Mark(GameObject g) { g.m_placeholder = true; return g; }
-        public static bool IsPlaceholder(GameObject g) => g != null && g.m_placeholder;
 
         /// <summary>Takes an object out of the scene, as a prefab asset: not active, not listed; Instantiate makes active copies.</summary>
         public static GameObject AsPrefab(GameObject g)
@@ -430,5 +428,4 @@ namespace UnityEngine
     }
 
     public class MissingReferenceException : Exception { public MissingReferenceException(string m) : base(m) { } }
-    public class UnityException : Exception { public UnityException() { } public UnityException(string m) : base(m) { } }
 }

@@ -10,10 +10,6 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
-        public static Vector2 one => new Vector2(1, 1);
-        public static Vector2 up => new Vector2(0, 1);
-        public static Vector2 right => new Vector2(1, 0);
-        public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public float sqrMagnitude => x * x + y * y;
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -26,12 +22,10 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public bool Equals(Vector2 o) => x == o.x && y == o.y;
         public override bool Equals(object o) => o is Vector2 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => $"({x:F1}, {y:F1})";
-        public float this[int i] { get => i == 0 ? x : y; set { if (i == 0) x = value; else y = value; } }
     }
 
     [Serializable]
@@ -42,15 +36,7 @@ namespace UnityEngine
         public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
-        public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 down => new Vector3(0, -1, 0);
-        public static Vector3 right => new Vector3(1, 0, 0);
-        public static Vector3 left => new Vector3(-1, 0, 0);
-        public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 back => new Vector3(0, 0, -1);
-        public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public float sqrMagnitude => x * x + y * y + z * z;
-        public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -60,10 +46,7 @@ namespace UnityEngine
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
-        public static Vector3 MoveTowards(Vector3 a, Vector3 b, float d) { var v = b - a; float m = v.magnitude; return m <= d || m == 0 ? b : a + v / m * d; }
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
         public void Set(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
@@ -71,7 +54,6 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Vector3 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => $"({x:F1}, {y:F1}, {z:F1})";
-        public float this[int i] { get => i == 0 ? x : i == 1 ? y : z; set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; } }
     }
 
     [Serializable]
@@ -80,7 +62,6 @@ namespace UnityEngine
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Vector4 zero => new Vector4(0, 0, 0, 0);
-        public static Vector4 one => new Vector4(1, 1, 1, 1);
         public static bool operator ==(Vector4 a, Vector4 b) => a.Equals(b);
         public static bool operator !=(Vector4 a, Vector4 b) => !a.Equals(b);
         public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0);
@@ -97,25 +78,6 @@ namespace UnityEngine
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
-        public Vector3 eulerAngles { get => ToEuler(this); set => this = Euler(value); }
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-        public static Quaternion Euler(float ex, float ey, float ez)
-        {
-            double r = Math.PI / 360;
-            double cx = Math.Cos(ex * r), sx = Math.Sin(ex * r), cy = Math.Cos(ey * r), sy = Math.Sin(ey * r), cz = Math.Cos(ez * r), sz = Math.Sin(ez * r);
-            // Unity applies z, then x, then y
-            return new Quaternion((float)(sx * cy * cz + cx * sy * sz), (float)(cx * sy * cz - sx * cy * sz), (float)(cx * cy * sz - sx * sy * cz), (float)(cx * cy * cz + sx * sy * sz));
-        }
-        static Vector3 ToEuler(Quaternion q)
-        {
-            double d = 180 / Math.PI;
-            double sinx = 2 * (q.w * q.x - q.y * q.z);
-            double ex = Math.Abs(sinx) >= 1 ? Math.PI / 2 * Math.Sign(sinx) : Math.Asin(sinx);
-            double ey = Math.Atan2(2 * (q.w * q.y + q.x * q.z), 1 - 2 * (q.x * q.x + q.y * q.y));
-            double ez = Math.Atan2(2 * (q.w * q.z + q.x * q.y), 1 - 2 * (q.x * q.x + q.z * q.z));
-            float f(double a) { float v = (float)(a * d) % 360; return v < 0 ? v + 360 : v; }
-            return new Vector3(f(ex), f(ey), f(ez));
-        }
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y, a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
             a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x, a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
@@ -142,19 +104,12 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1) { }
         public static Color white => new Color(1, 1, 1, 1);
-        public static Color black => new Color(0, 0, 0, 1);
         public static Color clear => new Color(0, 0, 0, 0);
+        public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1);
         public static Color red => new Color(1, 0, 0, 1);
         public static Color green => new Color(0, 1, 0, 1);
-        public static Color blue => new Color(0, 0, 1, 1);
         public static Color yellow => new Color(1, 0.92156863f, 0.015686275f, 1);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-        public static Color grey => gray;
-        public static Color magenta => new Color(1, 0, 1, 1);
-        public static Color cyan => new Color(0, 1, 1, 1);
         public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
-        public static Color operator *(Color c, float f) => new Color(c.r * f, c.g * f, c.b * f, c.a * f);
-        public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
         public static bool operator ==(Color x, Color y) => x.Equals(y);
         public static bool operator !=(Color x, Color y) => !x.Equals(y);
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
@@ -182,14 +137,10 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
         public static Rect zero => new Rect(0, 0, 0, 0);
-        public float xMin { get => x; set { width += x - value; x = value; } }
-        public float yMin { get => y; set { height += y - value; y = value; } }
-        public float xMax { get => x + width; set => width = value - x; }
-        public float yMax { get => y + height; set => height = value - y; }
         public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
         public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
         public Vector2 center => new Vector2(x + width / 2, y + height / 2);
-        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
+        public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
         public bool Contains(Vector3 p) => Contains((Vector2)p);
         public static bool operator ==(Rect a, Rect b) => a.Equals(b);
         public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
@@ -206,11 +157,9 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
         public Vector3 center { get => m_Center; set => m_Center = value; }
         public Vector3 size { get => m_Extents * 2; set => m_Extents = value * 0.5f; }
-        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
         public Vector3 min => m_Center - m_Extents;
         public Vector3 max => m_Center + m_Extents;
-        public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
-        public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
+        public void Encapsulate(Vector3 p) { Vector3 lo = Vector3.Min(min, p), hi = Vector3.Max(max, p); m_Extents = (hi - lo) * 0.5f; m_Center = lo + m_Extents; }
         public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
         public bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
     }
@@ -218,24 +167,14 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float Epsilon = float.Epsilon;
-        public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-        public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => v < 0 ? 0 : v > 1 ? 1 : v;
         public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
         public static float Floor(float f) => (float)Math.Floor(f);
-        public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
-        public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int f) => Math.Abs(f);
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
@@ -244,31 +183,15 @@ namespace UnityEngine
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Exp(float p) => (float)Math.Exp(p);
         public static float Log(float f) => (float)Math.Log(f);
-        public static float Log10(float f) => (float)Math.Log10(f);
-        public static float Tan(float f) => (float)Math.Tan(f);
-        public static float Asin(float f) => (float)Math.Asin(f);
-        public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan(float f) => (float)Math.Atan(f);
-        public static float Min(params float[] values) => values.Length == 0 ? 0 : values.Min();
-        public static float Max(params float[] values) => values.Length == 0 ? 0 : values.Max();
-        public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
-        public static bool IsPowerOfTwo(int v) => v > 0 && (v & (v - 1)) == 0;
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
-        public static float PingPong(float t, float length) { t = Repeat(t, length * 2); return length - Abs(t - length); }
-        public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1920929e-7f * 8);
-        public static float MoveTowards(float c, float t, float d) => Math.Abs(t - c) <= d ? t : c + Sign(t - c) * d;
-        public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
     }
 
     public static class Random
     {
         static System.Random rng = new System.Random(0);
         internal static void Reset() => rng = new System.Random(0);
-        public static void InitState(int seed) => rng = new System.Random(seed);
         /// <summary>Integer form: min inclusive, max exclusive (max itself when min == max).</summary>
         public static int Range(int min, int max) => min >= max ? min : rng.Next(min, max);
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);

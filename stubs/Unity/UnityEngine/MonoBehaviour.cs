@@ -9,7 +9,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal bool m_awoken, m_started, m_onEnableCalled, m_needsFill;
-        public bool useGUILayout = true;
 
         public static void print(object message) => Debug.Log(message);
 
@@ -41,7 +40,6 @@ namespace UnityEngine
             if (co != null) co.methodName = methodName;
             return co;
         }
-        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) { foreach (var c in Player.Coroutines.Where(c => c.owner == this && c.root == routine)) c.done = true; }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
         public void StopCoroutine(string methodName) { foreach (var c in Player.Coroutines.Where(c => c.owner == this && c.methodName == methodName)) c.done = true; }
@@ -75,39 +73,13 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> p; public WaitUntil(Func<bool> predicate) { p = predicate; }
-        public override bool keepWaiting => !p();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> p; public WaitWhile(Func<bool> predicate) { p = predicate; }
-        public override bool keepWaiting => p();
-    }
-
     /// <summary>A running coroutine: a stack of enumerators (nested IEnumerators run inside it).</summary>
     public sealed class Coroutine : YieldInstruction
     {
@@ -135,7 +107,6 @@ namespace UnityEngine
                 case WaitForSeconds _: return phase == Phase.Update && Time.time >= resumeAt;
                 case Coroutine c: return phase == Phase.Update && c.done;
                 case AsyncOperation op: return phase == Phase.Update && op.isDone;
-                case CustomYieldInstruction y: return phase == Phase.Update && !y.keepWaiting;
                 default: return phase == Phase.Update && Time.frameCount > yieldFrame;
             }
         }
@@ -155,7 +126,7 @@ namespace UnityEngine
                 if (done) return;
                 if (!moved) { stack.Pop(); continue; }
                 var cur = top.Current;
-                if (cur is IEnumerator inner && !(cur is CustomYieldInstruction)) { stack.Push(inner); continue; }
+                if (cur is IEnumerator inner) { stack.Push(inner); continue; }
                 if (cur is Coroutine c && c.done) continue;
                 waitingOn = cur;
                 yieldFrame = Time.frameCount;

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -13,10 +12,8 @@ namespace UnityEngine
         [NonSerialized] internal bool m_destroyed;
         [NonSerialized] readonly int m_id = ++s_nextId;
         [NonSerialized] string m_name = "";
-        [NonSerialized] public HideFlags hideFlags;
 
         public virtual string name { get => m_name; set => m_name = value; }
-        public int GetInstanceID() => m_id;
 
         internal static bool IsNull(Object o) => (object)o == null || o.m_destroyed;
 
