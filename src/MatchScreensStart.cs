@@ -46,6 +46,7 @@ public static class MatchScreensStart
     static void SetUpMatch(MatchCtrl match)
     {
         // One bottom menu, reached under two names; it drives this match and its card panel.
+        Object.Destroy(match.bottomMenu.gameObject);
         match.bottomMenu = match.botctrl;
         match.botctrl.matchControl = match;
         match.botctrl.playcards = match.cardPlay;
@@ -72,12 +73,36 @@ public static class MatchScreensStart
         match.cardcounters = new GameObject[3];
         Placeholders.Fill(match);
 
-        // A timeline event row: its description and info labels come first.
+        // The timeline rows are whole prefabs: an event row is only an event row (the match screen
+        // tells events from cards by their components); its description and info labels come first.
+        match.EventPrefab = Prefab(match.EventPrefab);
         match.EventPrefab.AddComponent<eventMatchCtrl>();
-        foreach (GameObject prefab in new[] { match.EventPrefab, match.cardPrefab, match.overallcardPrefab, match.cardviewPrefab, match.overallcardviewPrefab })
-            Placeholders.AsPrefab(prefab);
+        Placeholders.Make("logo", match.EventPrefab.transform).AddComponent<UITexture>();
+        Placeholders.Make("EventIcon", Placeholders.Make("icon", match.EventPrefab.transform).transform).AddComponent<UISprite>();
+        Placeholders.AsPrefab(match.EventPrefab);
+        match.cardPrefab = CardPrefab(match.cardPrefab);
+        match.overallcardPrefab = CardPrefab(match.overallcardPrefab);
+        match.cardviewPrefab = CardPrefab(match.cardviewPrefab);
+        match.overallcardviewPrefab = CardPrefab(match.overallcardviewPrefab);
 
         NGUITools.SetActive(match.endMatchCtrl.panel, false);
         match.cardPlay.GetComponent<PlayCardCtrl>().optionsPanel.SetActive(false);
+    }
+
+    // A prefab in place of a placeholder: its own object is whole, only its parts are placeholders.
+    static GameObject Prefab(GameObject placeholder)
+    {
+        GameObject prefab = new GameObject(placeholder.name);
+        prefab.transform.SetParent(placeholder.transform.parent, false);
+        Object.Destroy(placeholder);
+        return prefab;
+    }
+
+    static GameObject CardPrefab(GameObject placeholder)
+    {
+        GameObject prefab = Prefab(placeholder);
+        prefab.AddComponent<Animation>();
+        prefab.AddComponent<cardMatchCtrl>();
+        return Placeholders.AsPrefab(prefab);
     }
 }

@@ -144,7 +144,7 @@ public class PlayCardCtrl : MonoBehaviour
             return;
         }
 
-        MatchCtrl match = NGUITools.FindInParents<MatchCtrl>(gameObject) ?? FindObjectOfType<MatchCtrl>();
+        MatchCtrl match = GetComponentInParent<MatchCtrl>();
         Hashtable body = new Hashtable();
         body.Add("userid", Main.AppUser._id);
         body.Add("matchid", matchId);

@@ -13,6 +13,7 @@ using LitJson;
 /// </summary>
 public class cardMatchCtrl : MonoBehaviour
 {
+    [NonSerialized]
     public PlayCard card;
     public string _id;
     public int option_selected;
@@ -39,6 +40,13 @@ public class cardMatchCtrl : MonoBehaviour
     int doublePointsLeft;
     bool sendingSpecial;
 
+    // A status word: its translation, else the English word after "_card_".
+    static string Term(string term)
+    {
+        string text = I2.Loc.LocalizationManager.GetTermTranslation(term, true);
+        return string.IsNullOrEmpty(text) ? char.ToUpper(term[6]) + term.Substring(7) : text;
+    }
+
     public void Init()
     {
         if (card == null)
@@ -62,14 +70,14 @@ public class cardMatchCtrl : MonoBehaviour
         switch (card.status)
         {
             case 0:
-                statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_waiting", true);
+                statusLabel.text = Term("_card_waiting");
                 timerLabel.text = string.Empty;
                 break;
             case 2:
                 FinalizeCard(card.pointsAwarded);
                 return;
             case 3:
-                statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_paused", true);
+                statusLabel.text = Term("_card_paused");
                 timerLabel.text = string.Empty;
                 break;
             default:
@@ -154,17 +162,17 @@ public class cardMatchCtrl : MonoBehaviour
     {
         if (activationLeft > 0)
         {
-            statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_activating", true);
+            statusLabel.text = Term("_card_activating");
             timerLabel.text = activationLeft + "s";
         }
         else if (windowLeft > 0)
         {
-            statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_active", true);
+            statusLabel.text = Term("_card_active");
             timerLabel.text = (windowLeft / 60) + ":" + (windowLeft % 60).ToString("00");
         }
         else
         {
-            statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_active", true);
+            statusLabel.text = Term("_card_active");
             timerLabel.text = string.Empty;
         }
         UpdateSpecials();
@@ -179,7 +187,7 @@ public class cardMatchCtrl : MonoBehaviour
         cancelDoublePointsCounter();
         if (card != null && card.status == 1)
         {
-            statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_paused", true);
+            statusLabel.text = Term("_card_paused");
             timerLabel.text = string.Empty;
         }
     }
@@ -200,12 +208,12 @@ public class cardMatchCtrl : MonoBehaviour
         timerLabel.text = string.Empty;
         if (points > 0)
         {
-            statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_won", true);
+            statusLabel.text = Term("_card_won");
             pointsLabel.text = "+" + points + "pts";
         }
         else
         {
-            statusLabel.text = I2.Loc.LocalizationManager.GetTermTranslation("_card_lost", true);
+            statusLabel.text = Term("_card_lost");
             pointsLabel.text = "0pts";
         }
         UpdateSpecials();
