@@ -48,11 +48,25 @@ public static class ScreensStart
                 profile.last_games[i] = Child(profile.transform, "last_games[" + i + "]").AddComponent<UISprite>();
         }
 
-        // The notification switches are named by the push setting they change.
+        // The language buttons are named by their language; the notification switches by the push
+        // setting they change.
         SettingsCtrl settings = main.Find("settings").GetComponent<SettingsCtrl>();
+        foreach (string lang in new[] { "en", "ar", "fr" })
+            Child(settings.transform, lang);
         settings.allNot.gameObject.name = "all";
         foreach (string push in new[] { "goals", "cards" })
             settings.notToggles.Add(Child(settings.nots.transform, push).AddComponent<UIToggle>());
+
+        // The profile editor's controls report their changes; the Facebook picture and the stock
+        // avatars are chosen by their names.
+        userDataCtrl userData = main.Find("userdata").GetComponent<userDataCtrl>();
+        userData.CountryPop.items.AddRange(new[] { "UK", "GR", "UAE" });
+        EventDelegate.Add(userData.CountryPop.onChange, userData.popValueChanged);
+        EventDelegate.Add(userData.GenderTogle.onChange, userData.togleValueGet);
+        EventDelegate.Add(userData.NotificationsToggle.onChange, userData.toglePushValueGet);
+        userData.fbavatarbtn.gameObject.name = "facebookPic";
+        foreach (string avatar in new[] { "avatar1", "avatar2", "avatar3" })
+            Child(userData.transform, avatar);
 
         // The user modal's timeline and stats buttons have three looks each.
         UserModalController modal = Object.FindObjectOfType<UserModalController>(true);
@@ -65,6 +79,7 @@ public static class ScreensStart
 
         // The social feed and its row prefab.
         MainTwitter feed = Child(main, "MainTwitter").AddComponent<MainTwitter>();
+        feed.tweetGrid.transform.SetParent(feed.tweetScrollView.transform, false);
         Placeholders.AsPrefab(feed.tweetGridPrefab);
     }
 
