@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -55,7 +56,7 @@ public static class MatchScreensStart
         string[] options = { "matchLeaders", "matchLive", "matchStats", "matchPolls" };
         for (int i = 0; i < options.Length; i++)
             match.optionGOs[i].name = options[i];
-        match.optionGOs[3].AddComponent<matchPollsCtrl>();
+        SetUpPolls(match.optionGOs[3].AddComponent<matchPollsCtrl>());
         Placeholders.Make("matchPrizes", match.transform).AddComponent<matchPrizesController>();
 
         // Played cards tabs: each line is the "line" child of its tab.
@@ -104,5 +105,35 @@ public static class MatchScreensStart
         prefab.AddComponent<Animation>();
         prefab.AddComponent<cardMatchCtrl>();
         return Placeholders.AsPrefab(prefab);
+    }
+
+    // A poll card: four answer slots and four result bars; the choices and the bars each sit in
+    // their own panel, one of which shows.
+    static void SetUpPolls(matchPollsCtrl polls)
+    {
+        GameObject prefab = polls.pollPrefab;
+        prefab.SetActive(false);
+        PollCtrl poll = prefab.AddComponent<PollCtrl>();
+        poll.choicesTable = Placeholders.Make("choicesTable", Placeholders.Make("choices", prefab.transform).transform).AddComponent<UITable>();
+        poll.barsTable = Placeholders.Make("barsTable", Placeholders.Make("results", prefab.transform).transform).AddComponent<UITable>();
+        poll.answerObjs = new List<GameObject>(new GameObject[4]);
+        poll.answers = new List<UILabel>(new UILabel[4]);
+        poll.answerimgs = new List<UITexture>(new UITexture[4]);
+        poll.bars = new List<GameObject>(new GameObject[4]);
+        poll.persantages = new List<UILabel>(new UILabel[4]);
+        poll.names = new List<UILabel>(new UILabel[4]);
+        poll.imgs = new List<UITexture>(new UITexture[4]);
+        poll.progresses = new List<UIProgressBar>(new UIProgressBar[4]);
+        Placeholders.Fill(poll);
+        for (int i = 0; i < 4; i++)
+        {
+            poll.answerObjs[i].transform.SetParent(poll.choicesTable.transform, false);
+            poll.answers[i].transform.SetParent(poll.answerObjs[i].transform, false);
+            poll.answerimgs[i].transform.SetParent(poll.answerObjs[i].transform, false);
+            poll.bars[i].transform.SetParent(poll.barsTable.transform, false);
+            foreach (Component part in new Component[] { poll.names[i], poll.persantages[i], poll.imgs[i], poll.progresses[i] })
+                part.transform.SetParent(poll.bars[i].transform, false);
+        }
+        Placeholders.AsPrefab(prefab);
     }
 }
