@@ -184,11 +184,14 @@ namespace UnityEngine
                 case "click":
                     Click(args);
                     break;
+                case "key":
+                    Input.Press(args[1]);
+                    break;
                 case "quit":
                     Application.quitRequested = true;
                     return;
                 default:
-                    Console.WriteLine("Unknown command: " + args[0] + " (screen [path], call <path> <Component>.<method> [args], click <path> [x], wait <seconds>, quit)");
+                    Console.WriteLine("Unknown command: " + args[0] + " (screen [path], call <path> <Component>.<method> [args], click <path> [x], key <name>, wait <seconds>, quit)");
                     return;
             }
             Settle();
