@@ -595,6 +595,8 @@ public class MatchCtrl : View
 
             // Populate Match Bottom Menu
             botctrl.pool = matchPool;
+
+            StartPrizeEligibilityQuestions();
         }
 
     }
