@@ -252,4 +252,30 @@ public class NguiTests : GameTest
         Player.Wait(0.6f);
         Assert.Equal(1f, panel.alpha, 3);
     }
+
+    [Fact]
+    public void StoreButtonFollowsTheStoreSwitchOnEachEnable()
+    {
+        var go = Inactive("Store");
+        var store = go.AddComponent<paymentUseStoreButton>();
+        store.Button = go.AddComponent<UIButton>();
+        int clicks = 0;
+        store.Button.onClick.Add(new EventDelegate(() => clicks++));
+        try
+        {
+            Main.disable_store = true;
+            go.SetActive(true);
+            Player.Execute("click Store");
+            Assert.Equal(0, clicks);
+            Assert.False(store.ButtonShadow.activeSelf);
+
+            go.SetActive(false);
+            Main.disable_store = false;
+            go.SetActive(true);
+            Player.Execute("click Store");
+            Assert.Equal(1, clicks);
+            Assert.True(store.ButtonShadow.activeSelf);
+        }
+        finally { Main.disable_store = false; }
+    }
 }
