@@ -23,9 +23,10 @@ public static class PaymentScreensStart
         GameObject[] withAds = { pay.OutOfMatchFeature, pay.MatchFeature, pay.MatchPlay, pay.EnterMatch };
         GameObject[] noAds = { pay.OutOfMatchFeature_NoAds, pay.MatchFeature_NoAds, pay.MatchPlay_NoAds, pay.EnterMatch_NoAds };
         foreach (GameObject screen in withAds)
+        {
             Button<paymentWatchVideoButton>(screen, "WatchVideo");
-        foreach (GameObject screen in withAds)
             AddProductButtons(screen);
+        }
         foreach (GameObject screen in noAds)
             AddProductButtons(screen);
 
@@ -54,9 +55,9 @@ public static class PaymentScreensStart
         info.ProviderInfoLabel = Placeholders.Make("ProviderInfoLabel", withSub).AddComponent<UILabel>();
         info.StatusInfoLabel = Placeholders.Make("StatusInfoLabel", withSub).AddComponent<UILabel>();
         info.ValidUntilInfoLabel = Placeholders.Make("ValidUntilInfoLabel", withSub).AddComponent<UILabel>();
-        info.ReEvaluateButton = Clickable(withSub, "ReEvaluateButton", info, "reEvaluateSubscription").gameObject;
-        info.cancelButton = Clickable(withSub, "cancelButton", info, "cancelSubscription").gameObject;
-        info.ResendSMSButton = Clickable(info.NoSubscriptionInfoPanel.transform, "ResendSMSButton", info, "enterPinCode");
+        info.ReEvaluateButton = Clickable(Placeholders.Make("ReEvaluateButton", withSub), info, "reEvaluateSubscription").gameObject;
+        info.cancelButton = Clickable(Placeholders.Make("cancelButton", withSub), info, "cancelSubscription").gameObject;
+        info.ResendSMSButton = Clickable(Placeholders.Make("ResendSMSButton", info.NoSubscriptionInfoPanel.transform), info, "enterPinCode");
         info.ResendSMSButtonShadow = Placeholders.Make("ResendSMSButtonShadow", info.NoSubscriptionInfoPanel.transform);
         pay.subscriptionCancelInfo.AddComponent<CancelSubscriptionInfoController>();
         Placeholders.Make("phoneNumber", pay._mobilePayModule.payment_info.transform).AddComponent<UIInput>();
@@ -84,7 +85,7 @@ public static class PaymentScreensStart
         vip.ToDeactivate = new List<GameObject> { Placeholders.Make("getVip", vipCheck.transform) };
         vipCheck.SetActive(true);
         PGSButton pgs = Placeholders.Make("PGS", settings).AddComponent<PGSButton>();
-        EventDelegate.Add(pgs.gameObject.AddComponent<UIButton>().onClick, new EventDelegate(pgs, "toggleConnection"));
+        Clickable(pgs.gameObject, pgs, "toggleConnection");
     }
 
     static void AddProductButtons(GameObject screen)
@@ -97,16 +98,16 @@ public static class PaymentScreensStart
     static T Button<T>(GameObject screen, string name) where T : MonoBehaviour
     {
         GameObject button = Placeholders.Make(name, screen.transform);
-        UIButton uiButton = button.AddComponent<UIButton>();
         T handler = button.AddComponent<T>();
-        EventDelegate.Add(uiButton.onClick, new EventDelegate(handler, "click_button"));
+        Clickable(button, handler, "click_button");
         return handler;
     }
 
-    static UIButton Clickable(Transform parent, string name, MonoBehaviour target, string method)
+    /// <summary>Makes the object a button whose click runs the target's method.</summary>
+    static UIButton Clickable(GameObject button, MonoBehaviour target, string method)
     {
-        UIButton button = Placeholders.Make(name, parent).AddComponent<UIButton>();
-        EventDelegate.Add(button.onClick, new EventDelegate(target, method));
-        return button;
+        UIButton uiButton = button.AddComponent<UIButton>();
+        EventDelegate.Add(uiButton.onClick, new EventDelegate(target, method));
+        return uiButton;
     }
 }
