@@ -15,10 +15,23 @@ public static class GameStart
 
         GameObject app = new GameObject("App");
         Object.DontDestroyOnLoad(app);
-        Hide(Add<Loader>(app).spinner, Add<MessagePanel>(app).panel, Add<Coach>(app).bubble,
-            Add<InformationLoader>(app).panel, Add<ConfirmationModalController>(app).modal,
-            Add<QuestionModalController>(app).modal, Add<FBModal>(app).modal, Add<FBShare>(app).modal,
-            Add<VipFreeInfoController>(app).vipInfoGameObject);
+        // The popups start hidden, what they show inside them.
+        MessagePanel message = Add<MessagePanel>(app);
+        Inside(message.panel, message.title, message.message, message.icon);
+        Coach coach = Add<Coach>(app);
+        Inside(coach.bubble, coach.tip, coach.heading);
+        InformationLoader info = Add<InformationLoader>(app);
+        Inside(info.panel, info.info, info.processing.transform, info.success.transform);
+        ConfirmationModalController confirm = Add<ConfirmationModalController>(app);
+        Inside(confirm.modal, confirm.title, confirm.text, confirm.btn1Label, confirm.btn2Label);
+        QuestionModalController question = Add<QuestionModalController>(app);
+        Inside(question.modal, question.header, question.info, question.question, question.answer1, question.answer2);
+        FBModal fb = Add<FBModal>(app);
+        Inside(fb.modal, fb.text);
+        FBShare share = Add<FBShare>(app);
+        Inside(share.modal, share.text);
+        Hide(Add<Loader>(app).spinner, message.panel, coach.bubble, info.panel, confirm.modal, question.modal,
+            fb.modal, share.modal, Add<VipFreeInfoController>(app).vipInfoGameObject);
         Add<StorePurchaseModule>(app);
         Add<ConnectionManager>(app);
         Add<UserNotificationsModule>(app);
@@ -66,7 +79,7 @@ public static class GameStart
         EventDelegate.Add(popup.onChange, top.selectionChanged);
 
         // The e-mail sign-up view: its first sub view shows on opening; the code sub view is named.
-        GameObject signup = AddView<View>(main, "signup").gameObject;
+        View signup = AddView<View>(main, "signup");
         AddSubView<SubView>(signup, "Email").isMainSubView = true;
         AddSubView<submittedSubViewController>(signup, "Submitted").showTweens = new UITweener[0];
         AddSubView<SubView>(signup, "Code");
@@ -95,11 +108,25 @@ public static class GameStart
         return go.AddComponent<T>();
     }
 
-    static T AddSubView<T>(GameObject view, string name) where T : SubView
+    /// <summary>
+    /// A sub view knows its view before it wakes, so no placeholder stands in for it.
+    /// </summary>
+    static T AddSubView<T>(View view, string name) where T : SubView
     {
-        T sub = AddView<T>(view, name);
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.parent = view.transform;
+        T sub = go.AddComponent<T>();
         sub.SubViewName = name;
+        sub._parentView = view;
+        go.SetActive(true);
         return sub;
+    }
+
+    static void Inside(GameObject popup, params Component[] parts)
+    {
+        foreach (Component part in parts)
+            part.transform.SetParent(popup.transform, false);
     }
 
     static void Hide(params GameObject[] popups)

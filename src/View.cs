@@ -11,14 +11,10 @@ public class View : MonoBehaviour
     public SubView _currentSubViewOpen;
 
     /// <summary>
-    /// Makes this view the parent of the SubViews below it.
+    /// Set-up before the view is first opened; Main calls it when the scene starts.
     /// </summary>
     public virtual void Init()
     {
-        foreach (SubView sub in GetComponentsInChildren<SubView>(true))
-        {
-            sub._parentView = this;
-        }
     }
 
     public virtual void selectionChanged(string selection)

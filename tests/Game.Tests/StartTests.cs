@@ -72,10 +72,11 @@ public class StartTests : StartedGameTest
     [Fact]
     public void MaintenanceShowsServerMessageInCurrentLanguage()
     {
+        I2.Loc.LocalizationManager.CurrentLanguageCode = "fr";
         StartGame("maintenance");
 
         JsonData settings = JsonMapper.ToObject(File.ReadAllText(Path.Combine(ServerData(), "settings-maintenance.json")));
-        string expected = (string)settings["build_settings"]["30"]["status"]["server_message"][I2.Loc.LocalizationManager.CurrentLanguageCode];
+        string expected = (string)settings["build_settings"]["30"]["status"]["server_message"]["fr"];
         Assert.True(Find("bootstrap/_maintanceWidget").activeSelf);
         Assert.Equal(expected, Get<MaintanceWidget>("bootstrap/_maintanceWidget").MaintanceText.text);
         Assert.Null(Find("Main"));
