@@ -57,6 +57,14 @@ public static class ScreensStart
         foreach (string push in new[] { "goals", "cards" })
             settings.notToggles.Add(Child(settings.nots.transform, push).AddComponent<UIToggle>());
 
+        // The admin panel starts closed; a tap on a listed user picks that user.
+        AdminPanel admin = Child(settings.transform, "AdminPanel").AddComponent<AdminPanel>();
+        GameObject responses = admin.UserResponses.gameObject;
+        responses.SetActive(false);
+        responses.AddComponent<OnClickUserIndex>().adminPanel = admin;
+        responses.SetActive(true);
+        admin.AdminPanelGameobject.SetActive(false);
+
         // The profile editor's controls report their changes; the Facebook picture and the stock
         // avatars are chosen by their names.
         userDataCtrl userData = main.Find("userdata").GetComponent<userDataCtrl>();
