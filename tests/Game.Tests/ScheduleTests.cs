@@ -31,8 +31,8 @@ public class ScheduleTests : StartedGameTest
     {
         SignIn("ahmed", "free123");
 
-        Assert.Equal(new[] { "m-sl-live", "m-cc-live" }, Rows());
-        Assert.Equal("HT", Row("m-sl-live").transform.Find("centerMatchScore/time").GetComponent<UILabel>().text);
+        Assert.Equal(new[] { "m-cc-live", "m-sl-live" }, Rows());
+        Assert.Equal("0-1", Row("m-sl-live").transform.Find("centerMatchScore/score").GetComponent<UILabel>().text);
 
         Player.Execute("call Main/matches ScheduleCtrl.selectTimeGroup \"2\"");
         Player.Wait(1);
