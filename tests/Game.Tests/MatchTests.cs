@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The match screen against the server stand-in, its live room, and playing cards.</summary>
+public abstract class MatchScreenTest : StartedGameTest
+{
+    protected MatchCtrl Match;
+
+    protected void OpenMatch(string username, string password, string matchId)
+    {
+        PlayerPrefs.SetString("username", username);
+        PlayerPrefs.SetString("password", password);
+        StartGame();
+        Main.Instance.openView("match", matchId);
+        Player.Settle();
+        Match = Get<MatchCtrl>("Main/match");
+    }
+
+    /// <summary>Pushes an event into the room once the match screen has joined it.</summary>
+    protected void Push(string name, string room, string data)
+    {
+        JsonNode node = JsonNode.Parse(data);
+        for (int i = 0; i < 200 && Server.Push(name, room, node) == 0; i++)
+        {
+            Thread.Sleep(25);
+            Player.Frame();
+        }
+    }
+
+    /// <summary>Runs frames until the condition holds (the live socket answers on its own thread).</summary>
+    protected static void Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 500 && !condition(); i++)
+        {
+            Thread.Sleep(10);
+            Player.Frame();
+        }
+        Player.Settle();
+    }
+
+    protected cardMatchCtrl Card(string id) => Match.match_table.transform.Cast<Transform>()
+        .SelectMany(t => t.GetComponents<cardMatchCtrl>()).First(c => c._id == id);
+
+    protected static string Text(string path) => Get<UILabel>(path).text;
+
+    public override void Dispose()
+    {
+        // The power-up events are static: the screens of earlier tests leave with their objects.
+        foreach (string name in new[] { "OnPowerUp", "onDoublePointsActivated" })
+            typeof(MatchCtrl).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        base.Dispose();
+    }
+}
+
+public class MatchTests : MatchScreenTest
+{
+    [Fact]
+    public void LiveMatchShowsTeamsScoreTimelineAndStats()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+
+        Assert.Equal("Athens Lions", Match.home_team.GetComponentInChildren<UILabel>().text);
+        Assert.Equal("Dubai Falcons", Match.away_team.GetComponentInChildren<UILabel>().text);
+        Assert.Equal("1-0", Match.match_score.text);
+        Assert.Equal("76", Match.user_score.text);
+        Assert.Equal("6", Match.cards_count.text);
+        Assert.Equal("K. Andreou, Athens Lions 12'", Match.last_goal_label.text);
+        Assert.Equal(8, Match.match_table.transform.childCount);
+        Assert.Contains(Match.match_table.GetComponentsInChildren<eventMatchCtrl>(), e => e.infoLabel.text == "21', S. Al Mansouri");
+        Assert.Equal("M. Khalifa", Match.match_table.GetComponentsInChildren<eventMatchCtrl>().Single(e => e.id == "ev-l5").playerOutLabel.text);
+        Assert.Equal("58%", Match.matchstats.team1_possesion.text);
+        Assert.Equal("3", Match.matchstats.team1_corner.text);
+        Assert.Equal(0.6f, Match.matchstats.team1_corner_fill.fillAmount, 3);
+        Assert.Equal("W", Match.hthlabels[0].text);
+        Assert.Equal("Won", Card("card-p2").statusLabel.text);
+        Assert.Equal("Active", Card("card-p3").statusLabel.text);
+    }
+
+    [Fact]
+    public void PushedGoalSegmentAndCardWonChangeTheScreen()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+
+        Push("GameEvent", "m-cc-live", "{\"_id\":\"ev-t1\",\"type\":\"Goal\",\"team\":\"away_team\",\"time\":33,\"state\":1," +
+            "\"created\":\"2026-01-01T10:33:00Z\",\"timeline_event\":true,\"players\":[{\"name\":{\"en\":\"M. Khalifa\"}}]}");
+        Until(() => Match.match_score.text == "1-1");
+        Assert.Equal("1-1", Match.match_score.text);
+        Assert.Contains(Match.match_table.GetComponentsInChildren<eventMatchCtrl>(), e => e.infoLabel.text == "33', M. Khalifa");
+
+        Push("SegmentEvent", "m-cc-live", "{\"segment\":{\"timed\":false,\"text\":{\"en\":\"Half-time\"},\"name\":{\"en\":\"Half-time\"}}}");
+        Until(() => Match.segment_label.text == "Half-time");
+        Assert.Equal("Half-time", Match.segment_label.text);
+        Assert.Equal("Paused", Card("card-p3").statusLabel.text);
+
+        Push("CardWonEvent", "m-cc-live", "{\"id\":\"card-p3\",\"cardType\":\"Instant\",\"status\":2,\"pointsAwarded\":30}");
+        Until(() => Match.user_score.text != "76");
+        Assert.Equal("106", Match.user_score.text);
+        Assert.Equal("Won", Card("card-p3").statusLabel.text);
+        Assert.Equal("+30pts", Card("card-p3").pointsLabel.text);
+    }
+
+    [Fact]
+    public void FinalizedMatchShowsTheUsersFinalRankAndPoints()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+
+        Push("Finalized", "m-cc-live", "{}");
+        Until(() => Match.endMatchCtrl.panel.activeSelf);
+
+        Assert.True(Match.endMatchCtrl.panel.activeSelf);
+        Assert.Equal("3", Match.endMatchCtrl.rankLabel.text);
+        Assert.Equal("76pts", Match.endMatchCtrl.pointsLabel.text);
+    }
+
+    [Fact]
+    public void PlayedCardAppearsInTheTimelineAndCardsLeftDrop()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+        PlayCardCtrl panel = Get<PlayCardCtrl>("Main/match/cardPlay");
+
+        Player.Execute("call Main/match MatchCtrl.OpenPlayCards");
+        Assert.True(panel.CardsOpenCheck);
+        Assert.Equal("Next goal", Text("Main/match/cardPlay/cardSlots[0]/CardText"));
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.selectCard @Main/match/cardPlay/cardSlots[0]");
+        Assert.Equal("ATH", panel.optionLabels[0].text);
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.selectOption 1");
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.playCard");
+
+        Assert.Equal("5", Match.cards_count.text);
+        Assert.False(panel.CardsOpenCheck);
+        cardMatchCtrl played = Match.match_table.GetComponentsInChildren<cardMatchCtrl>().Single(c => c.card.minute >= 0 && c._id.StartsWith("card-0"));
+        Assert.Equal("Next goal", played.titleLabel.text);
+        Assert.Equal("Active", played.statusLabel.text);
+        Assert.Equal(2, played.option_selected);
+        Assert.Equal(4, Match.liveMatch.playedCards.Count);
+    }
+
+    [Fact]
+    public void FreeUserOutsideTheFreeSegmentsMeetsTheRulesAndThePaywall()
+    {
+        OpenMatch("ahmed", "free123", "m-sl-live");
+
+        Player.Execute("call Main/match MatchCtrl.OpenPlayCards");
+
+        Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("_free_user_nolive", false), MessagePanel.Instance.message.text);
+        Assert.True(Find("App/PaymentModule/MatchFeature").activeSelf);
+        Assert.False(Get<PlayCardCtrl>("Main/match/cardPlay").CardsOpenCheck);
+    }
+
+    [Fact]
+    public void FreeUserCardCapEndsPlayAtTheLimit()
+    {
+        OpenMatch("ahmed", "free123", "m-cc-live");
+        Assert.Equal("1", Match.cards_count.text);
+
+        Player.Execute("call Main/match MatchCtrl.OpenPlayCards");
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.selectCard @Main/match/cardPlay/cardSlots[1]");
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.selectOption 0");
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.playCard");
+        Assert.Equal("0", Match.cards_count.text);
+
+        Player.Execute("call Main/match MatchCtrl.OpenPlayCards");
+        Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("mess_noMoreCards", true, 35, true), MessagePanel.Instance.message.text);
+        Assert.False(Get<PlayCardCtrl>("Main/match/cardPlay").CardsOpenCheck);
+    }
+
+    [Fact]
+    public void DoublePointsSpecialDoublesTheCardsPointsAndUsesASpecial()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+        cardMatchCtrl card = Card("card-p3");
+        Assert.Equal("1", Match.specialsLeftLabel.text);
+        Assert.True(card.doublePointsBtn.activeSelf);
+
+        card.playDoublePoints();
+        Player.Settle();
+
+        Assert.Equal("0", Match.specialsLeftLabel.text);
+        card = Card("card-p3");
+        Assert.Equal("60pts", card.pointsLabel.text);
+        Assert.Equal("x2", card.doublePointsLabel.text);
+        Assert.False(card.doublePointsBtn.activeSelf);
+        Assert.False(Card("card-p2").doublePointsBtn.activeSelf);
+    }
+
+    [Fact]
+    public void RunningCardCountsDownAndStopsWhenTheClockStops()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+        Func<int> seconds = () => { string[] t = Card("card-p3").timerLabel.text.Split(':'); return int.Parse(t[0]) * 60 + int.Parse(t[1]); };
+        int start = seconds();
+        Assert.InRange(start, 7 * 60, 8 * 60);
+
+        Player.Wait(5);
+        Assert.Equal(start - 5, seconds());
+
+        Push("SegmentEvent", "m-cc-live", "{\"segment\":{\"timed\":false,\"text\":{\"en\":\"Half-time\"},\"name\":{\"en\":\"Half-time\"}}}");
+        Until(() => Card("card-p3").statusLabel.text == "Paused");
+        Player.Wait(3);
+        Assert.Equal("Paused", Card("card-p3").statusLabel.text);
+        Assert.Equal(string.Empty, Card("card-p3").timerLabel.text);
+    }
+}
