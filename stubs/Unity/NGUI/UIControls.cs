@@ -130,8 +130,6 @@ public class UIInput : MonoBehaviour
 		}
 	}
 
-	public string text { get { return value; } set { this.value = value; } }
-
 	/// <summary>Whether the input holds the keyboard focus; selecting one unselects the last.</summary>
 	public bool isSelected
 	{
