@@ -87,6 +87,8 @@ public class ScreensTests : StartedGameTest
         Assert.Equal(new[] { "msg-free-1", "msg-free-2", "msg-welcome" }, Rows("Main/mail/grid"));
         Assert.Equal(1f, Get<UISprite>("Main/mail/grid/msg-free-1/unreadDot").alpha);
         Assert.Equal(0f, Get<UISprite>("Main/mail/grid/msg-free-2/unreadDot").alpha);
+        Player.Execute("call Main/mail/grid/msg-free-1 MessageCtrl.linkClick");
+        Assert.Contains("web https://news.example/cup/lions-falcons loaded shown", UnityEngine.Object.FindObjectOfType<UniWebView>().ScreenText());
 
         Player.Execute("call Main/mail/grid/msg-free-2 MessageCtrl.remove");
         Assert.NotNull(Server.Data.Find("messages", "msg-free-2"));
