@@ -33,9 +33,9 @@ public abstract class MatchScreenTest : StartedGameTest
     }
 
     /// <summary>Runs frames until the condition holds (the live socket answers on its own thread).</summary>
-    protected static void Until(Func<bool> condition)
+    protected static void Until(Func<bool> condition, int tries = 500)
     {
-        for (int i = 0; i < 500 && !condition(); i++)
+        for (int i = 0; i < tries && !condition(); i++)
         {
             Thread.Sleep(10);
             Player.Frame();
@@ -204,5 +204,56 @@ public class MatchTests : MatchScreenTest
         Player.Wait(3);
         Assert.Equal("Paused", Card("card-p3").statusLabel.text);
         Assert.Equal(string.Empty, Card("card-p3").timerLabel.text);
+    }
+
+    [Fact]
+    public void ReloadEventLoadsTheMatchAgain()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+        Match.match_score.text = "stale";
+
+        Push("MatchReload", "m-cc-live", "{}");
+        Until(() => Match.match_score.text != "stale");
+
+        Assert.Equal("1-0", Match.match_score.text);
+        Assert.Equal(8, Match.match_table.transform.childCount);
+    }
+
+    [Fact]
+    public void LostConnectionReconnectsToTheRoomAndReloadsTheMatch()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+        Match.match_score.text = "stale";
+
+        int port = Server.Port;
+        Server.Dispose();
+        Server = GameServer.ServerHost.Start(port, ServerData());
+        Until(() => Match.match_score.text != "stale", 1000);
+
+        Assert.Equal("1-0", Match.match_score.text);
+        Push("GameEvent", "m-cc-live", "{\"_id\":\"ev-t2\",\"type\":\"Goal\",\"team\":\"home_team\",\"time\":34,\"state\":1," +
+            "\"created\":\"2026-01-01T10:34:00Z\",\"timeline_event\":true,\"players\":[]}");
+        Until(() => Match.match_score.text == "2-0");
+        Assert.Equal("2-0", Match.match_score.text);
+    }
+
+    [Fact]
+    public void MiniLeaderboardShowsHowManyPlacesTheUserMoved()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+        LeaderMini mini = Match.leaderMini;
+        Main.AppUser.leaderCheckObj.lastPos = 5;
+
+        mini.leaderMiniCheck("{\"user\":{\"_id\":\"u-paid\",\"rank\":3,\"score\":90}}", "m-cc-live");
+        Assert.Equal("+2", mini.moveLabel.text);
+        Assert.Equal("3", mini.rankLabel.text);
+        Assert.Equal(3, Main.AppUser.leaderCheckObj.lastPos);
+
+        mini.leaderMiniCheck("{\"user\":{\"_id\":\"u-paid\",\"rank\":4,\"score\":90}}", "m-cc-live");
+        Assert.Equal("-1", mini.moveLabel.text);
+
+        mini.leaderMiniCheck("{\"user\":{\"_id\":\"u-paid\",\"rank\":1,\"score\":99}}", "m-sl-live");
+        Assert.Equal(string.Empty, mini.moveLabel.text);
+        Assert.Equal("m-sl-live", Main.AppUser.leaderCheckObj.matchId);
     }
 }
