@@ -364,7 +364,9 @@ namespace UnityEngine
         /// A field whose type the component itself, or one being filled above it, has points at that one (a back reference).</summary>
         public static void Fill(Component c)
         {
-            if (chain.Count >= MaxDepth || chain.Contains(c)) return;
+            int depth = 0;
+            for (var t = c.transform; t != null; t = t.m_parent) depth++;
+            if (chain.Count >= MaxDepth || depth > 3 * MaxDepth || chain.Contains(c)) return;
             chain.Add(c);
             try
             {
