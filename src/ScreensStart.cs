@@ -54,6 +54,7 @@ public static class ScreensStart
         foreach (string lang in new[] { "en", "ar", "fr" })
             Child(settings.transform, lang);
         settings.allNot.gameObject.name = "all";
+        Hide(settings.nameAsk, settings.passAsk, settings.subscriptionTermsPopup, settings.LinkDevice.panel);
         foreach (string push in new[] { "goals", "cards" })
             settings.notToggles.Add(Child(settings.nots.transform, push).AddComponent<UIToggle>());
 
@@ -73,6 +74,7 @@ public static class ScreensStart
         EventDelegate.Add(userData.GenderTogle.onChange, userData.togleValueGet);
         EventDelegate.Add(userData.NotificationsToggle.onChange, userData.toglePushValueGet);
         userData.fbavatarbtn.gameObject.name = "facebookPic";
+        Hide(userData.birthSelector);
         foreach (string avatar in new[] { "avatar1", "avatar2", "avatar3" })
             Child(userData.transform, avatar);
 
@@ -89,6 +91,12 @@ public static class ScreensStart
         MainTwitter feed = Child(main, "MainTwitter").AddComponent<MainTwitter>();
         feed.tweetGrid.transform.SetParent(feed.tweetScrollView.transform, false);
         Placeholders.AsPrefab(feed.tweetGridPrefab);
+    }
+
+    static void Hide(params GameObject[] popups)
+    {
+        foreach (GameObject popup in popups)
+            popup.SetActive(false);
     }
 
     static GameObject Child(Transform parent, string name)

@@ -188,6 +188,7 @@ public class ScreensTests : StartedGameTest
         Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
         Assert.Equal("never", PlayerPrefs.GetString("sleep"));
 
+        Assert.False(Find("Main/settings/LinkDevice/panel").activeSelf);
         Player.Execute("call Main/settings SettingsCtrl.openLinkDeviceSystem");
         Assert.True(Find("Main/settings/LinkDevice/panel").activeSelf);
         Assert.Equal("tok-ahmed-free", Text("Main/settings/LinkDevice/codeLabel"));
