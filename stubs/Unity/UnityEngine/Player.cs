@@ -136,6 +136,13 @@ namespace UnityEngine
         /// <summary>Destroys all objects, clears the scene, clock to 0, event hooks off; re-reads GAME_DATA.</summary>
         public static void Reset()
         {
+            // Network work still in flight finishes first (its callbacks run), so none lands in the next session.
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            while ((Volatile.Read(ref pending) > 0 || !posted.IsEmpty) && sw.Elapsed.TotalSeconds < 5)
+            {
+                if (posted.TryDequeue(out var a)) try { a(); } catch (Exception e) { Debug.LogException(e); }
+                else Thread.Sleep(5);
+            }
             foreach (var r in Roots.ToArray()) Object.DestroyImmediate(r);
             Roots.Clear(); Coroutines.Clear(); Timers.Clear(); DestroyQueue.Clear();
             while (posted.TryDequeue(out _)) { }
