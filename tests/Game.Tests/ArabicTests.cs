@@ -25,7 +25,8 @@ public class ArabicTests : GameTest
     [Fact]
     public void EachLineIsFixedOnItsOwnInOrder()
     {
-        Assert.Equal("\uFEE1\uFEFC\uFEB3\nHi 5", ArabicFixer.Fix("سلام\nHi 5", false, false));
+        // The score keeps its order; "Hi 5" has no Arabic and stays as it is.
+        Assert.Equal("3-1 \uFEE1\uFEFC\uFEB3\nHi 5", ArabicFixer.Fix("سلام 3-1\nHi 5", false, false));
     }
 
     [Fact]

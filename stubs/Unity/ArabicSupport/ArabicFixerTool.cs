@@ -135,9 +135,9 @@ namespace ArabicSupport
 			Kind[] kinds = new Kind[n];
 			for (int i = 0; i < n; ++i) kinds[i] = KindOf(clusters[i]);
 
-			// Separators inside a number belong to it: 3.5, 10:30, 1,000.
+			// Separators inside a number belong to it: 3.5, 10:30, 1,000, a 3-1 score.
 			for (int i = 1; i < n - 1; ++i)
-				if (kinds[i] == Kind.N && kinds[i - 1] == Kind.D && kinds[i + 1] == Kind.D && ".,:/".IndexOf(clusters[i][0]) >= 0)
+				if (kinds[i] == Kind.N && kinds[i - 1] == Kind.D && kinds[i + 1] == Kind.D && ".,:/-+".IndexOf(clusters[i][0]) >= 0)
 					kinds[i] = Kind.D;
 
 			// A number after Latin text counts as Latin; after Arabic (or at the start) as Arabic when
