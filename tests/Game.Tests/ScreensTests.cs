@@ -165,6 +165,30 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void TheFacebookPictureIsChosenAfterConnecting()
+    {
+        string identity = Path.Combine(DataDir, "fb.json");
+        File.WriteAllText(identity, "{\"id\":\"fb-3001\",\"name\":\"Ahmed\",\"picture\":\"https://media.example/avatars/fb.png\",\"friends\":[]}");
+        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", identity);
+        try
+        {
+            StartSignedIn();
+            Player.Execute("call Main Main.openView userdata");
+            Player.Execute("call Main/userdata userDataCtrl.changeAvatar @Main/userdata/facebookPic");
+            Player.Execute("call App/FBModal FBModal.answer yes");
+
+            Assert.Equal("fb-3001", (string)ServerUser("u-free")["social_id"]);
+            Assert.Equal("fb:fb-3001", Main.AppUser.picture);
+            Assert.Equal("https://graph.facebook.com/fb-3001/picture?type=large", Get<UITexture>("Main/userdata/facebookPic/avatar").mainTexture.name);
+        }
+        finally
+        {
+            Facebook.Unity.FB.LogOut();
+            Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", null);
+        }
+    }
+
+    [Fact]
     public void SettingsChangeLanguageNotificationsPasswordSleepAndShowTheLinkCode()
     {
         StartSignedIn();
@@ -215,6 +239,10 @@ public class ScreensTests : StartedGameTest
         Player.Execute("call App/UserModalController UserModalController.unblockUser");
         Assert.DoesNotContain("u-omar", Main.AppUser.blockedusers);
         Assert.DoesNotContain("u-omar", Store.Strings(ServerUser("u-free")["blockedusers"]));
+
+        Player.Execute("call App/UserModalController UserModalController.openStats");
+        Assert.True(Find("App/PaymentModule/DisableFocus").activeSelf);
+        Assert.IsType<LeadersCtrl>(Main.Instance.viewSelected);
 
         Player.Execute("call Main Main.openView mail");
         Assert.Equal(0f, Get<UIWidget>("App/UserModalController/mainWidget").alpha);
