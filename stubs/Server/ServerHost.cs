@@ -63,8 +63,9 @@ namespace GameServer
 
         public void Dispose()
         {
+            // A socket whose request is ending may already be disposed by the host.
             foreach (WebSocket ws in sockets.Keys)
-                ws.Abort();
+                try { ws.Abort(); } catch (ObjectDisposedException) { }
             app.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)app).Dispose();
         }
