@@ -17,7 +17,9 @@ dotnet build Game.csproj -v q -nologo >>"$log.build" 2>&1 || { cat "$log.build";
 
 setsid dotnet run --no-build --project stubs/Server/Server.csproj -- "$port" </dev/null >"$log" 2>&1 &
 server=$!
-trap 'kill -- -"$server" 2>/dev/null || kill "$server" 2>/dev/null || true' EXIT
+stop_server() { kill -- -"$server" 2>/dev/null || kill "$server" 2>/dev/null || true; }
+trap stop_server EXIT
+trap 'exit 130' INT TERM HUP
 
 for _ in $(seq 1 300); do
   if (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then break; fi
