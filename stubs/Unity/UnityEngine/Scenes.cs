@@ -41,7 +41,8 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => active;
         internal static bool Loading => loading.Any(l => l.op.allowSceneActivation);
 
-        internal static void LoadFirst() => Load(0);
+        /// <summary>The first scene takes in what exists already (made before it loads).</summary>
+        internal static void LoadFirst() => Load(0, false);
 
         static int IndexOf(string name)
         {
@@ -70,15 +71,15 @@ namespace UnityEngine.SceneManagement
                 if (l.op.m_progress < 0.9f) { l.op.m_progress = 0.9f; continue; }
                 if (!l.op.allowSceneActivation) continue;
                 loading.Remove(l);
-                Load(l.index);
+                Load(l.index, true);
                 l.op.done = true;
             }
         }
 
-        static void Load(int index)
+        static void Load(int index, bool unloadOld)
         {
             foreach (var r in Player.Roots.ToArray())
-                if (!r.m_dontDestroy) Object.DestroyImmediate(r);
+                if (unloadOld && !r.m_dontDestroy) Object.DestroyImmediate(r);
             active = new Scene { m_name = scenesInBuild[index] };
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
