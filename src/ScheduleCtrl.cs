@@ -239,7 +239,9 @@ public class ScheduleCtrl : View
                 if (mat.start.Date == DateTime.Today)
                 {
                     date.GetComponentInChildren<UILabel>().text = "Today";
+                    todayDatesCount = Dates.Count;
                 }
+                Dates.Add(mat.start);
                 current = mat.start;
                 names++;
                 matchesScroll.ResetPosition();
@@ -317,6 +319,7 @@ public class ScheduleCtrl : View
         yield return new WaitForSeconds(.1f);
 
         scheduleGrid.repositionNow = true;
+        if (Dates.Count > 0) populateDateBtns();
 
         isPopulating = false;
         yield return new WaitForSeconds(.2f);

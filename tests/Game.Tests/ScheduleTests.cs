@@ -76,4 +76,24 @@ public class ScheduleTests : StartedGameTest
         Assert.Equal("m-cc-live", MatchCtrl.matchid);
         Assert.False(Find("App/PaymentModule/EnterMatch").activeSelf);
     }
+
+    [Fact]
+    public void DateButtonsNameTheDaysAndScrollToTheirDivider()
+    {
+        SignIn("ahmed", "free123");
+        Player.Execute("call Main/matches ScheduleCtrl.selectTimeGroup \"2\"");
+        Player.Wait(1);
+        string[] days = Dividers().ToArray();
+
+        Assert.Equal(days[0], Text("Main/matches/dateCenter"));
+        Assert.Equal(days[1], Text("Main/matches/datelabelL1"));
+        Assert.Equal("-", Text("Main/matches/datelabelR1"));
+
+        Player.Execute("call Main/matches ScheduleCtrl.selectDate @Main/matches/datelabelL2");
+        Player.Wait(1);
+        GameObject target = Find(Grid).transform.Cast<Transform>().Single(t => t.name == days[2]).gameObject;
+        Assert.Contains(Object.FindObjectsOfType<UICenterOnChild>(), c => c.centeredObject == target);
+    }
+
+    static string Text(string path) => Get<UILabel>(path).text;
 }
