@@ -110,12 +110,16 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Advances the clock by seconds, running frames.</summary>
+        /// <summary>Advances the clock by seconds, running frames; a network answer pending is awaited, so it lands in the next frame.</summary>
         public static void Wait(float seconds)
         {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
             float end = Time.unscaledTime + seconds;
             while (Time.unscaledTime + 1e-4f < end)
+            {
+                while (Volatile.Read(ref pending) > 0 && posted.IsEmpty && sw.Elapsed.TotalSeconds < 15) Thread.Sleep(2);
                 Frame(Math.Min(FrameTime, end - Time.unscaledTime));
+            }
         }
 
         /// <summary>Runs frames (at least one) until no network answer is pending and nothing is posted; at most ~15 s real time.</summary>
