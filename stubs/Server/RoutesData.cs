@@ -343,20 +343,10 @@ namespace GameServer
             return Reply.Json(new JsonObject { ["status"] = "success", ["data"] = found });
         }
 
-        /// <summary>
-        /// Store subscription check: a receipt of the data set (a user's subscription in users.json
-        /// as loaded) is active until its end; any other is expired (2) unless a test set
-        /// ServerHost.BillingPaid.
-        /// </summary>
+        /// <summary>Store subscription check: expired (2) unless a test set ServerHost.BillingPaid.</summary>
         Reply VerifySubscription(Request req)
         {
-            string receipt = req.BodyString("purchaseToken") ?? req.BodyString("receipt");
-            DateTime end;
-            bool known = receipt != null && db.Receipts.TryGetValue(receipt, out end);
-            if (!known)
-                end = ServerHost.BillingPaid ? DateTime.UtcNow.AddDays(7) : DateTime.UtcNow.AddDays(-1);
-            else
-                end = db.Receipts[receipt];
+            DateTime end = ServerHost.BillingPaid ? DateTime.UtcNow.AddDays(7) : DateTime.UtcNow.AddDays(-1);
             return Reply.Json(new JsonObject
             {
                 ["status"] = "success",

@@ -19,8 +19,6 @@ namespace GameServer
         public readonly string Dir;
         public readonly DateTime Started = DateTime.UtcNow;
         readonly Dictionary<string, JsonArray> tables = new Dictionary<string, JsonArray>();
-        /// <summary>The store receipts (purchase tokens, receipts) of the users' subscriptions as loaded, with their ends.</summary>
-        public readonly Dictionary<string, DateTime> Receipts = new Dictionary<string, DateTime>();
         int nextId = 1;
 
         public Store(string dir)
@@ -32,10 +30,6 @@ namespace GameServer
                 if (array != null)
                     tables[Path.GetFileNameWithoutExtension(file)] = array;
             }
-            foreach (JsonObject u in Rows("users"))
-                foreach (string key in new[] { "purchaseToken", "appleReceipt" })
-                    if (u["subscription"] is JsonObject sub && !string.IsNullOrEmpty(Str(sub, key)))
-                        Receipts[Str(sub, key)] = Time(sub["end"]);
         }
 
         /// <summary>Reads a data file with its relative times resolved.</summary>

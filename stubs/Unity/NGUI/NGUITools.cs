@@ -60,6 +60,13 @@ public static class NGUITools
 	public static T FindInParents<T> (GameObject go) where T : Component
 	{
 		if (go == null) return null;
+		// Look up the whole chain first: on a placeholder GetComponent adds what it is asked for,
+		// so that happens only when no parent holds one.
+		for (Transform t = go.transform; t != null; t = t.parent)
+		{
+			T[] comps = t.gameObject.GetComponents<T>();
+			if (comps.Length > 0) return comps[0];
+		}
 		for (Transform t = go.transform; t != null; t = t.parent)
 		{
 			T comp = t.GetComponent<T>();

@@ -287,7 +287,7 @@ namespace UnityEngine
             var given = args.Skip(3).ToList();
             var methods = new List<MethodInfo>();
             for (var t = comp.GetType(); t != null; t = t.BaseType)
-                methods.AddRange(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                methods.AddRange(t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(m => m.Name == methodName && !m.IsGenericMethodDefinition));
             foreach (var m in methods)
             {
