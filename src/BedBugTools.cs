@@ -46,6 +46,7 @@ public static class BedBugTools
 
     static void LoadImage(UITexture texture, string url, int width, int height, Action<UITexture> onLoaded, float alpha, bool loadIn, bool crop, bool round)
     {
+        url = PictureAddress(url);
         texture.alpha = alpha;
         new HTTPRequest(new Uri(url), (req, res) =>
         {
@@ -66,6 +67,15 @@ public static class BedBugTools
             if (onLoaded != null)
                 onLoaded(texture);
         }).Send();
+    }
+
+    /// <summary>
+    /// The address of a profile picture: "fb:" and a Graph id (as the profile stores a Facebook
+    /// picture) gives that user's Graph picture; any other picture is its own address.
+    /// </summary>
+    static string PictureAddress(string picture)
+    {
+        return picture.StartsWith("fb:") ? "https://graph.facebook.com/" + picture.Substring(3) + "/picture?type=large" : picture;
     }
 
     /// <summary>

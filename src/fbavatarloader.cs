@@ -17,6 +17,6 @@ public class fbavatarloader : MonoBehaviour
             return;
         if (avatar == null)
             avatar = GetComponentInChildren<UITexture>();
-        BedBugTools.loadImageOnUITextureAndResize(avatar, "https://graph.facebook.com/" + picture.Substring(3) + "/picture?type=large", 128, 128);
+        BedBugTools.loadImageOnUITextureAndResize(avatar, picture, 128, 128);
     }
 }

@@ -180,6 +180,7 @@ public class ScreensTests : StartedGameTest
             Assert.Equal("fb-3001", (string)ServerUser("u-free")["social_id"]);
             Assert.Equal("fb:fb-3001", Main.AppUser.picture);
             Assert.Equal("https://graph.facebook.com/fb-3001/picture?type=large", Get<UITexture>("Main/userdata/facebookPic/avatar").mainTexture.name);
+            Assert.Equal("https://graph.facebook.com/fb-3001/picture?type=large", Get<userDataCtrl>("Main/userdata").avatarSprite.mainTexture.name);
         }
         finally
         {
