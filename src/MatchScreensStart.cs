@@ -86,6 +86,8 @@ public static class MatchScreensStart
         match.cardviewPrefab = CardPrefab(match.cardviewPrefab);
         match.overallcardviewPrefab = CardPrefab(match.overallcardviewPrefab);
 
+        // The timeline grid orders its rows by MatchCtrl's custom sort.
+        match.match_table.sorting = UIGrid.Sorting.Custom;
         NGUITools.SetActive(match.endMatchCtrl.panel, false);
         match.cardPlay.GetComponent<PlayCardCtrl>().optionsPanel.SetActive(false);
     }

@@ -202,7 +202,6 @@ namespace GameServer
         {
             JsonObject def = db.Find("cards", Store.Str(played, "gamecardDefinitionId"), "id");
             JsonObject o = def == null ? new JsonObject() : (JsonObject)def.DeepClone();
-            o.Remove("options");
             foreach (KeyValuePair<string, JsonNode> f in played)
                 o[f.Key] = Store.Copy(f.Value);
             o["gamecardDefenitionId"] = Store.Str(played, "gamecardDefinitionId");

@@ -135,6 +135,7 @@ public class MatchTests : MatchScreenTest
         Assert.False(panel.CardsOpenCheck);
         cardMatchCtrl played = Match.match_table.GetComponentsInChildren<cardMatchCtrl>().Single(c => c.card.minute >= 0 && c._id.StartsWith("card-0"));
         Assert.Equal("Next goal", played.titleLabel.text);
+        Assert.Equal("DUB", played.optionLabel.text);
         Assert.Equal("Active", played.statusLabel.text);
         Assert.Equal(2, played.option_selected);
         Assert.Equal(4, Match.liveMatch.playedCards.Count);
