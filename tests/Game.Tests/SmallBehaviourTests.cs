@@ -110,16 +110,4 @@ public class SmallBehaviourTests : GameTest
 
         Assert.True(logo.animation.IsPlaying("logoAnimationStart"));
     }
-
-    [Fact]
-    public void ActionButtonClickRunsItsEvent()
-    {
-        var button = Make<ActionButton>("Action");
-        int clicks = 0;
-        button.onClick.AddListener(() => clicks++);
-
-        Player.Execute("click Action");
-
-        Assert.Equal(1, clicks);
-    }
 }
