@@ -63,9 +63,9 @@ namespace GameServer
 
         public void Dispose()
         {
-            // A socket whose request is ending may already be disposed by the host.
+            // A socket whose request is ending may already be torn down by the host (disposed, its context gone).
             foreach (WebSocket ws in sockets.Keys)
-                try { ws.Abort(); } catch (ObjectDisposedException) { }
+                try { ws.Abort(); } catch (Exception) { }
             app.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)app).Dispose();
         }
