@@ -46,6 +46,7 @@ public static class GameStart
             pay.Payment_method, pay.Payment_method_subscription, pay.subscriptionInfo, pay.subscriptionCancelInfo,
             mobile.gameObject, mobile.payment_info, mobile.confirmation, mobile.enter_pin, mobile.invalid_pin,
             mobile.pin_resend_success, mobile.successful, mobile.successful_match, mobile.unsuccessful);
+        PaymentScreensStart.SetUp();
     }
 
     static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -94,6 +95,10 @@ public static class GameStart
         news.Grid.transform.SetParent(news.ScrollView.transform, false);
         Placeholders.AsPrefab(news.newsItem);
         main.AddComponent<Main>();
+
+        MatchScreensStart.SetUp(main);
+        PaymentScreensStart.SetUpMain(main);
+        ScreensStart.SetUp(main.transform);
     }
 
     static T Add<T>(GameObject parent) where T : Component

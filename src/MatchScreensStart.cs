@@ -1,26 +1,15 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The part of the Main scene that the schedule and the match screen read and no placeholder can
 /// guess: which objects are one and the same, the names the code compares, how many entries a
-/// list holds and which labels a prefab row holds. Runs after the start built the Main scene.
+/// list holds and which labels a prefab row holds. GameStart calls it once it built the Main scene.
 /// </summary>
 public static class MatchScreensStart
 {
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
-    static void Hook()
+    internal static void SetUp(GameObject main)
     {
-        SceneManager.sceneLoaded += OnSceneLoaded;
-    }
-
-    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
-    {
-        GameObject main = GameObject.Find("Main");
-        if (scene.name != "Main" || main == null)
-            return;
-
         Transform matches = main.transform.Find("matches");
         if (matches != null)
             SetUpSchedule(matches.GetComponent<ScheduleCtrl>());

@@ -1,20 +1,16 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The paywall part of the scenes that no placeholder can guess: the buttons each paywall screen
 /// holds, the controllers of the subscription panels, the phone number input of the mobile payment
 /// and the VIP slides on the VIP info panel; in the Main scene, the settings' VIP badge and Play
-/// Games toggle. Runs after the start built the bootstrap objects.
+/// Games toggle. GameStart calls SetUp once it built the app-wide modules, SetUpMain once it built Main.
 /// </summary>
 public static class PaymentScreensStart
 {
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
-    static void SetUp()
+    internal static void SetUp()
     {
-        SceneManager.sceneLoaded += OnSceneLoaded;
-
         PaymentModule pay = Object.FindObjectOfType<PaymentModule>();
         if (pay == null)
             return;
@@ -68,12 +64,8 @@ public static class PaymentScreensStart
             vipInfo.vipInfoGameObject.AddComponent<VipCtrl>();
     }
 
-    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    internal static void SetUpMain(GameObject main)
     {
-        GameObject main = GameObject.Find("Main");
-        if (scene.name != "Main" || main == null)
-            return;
-
         Transform settings = main.transform.Find("settings");
         if (settings == null)
             return;

@@ -1,25 +1,15 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// What the Main scene holds for the leaders, standings, achievements, profile, settings, user
 /// modal and social feed screens that no placeholder can guess: objects whose names the code
-/// compares, lists with their length, and which object sits inside which. Runs after the start
-/// has built the views.
+/// compares, lists with their length, and which object sits inside which. GameStart calls it once
+/// it has built the views.
 /// </summary>
 public static class ScreensStart
 {
-    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
-    static void Hook()
+    internal static void SetUp(Transform main)
     {
-        SceneManager.sceneLoaded += OnSceneLoaded;
-    }
-
-    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
-    {
-        if (scene.name != "Main")
-            return;
-        Transform main = GameObject.Find("Main").transform;
 
         // The leaders tabs are named by their filter and hold their underline.
         LeadersCtrl leaders = main.Find("leaders").GetComponent<LeadersCtrl>();
