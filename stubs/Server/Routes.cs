@@ -118,10 +118,20 @@ namespace GameServer
 
         // ---- users ----
 
-        /// <summary>The signed-in user's own view: every field but the password, with the server time.</summary>
+        /// <summary>
+        /// The signed-in user's own view: every field but the password, with the server time. Paid
+        /// state (a paid customer, an Active subscription, unlocked matches) only while a test set BillingPaid.
+        /// </summary>
         JsonObject OwnUser(JsonObject u)
         {
             JsonObject o = (JsonObject)u.DeepClone();
+            if (!ServerHost.BillingPaid)
+            {
+                o["customerType"] = "free";
+                o["unlockedmatches"] = new JsonArray();
+                if (Store.Int(o["subscription"], "state") == 1)
+                    o["subscription"] = null;
+            }
             o.Remove("password");
             o.Remove("admin");
             o.Remove("online");

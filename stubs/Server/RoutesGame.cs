@@ -232,14 +232,14 @@ namespace GameServer
             return Reply.Json(list);
         }
 
-        /// <summary>How many more cards the user may play: the match's total, or the free-user cap of its rules for a user who is neither paid nor has unlocked the match.</summary>
+        /// <summary>How many more cards the user may play: the match's total, or the free-user cap of its rules for a user who is neither paid nor has unlocked the match (paid only while a test set BillingPaid).</summary>
         int CardsLeft(JsonObject m, string uid)
         {
             JsonNode settings = m["settings"];
             int total = Store.Int(settings == null ? null : settings["gameCards"], "totalcards");
             JsonObject u = db.Find("users", uid);
             JsonNode rules = settings == null ? null : settings["matchRules"];
-            bool vip = u != null && ((Store.Str(u, "customerType") == "paid" && Store.Int(u["subscription"], "state") == 1)
+            bool vip = u != null && ServerHost.BillingPaid && ((Store.Str(u, "customerType") == "paid" && Store.Int(u["subscription"], "state") == 1)
                 || Store.Strings(u["unlockedmatches"]).Contains(Store.Str(m, "_id")));
             if (!vip && rules != null && Store.Bool(rules, "freeUserCardsCap"))
                 total = Store.Int(rules, "freeUserCardsLimit");
@@ -361,7 +361,7 @@ namespace GameServer
 
         /// <summary>
         /// Subscriptions: a contract request is recorded (its PIN "sent"), the PIN is refused unless
-        /// a test set BillingPaid; the contracts listed are the customer's verified ones.
+        /// a test set BillingPaid; the contracts listed are the customer's verified ones, none unless BillingPaid.
         /// </summary>
         Reply Subscriptions(Request req)
         {
@@ -392,7 +392,7 @@ namespace GameServer
                 case "GetSubscriptionContracts":
                     string account = req.BodyString("customerAccountId"), status = req.BodyString("status");
                     JsonArray list = new JsonArray();
-                    foreach (JsonObject c in db.Rows("contracts").Where(c => Store.Int(c, "status") >= 2
+                    foreach (JsonObject c in db.Rows("contracts").Where(c => paid && Store.Int(c, "status") >= 2
                         && (account == null || Store.Str(c, "customerAccountId") == account)
                         && (status == null || Store.Str(c, "status") == status)
                         && (contractId == null || Store.Str(c, "subscriptionContractId") == contractId)))

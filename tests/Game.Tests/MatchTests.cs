@@ -62,6 +62,7 @@ public class MatchTests : MatchScreenTest
     [Fact]
     public void LiveMatchShowsTeamsScoreTimelineAndStats()
     {
+        PaidUser = "u-paid";
         OpenMatch("yasmine", "paid123", "m-cc-live");
 
         Assert.Equal("Athens Lions", Match.home_team.GetComponentInChildren<UILabel>().text);
@@ -120,6 +121,7 @@ public class MatchTests : MatchScreenTest
     [Fact]
     public void PlayedCardAppearsInTheTimelineAndCardsLeftDrop()
     {
+        PaidUser = "u-paid";
         OpenMatch("yasmine", "paid123", "m-cc-live");
         PlayCardCtrl panel = Get<PlayCardCtrl>("Main/match/cardPlay");
 

@@ -1,4 +1,6 @@
 using System.Net.Http;
+using System.Text.Json.Nodes;
+using GameServer;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
@@ -204,6 +206,29 @@ public class PaymentTests : StartedGameTest
         Main.Instance.openView("settings");
         Assert.True(Find("Main/settings/VIPCheck/getVip").activeSelf);
         Assert.False(Find("Main/settings/VIPCheck/vipBadge").activeSelf);
+    }
+
+    [Fact]
+    public void DataThatMarksAUserPaidPassesNoPaidCheckUntilBillingIsPaid()
+    {
+        StartGame();
+        MarkPaid("u-free");
+        Server.Data.Find("users", "u-free")["unlockedmatches"] = new JsonArray("m-cc-live");
+        ServerHost.BillingPaid = false;
+        var login = Get<LoginCtrl>("Main/login2");
+        login.username.value = "ahmed";
+        login.password.value = "free123";
+
+        Player.Execute("call Main/login2 LoginCtrl.login");
+        Assert.Equal("free", Main.AppUser.customerType);
+        Assert.False(Main.isPaidCustomer());
+        Assert.False(Main.canUseVipFeatures("m-cc-live"));
+
+        ServerHost.BillingPaid = true;
+        Player.Execute("call Main/settings SettingsCtrl.logout");
+        Player.Execute("call Main/login2 LoginCtrl.login");
+        Assert.True(Main.isPaidCustomer());
+        Assert.True(Main.canUseVipFeatures("m-cc-live"));
     }
 
     [Fact]

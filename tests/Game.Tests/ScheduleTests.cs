@@ -68,6 +68,7 @@ public class ScheduleTests : StartedGameTest
     [Fact]
     public void RowOpensTheMatchAtOnceForAPaidUser()
     {
+        PaidUser = "u-paid";
         SignIn("yasmine", "paid123");
 
         Player.Execute("click " + Grid + "/" + Row("m-cc-live").name);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using GameServer;
 using LitJson;
 using UnityEngine;
@@ -13,11 +14,16 @@ public abstract class StartedGameTest : GameTest
     /// <summary>The server's data files, copied beside the tests by the build.</summary>
     protected static string ServerData() => Path.Combine(AppContext.BaseDirectory, "data");
 
+    /// <summary>Set before the start: the test's own billing makes this user a paid customer with an Active subscription.</summary>
+    protected string PaidUser;
+
     /// <summary>Starts the server with the named settings file (null: settings.json), then the game.</summary>
     protected void StartGame(string settings = null)
     {
         Environment.SetEnvironmentVariable("GAME_SERVER_SETTINGS", settings);
         Server = ServerHost.Start(0, ServerData());
+        if (PaidUser != null)
+            MarkPaid(PaidUser);
         Environment.SetEnvironmentVariable("GAME_SERVER", Server.BaseUrl);
         Player.Start();
         Player.Settle();
@@ -30,6 +36,14 @@ public abstract class StartedGameTest : GameTest
         StartGame();
     }
 
+    protected void MarkPaid(string userId)
+    {
+        ServerHost.BillingPaid = true;
+        JsonObject user = Server.Data.Find("users", userId);
+        user["customerType"] = "paid";
+        user["subscription"] = new JsonObject { ["state"] = 1, ["stateVerbose"] = "Active", ["end"] = Store.Iso(DateTime.UtcNow.AddDays(7)), ["provider"] = "GooglePlay" };
+    }
+
     protected static GameObject Find(string path) => Player.FindPath(path);
 
     protected static T Get<T>(string path) where T : Component => Player.FindPath(path).GetComponent<T>();
@@ -37,6 +51,7 @@ public abstract class StartedGameTest : GameTest
     public override void Dispose()
     {
         base.Dispose();
+        ServerHost.BillingPaid = false;
         if (Server != null) Server.Dispose();
         Environment.SetEnvironmentVariable("GAME_SERVER", null);
         Environment.SetEnvironmentVariable("GAME_SERVER_SETTINGS", null);
