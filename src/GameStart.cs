@@ -33,6 +33,8 @@ public static class GameStart
         Hide(Add<Loader>(app).spinner, message.panel, coach.bubble, info.panel, confirm.modal, question.modal,
             fb.modal, share.modal, Add<VipFreeInfoController>(app).vipInfoGameObject);
         Add<StorePurchaseModule>(app);
+        Add<AppsFlyerController>(app);
+        Add<LordezaCrashReporter>(app);
         Add<ConnectionManager>(app);
         Add<UserNotificationsModule>(app);
         Add<AdsManager>(app);

@@ -31,16 +31,16 @@ public class View : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the SubView with that name and hides the others.
+    /// Shows the SubView with that name, handing it the data, and hides the others.
     /// </summary>
-    public void OpenSubView(string subViewName)
+    public void OpenSubView(string subViewName, viewData viewData = null)
     {
         foreach (SubView sub in GetComponentsInChildren<SubView>(true))
         {
             if (sub.SubViewName == subViewName)
             {
                 _currentSubViewOpen = sub;
-                sub.show();
+                sub.show(viewData);
             }
             else
             {

@@ -19,6 +19,7 @@ public class btmMenuCtrl : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
+        setBtns();
     }
 
 	public void openMatches(){

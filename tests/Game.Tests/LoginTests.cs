@@ -51,6 +51,26 @@ public class LoginTests : StartedGameTest
     }
 
     [Fact]
+    public void AdminPickSurvivesRestartsAndALogoutRestartsOnLogin2WithoutError()
+    {
+        PlayerPrefs.SetString("username", "yasmine");
+        PlayerPrefs.SetString("password", "paid123");
+        StartGame();
+        Player.Execute("call Main/settings/AdminPanel AdminPanel.RequestUser nikos");
+
+        Restart();
+        Assert.Equal("nikos", Main.AppUser.username);
+        Restart();
+        Assert.Equal("nikos", Main.AppUser.username);
+        Assert.Equal("tok-yasmine-paid", PlayerPrefs.GetString("token"));
+
+        Player.Execute("call Main/settings SettingsCtrl.logout");
+        Restart();
+        Assert.IsType<LoginCtrl>(Main.Instance.viewSelected);
+        Assert.False(Find("App/MessagePanel/panel").activeSelf);
+    }
+
+    [Fact]
     public void RefusedSavedLoginIsForcedBackToLogin2()
     {
         PlayerPrefs.SetString("token", "tok-unknown");

@@ -105,8 +105,10 @@ public class NavigationTests : StartedGameTest
         Assert.Equal(1f, email._subViewPanel.alpha);
         Assert.Equal(0f, submitted._subViewPanel.alpha);
 
-        submitted.show(new viewData("fan@example.com"));
+        Player.Execute("call Main/signup View.OpenSubView Submitted \"fan@example.com\"");
         Assert.Contains("fan@example.com", submitted.modalResponseLabel.text);
+        Assert.Equal(1f, submitted._subViewPanel.alpha);
+        Assert.Equal(0f, email._subViewPanel.alpha);
         Player.Execute("call Main/signup/Submitted submittedSubViewController.switchToCodeSubView");
 
         Assert.Same(code, Main.Instance.viewSelected._currentSubViewOpen);

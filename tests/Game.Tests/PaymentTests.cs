@@ -190,6 +190,20 @@ public class PaymentTests : StartedGameTest
     }
 
     [Fact]
+    public void FreeUserIsOfferedVipOnceAfterLoginAndNotAfterDoNotShowAgain()
+    {
+        StartSignedIn();
+        const string Vip = "App/VipFreeInfoController/vipInfoGameObject";
+        Assert.True(Find(Vip).activeSelf);
+
+        Player.Execute("call App/VipFreeInfoController VipFreeInfoController.doNotShowAgain true");
+        Player.Execute("call App/VipFreeInfoController VipFreeInfoController.Close");
+        Restart();
+        Assert.IsType<ScheduleCtrl>(Main.Instance.viewSelected);
+        Assert.False(Find(Vip).activeSelf);
+    }
+
+    [Fact]
     public void VipPanelAndBadgeOfferVipToTheFreeUser()
     {
         StartSignedIn();

@@ -44,6 +44,14 @@ public abstract class StartedGameTest : GameTest
         user["subscription"] = new JsonObject { ["state"] = 1, ["stateVerbose"] = "Active", ["end"] = Store.Iso(DateTime.UtcNow.AddDays(7)), ["provider"] = "GooglePlay" };
     }
 
+    /// <summary>Quits and starts the game again against the same server, with the saved PlayerPrefs.</summary>
+    protected static void Restart()
+    {
+        Player.Reset();
+        Player.Start();
+        Player.Settle();
+    }
+
     protected static GameObject Find(string path) => Player.FindPath(path);
 
     protected static T Get<T>(string path) where T : Component => Player.FindPath(path).GetComponent<T>();
@@ -71,6 +79,20 @@ public class StartTests : StartedGameTest
         Assert.True(Find("Main/matches").activeInHierarchy);
         Assert.False(Find("Main/leaders").activeSelf);
         Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.NotNull(Find("App").GetComponentInChildren<AppsFlyerController>());
+        Assert.NotNull(Find("App").GetComponentInChildren<LordezaCrashReporter>());
+    }
+
+    [Fact]
+    public void FirstRunOpensLogin2WithoutSpinnerAndTheMenuShowsTheButtonTheSettingsChoose()
+    {
+        StartGame();
+
+        Assert.IsType<LoginCtrl>(Main.Instance.viewSelected);
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.False(Main.Settings.prizes);
+        Assert.False(Find("Main/btmMenuCtrl/prizesBtn").activeSelf);
+        Assert.True(Find("Main/btmMenuCtrl/achievementsBtn").activeSelf);
     }
 
     [Fact]

@@ -319,6 +319,7 @@ namespace UnityEngine
             var u = Nullable.GetUnderlyingType(type) ?? type;
             if (u == typeof(string) || u == typeof(object)) return s;
             if (u.IsEnum) return Enum.Parse(u, s, true);
+            if (u.GetConstructor(new[] { typeof(object) }) is ConstructorInfo wrap) return wrap.Invoke(new object[] { s });
             if (u == typeof(bool)) return bool.Parse(s);
             return System.Convert.ChangeType(s, u, CultureInfo.InvariantCulture);
         }
