@@ -28,6 +28,7 @@ public static class GameStart
         Inside(question.modal, question.header, question.info, question.question, question.answer1, question.answer2);
         FBModal fb = Add<FBModal>(app);
         Inside(fb.modal, fb.text);
+        fb.text.text = I2.Loc.LocalizationManager.GetTermTranslation("fbcon");
         FBShare share = Add<FBShare>(app);
         Inside(share.modal, share.text);
         Hide(Add<Loader>(app).spinner, message.panel, coach.bubble, info.panel, confirm.modal, question.modal,

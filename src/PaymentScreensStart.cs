@@ -55,7 +55,10 @@ public static class PaymentScreensStart
         info.cancelButton = Clickable(Placeholders.Make("cancelButton", withSub), info, "cancelSubscription").gameObject;
         info.ResendSMSButton = Clickable(Placeholders.Make("ResendSMSButton", info.NoSubscriptionInfoPanel.transform), info, "enterPinCode");
         info.ResendSMSButtonShadow = Placeholders.Make("ResendSMSButtonShadow", info.NoSubscriptionInfoPanel.transform);
-        pay.subscriptionCancelInfo.AddComponent<CancelSubscriptionInfoController>();
+        // The cancel info shows the Android steps; the iOS ones start hidden.
+        CancelSubscriptionInfoController cancelInfo = pay.subscriptionCancelInfo.AddComponent<CancelSubscriptionInfoController>();
+        cancelInfo.iosInfo = Placeholders.Make("iosInfo", pay.subscriptionCancelInfo.transform);
+        cancelInfo.iosInfo.SetActive(false);
         Placeholders.Make("phoneNumber", pay._mobilePayModule.payment_info.transform).AddComponent<UIInput>();
         pay._mobilePayModule.phoneErrorObject.SetActive(false);
 

@@ -48,8 +48,10 @@ public static class ScreensStart
         foreach (string push in new[] { "goals", "cards" })
             settings.notToggles.Add(Child(settings.nots.transform, push).AddComponent<UIToggle>());
 
-        // The admin panel starts closed; a tap on a listed user picks that user.
+        // The admin panel starts closed, its parts inside it; a tap on a listed user picks that user.
         AdminPanel admin = Child(settings.transform, "AdminPanel").AddComponent<AdminPanel>();
+        foreach (Component part in new Component[] { admin.Options.transform, admin.userLogin.transform, admin.UserResponses })
+            part.transform.SetParent(admin.AdminPanelGameobject.transform, false);
         GameObject responses = admin.UserResponses.gameObject;
         responses.SetActive(false);
         responses.AddComponent<OnClickUserIndex>().adminPanel = admin;

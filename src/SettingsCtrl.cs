@@ -476,6 +476,7 @@ public class SettingsCtrl : View
 
     public void openAdminPanel()
     {
+        GetComponentInChildren<AdminPanel>(true).Open();
     }
 
     public void openLinkDeviceSystem()

@@ -31,6 +31,7 @@ public class TopMenuCtrl : MonoBehaviour
 
     public void openSettings()
     {
+        Main.Instance.openView("settings");
     }
 
     public delegate void popSelect(string selection);

@@ -56,17 +56,23 @@ public class User
         Send(data);
     }
 
+    /// <summary>
+    /// Saves the push settings; the loader that the settings raised goes down on the answer.
+    /// </summary>
     public static void updatePushSetts(Dictionary<string, bool> settings)
     {
         Hashtable data = new Hashtable();
         data.Add("pushSettings", settings);
-        Send(data);
+        Send(data, () => Loader.Visible(false));
     }
 
-    internal static void Send(Hashtable data)
+    internal static void Send(Hashtable data, Action answered = null)
     {
-        BedbugRest.API.PutOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id, data,
-            (req, res) => { if (res == null || !res.IsSuccess) Debug.LogWarning("User update failed"); }, Main.AppUser.token);
+        BedbugRest.API.PutOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id, data, (req, res) =>
+        {
+            if (res == null || !res.IsSuccess) Debug.LogWarning("User update failed");
+            if (answered != null) answered();
+        }, Main.AppUser.token);
     }
 }
 
@@ -97,13 +103,15 @@ public class Subscription
     public string appleReceipt;
 
     /// <summary>
-    /// Sets the new state and end date and saves the subscription on the user.
+    /// Sets the new state and end date and saves the subscription on the user. A "Canceled" that
+    /// the caller set stays while the state stays Active (a contract cancelled inside its paid week).
     /// </summary>
     public void update(int state, DateTime end)
     {
         this.state = state;
         this.end = end;
-        stateVerbose = state == (int)SUBSCRIPTION_STATUS.Canceling ? "Canceled" : ((SUBSCRIPTION_STATUS)state).ToString();
+        if (!(state == (int)SUBSCRIPTION_STATUS.Active && stateVerbose == "Canceled"))
+            stateVerbose = state == (int)SUBSCRIPTION_STATUS.Canceling ? "Canceled" : ((SUBSCRIPTION_STATUS)state).ToString();
         Hashtable data = new Hashtable();
         data.Add("subscription", this);
         User.Send(data);

@@ -224,6 +224,7 @@ public class matchLeadersCtrl : MonoBehaviour {
 		}
 		else{
 			FB.LogOut();
+			Loader.Visible(false);
 			MessagePanel.Instance.animMessage(I2.Loc.LocalizationManager.GetTermTranslation("mess_facebookAlready", true, 35, true), string.Empty, "evmevik-Logo", 5);
 		} 
 	}

@@ -50,6 +50,24 @@ public class MatchMenuTests : MatchScreenTest
     }
 
     [Fact]
+    public void FacebookQuestionAsksAndAnIdHeldByAnotherUserLowersTheLoader()
+    {
+        string file = Path.Combine(DataDir, "fb.json");
+        File.WriteAllText(file, "{\"id\":\"fb-1001\",\"name\":\"Ahmad\",\"friends\":[]}");
+        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", file);
+        OpenMatch("ahmed", "free123", "m-cc-live");
+
+        Player.Execute("call Main/match/botctrl/MatchLeadersCtrl matchLeadersCtrl.OpenFriendsMatchLeaders");
+        Assert.True(Find("App/FBModal/modal").activeSelf);
+        Assert.Equal("Connect with Facebook to see how your friends are doing.", Text("App/FBModal/modal/text"));
+
+        Player.Execute("call App/FBModal FBModal.answer yes");
+        Assert.True(Find("App/MessagePanel/panel").activeSelf);
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.True(string.IsNullOrEmpty(Main.AppUser.social_id));
+    }
+
+    [Fact]
     public void VoteIsPostedAndTheBarsShowTheNewPercentages()
     {
         OpenMatch("ahmed", "free123", "m-cc-live");
@@ -76,6 +94,8 @@ public class MatchMenuTests : MatchScreenTest
         QuestionModalController questions = Get<QuestionModalController>("App/QuestionModalController");
 
         Assert.True(questions.modal.activeSelf);
+        Assert.Equal("Prize question 1 of 3", questions.header.text);
+        Assert.Equal("Answer three questions right to take part in this match's prizes.", questions.info.text);
         Assert.Equal("Which city do the Lions play in?", questions.question.text);
         Player.Execute("call App/QuestionModalController QuestionModalController.choose 2");
         Assert.Equal("How many points is a win worth?", questions.question.text);

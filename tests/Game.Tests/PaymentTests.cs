@@ -204,6 +204,35 @@ public class PaymentTests : StartedGameTest
     }
 
     [Fact]
+    public void TpayContractCancelledInItsPaidWeekStaysCanceledAfterARecheck()
+    {
+        StartGame();
+        MarkPaid("u-free");
+        Server.Data.Find("users", "u-free")["subscription"]["provider"] = "Tpay";
+        Server.Data.Find("users", "u-free")["subscription"]["receiptid"] = "30001";
+        Server.Data.Table("contracts").Add(new JsonObject { ["subscriptionContractId"] = 30001, ["customerAccountId"] = "u-free", ["status"] = 2, ["lastPaymentDate"] = Store.Iso(System.DateTime.UtcNow.AddDays(-2)) });
+        var login = Get<LoginCtrl>("Main/login2");
+        login.username.value = "ahmed";
+        login.password.value = "free123";
+        Player.Execute("call Main/login2 LoginCtrl.login");
+        const string Info = Pay + "/subscriptionInfo/SubscriptionInfoPanel";
+        Player.Execute("call Main/settings SettingsCtrl.subscription");
+        Assert.Equal("Active", Get<UILabel>(Info + "/StatusInfoLabel").text);
+
+        Player.Execute("click " + Info + "/cancelButton");
+        Assert.Equal("Canceled", Get<UILabel>(Info + "/StatusInfoLabel").text);
+        Player.Execute("click " + Info + "/ReEvaluateButton");
+        Assert.Equal("Canceled", Get<UILabel>(Info + "/StatusInfoLabel").text);
+        Assert.Equal((int)SUBSCRIPTION_STATUS.Active, Main.AppUser.subscription.state);
+        Assert.False(Find(Info + "/cancelButton").activeSelf);
+
+        Player.Execute("call " + Pay + " PaymentModule.cancelProcess");
+        Player.Execute("call Main/settings SettingsCtrl.subscriptionCancelinfo");
+        Assert.True(Find(Pay + "/subscriptionCancelInfo/androidInfo").activeSelf);
+        Assert.False(Find(Pay + "/subscriptionCancelInfo/iosInfo").activeSelf);
+    }
+
+    [Fact]
     public void VipPanelAndBadgeOfferVipToTheFreeUser()
     {
         StartSignedIn();

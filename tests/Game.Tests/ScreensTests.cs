@@ -41,6 +41,19 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void TopBarOpensSettingsWhoseAdminButtonOpensTheClosedAdminPanel()
+    {
+        StartSignedIn();
+        Player.Execute("call Main/matches/TopMenuCtrl TopMenuCtrl.openSettings");
+        Assert.IsType<SettingsCtrl>(Main.Instance.viewSelected);
+        Assert.False(Find("Main/settings/AdminPanel").GetComponentInChildren<UILabel>(true).gameObject.activeInHierarchy);
+
+        Player.Execute("call Main/settings SettingsCtrl.openAdminPanel");
+        Assert.True(Get<AdminPanel>("Main/settings/AdminPanel").UserResponses.gameObject.activeInHierarchy);
+        Assert.True(Get<AdminPanel>("Main/settings/AdminPanel").Options.activeInHierarchy);
+    }
+
+    [Fact]
     public void StandingsShowAFlatLeagueThenGroupsAndKnockouts()
     {
         StartSignedIn();
@@ -204,6 +217,7 @@ public class ScreensTests : StartedGameTest
         Player.Execute("call Main/settings SettingsCtrl.onValueChange @Main/settings/nots/cards");
         Player.Execute("call Main/settings SettingsCtrl.closeNots");
         Assert.True((bool)ServerUser("u-free")["pushSettings"]["cards"]);
+        Assert.False(Find("App/Loader/spinner").activeSelf);
 
         Player.Execute("call Main/settings SettingsCtrl.updatePass newpass1");
         Assert.Equal("newpass1", PlayerPrefs.GetString("password"));
