@@ -226,6 +226,8 @@ public class MatchCtrl : View
 			Debug.Log(e);
 		}
 
+		OnPowerUp -= PowerUpPlayed;
+		onDoublePointsActivated -= DoublePointsActive;
 		OnPowerUp += PowerUpPlayed;
 		onDoublePointsActivated += DoublePointsActive;
 

@@ -14,6 +14,7 @@ public class PlayCard : MonoBehaviour {
 	public int int_id;
 	public string _id;
 	public string id;
+	public string userid;
     public string gamecardTemplateId;
     public string gamecardDefenitionId;
     public string primaryStatistic;

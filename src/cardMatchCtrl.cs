@@ -8,7 +8,8 @@ using LitJson;
 /// A played card in the match timeline (or in the played cards list). It shows the card's title,
 /// the chosen option and its points, counts down to the card's activation and then to the end of
 /// its window, shows the result once the card is finalized, and offers the Double Points and
-/// Double Time specials while the card runs and specials are left (MatchCtrl.specials).
+/// Double Time specials (its two buttons) on the user's own card while the card runs and specials
+/// are left (MatchCtrl.specials).
 /// Card status: 0 preset waiting, 1 played (activating or running), 2 finished, 3 paused.
 /// </summary>
 public class cardMatchCtrl : MonoBehaviour
@@ -53,6 +54,8 @@ public class cardMatchCtrl : MonoBehaviour
             return;
 
         _id = !string.IsNullOrEmpty(card.id) ? card.id : card._id;
+        EventDelegate.Set(doublePointsBtn.GetComponent<UIButton>().onClick, playDoublePoints);
+        EventDelegate.Set(doubleTimeBtn.GetComponent<UIButton>().onClick, playDoubleTime);
         if (!string.IsNullOrEmpty(card.optionId))
             int.TryParse(card.optionId, out option_selected);
 
@@ -260,12 +263,12 @@ public class cardMatchCtrl : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the specials buttons that can be used on this card now: the card runs, specials are
-    /// left and the special was not used on it yet.
+    /// Shows the specials buttons that can be used on this card now: the card is the user's own and
+    /// runs, specials are left and the special was not used on it yet.
     /// </summary>
     public void UpdateSpecials()
     {
-        bool running = card != null && card.status == 1 && activationLeft == 0 && !sendingSpecial;
+        bool running = card != null && card.userid == Main.AppUser._id && card.status == 1 && activationLeft == 0 && !sendingSpecial;
         bool left = MatchCtrl.specials > 0;
         NGUITools.SetActive(doublePointsBtn, running && left && !card.isDoublePoints && !card.isDoublePointsActivating);
         NGUITools.SetActive(doubleTimeBtn, running && left && card.cardType != "Overall" && windowLeft > 0 && !card.isDoubleTime && !card.isDoubleTimeActivating);

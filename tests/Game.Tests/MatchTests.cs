@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 /// <summary>The match screen against the server stand-in, its live room, and playing cards.</summary>
@@ -189,6 +190,28 @@ public class MatchTests : MatchScreenTest
         Assert.Equal("x2", card.doublePointsLabel.text);
         Assert.False(card.doublePointsBtn.activeSelf);
         Assert.False(Card("card-p2").doublePointsBtn.activeSelf);
+    }
+
+    [Fact]
+    public void TimelineCardSpecialsClickOnceAfterAReloadAndStayOffAnotherUsersTimeline()
+    {
+        OpenMatch("ahmed", "free123", "m-cc-live");
+        Player.Execute("call Main/match MatchCtrl.OnMatchReload m-cc-live");
+
+        Player.Execute("click Main/match/match_table/" + Card("card-f2").name + "/doublePointsBtn");
+        Assert.Equal("120pts", Card("card-f2").pointsLabel.text);
+        Assert.Equal("x2", Card("card-f2").doublePointsLabel.text);
+
+        Player.Execute("call Main/match/botctrl btmMatchMenuCtrl.openMatchLeaders");
+        Player.Execute("call Main/match/botctrl btmMatchMenuCtrl.OpenProfile @Main/match/botctrl/leaders_grid/u-paid");
+        Player.Execute("call App/UserModalController UserModalController.openTimeline");
+        Player.Execute("click App/PaymentModule/MatchFeature/VIP");
+        StandardPurchasingModule.PurchasesSucceed = true;
+        try { Player.Execute("click App/PaymentModule/Payment_method_subscription/Store"); }
+        finally { StandardPurchasingModule.PurchasesSucceed = false; }
+        cardMatchCtrl other = UserModalController._instance.timelineTable.GetComponentsInChildren<cardMatchCtrl>().Single(c => c._id == "card-p3");
+        Assert.Equal("Active", other.statusLabel.text);
+        Assert.False(other.doublePointsBtn.activeSelf || other.doubleTimeBtn.activeSelf);
     }
 
     [Fact]

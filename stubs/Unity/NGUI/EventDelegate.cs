@@ -160,6 +160,13 @@ public class EventDelegate
 		return del;
 	}
 
+	/// <summary>Makes the callback the only delegate of the list.</summary>
+	public static EventDelegate Set (List<EventDelegate> list, Callback callback)
+	{
+		if (list != null) list.Clear();
+		return Add(list, callback);
+	}
+
 	public static void Add (List<EventDelegate> list, EventDelegate ev)
 	{
 		if (list != null && ev != null) list.Add(ev);
