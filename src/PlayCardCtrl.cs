@@ -150,7 +150,7 @@ public class PlayCardCtrl : MonoBehaviour
         body.Add("matchid", matchId);
         body.Add("gamecardDefinitionId", selectedCard.id);
         body.Add("optionId", selectedCard.options[selectedOption].optionId);
-        body.Add("minute", MatchCtrl.match_minute);
+        body.Add("minute", match.minutes + 1);
         body.Add("segment", match != null && match.liveMatch != null ? match.liveMatch.matchData.state : 0);
 
         sending = true;

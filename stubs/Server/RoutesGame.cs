@@ -249,7 +249,8 @@ namespace GameServer
 
         /// <summary>
         /// {"userid","matchid","gamecardDefinitionId","optionId","minute","segment"}: plays the card
-        /// (refused when the match is over, no cards are left, or none of its type); answers the played card.
+        /// (refused when the match is over, no cards are left, or none of its type); answers the played card,
+        /// a preset one waiting (status 0) until its preset is activated.
         /// </summary>
         Reply PlayCard(Request req)
         {
@@ -283,7 +284,7 @@ namespace GameServer
                 ["minute"] = Store.Int(req.Body, "minute", Minute(m)), ["segment"] = Store.Int(req.Body, "segment", Store.Int(m, "state")),
                 ["startPoints"] = Store.Int(option, "startPoints"), ["endPoints"] = Store.Int(option, "endPoints"),
                 ["duration"] = Store.Int(def, "duration"), ["activationLatency"] = Store.Int(def, "activationLatency"),
-                ["creationTime"] = now, ["activationTime"] = now, ["status"] = 1, ["pointsAwarded"] = 0,
+                ["creationTime"] = now, ["activationTime"] = now, ["status"] = type == "PresetInstant" ? 0 : 1, ["pointsAwarded"] = 0,
                 ["isDoublePoints"] = false, ["isDoubleTime"] = false,
             };
             db.Table("played").Add(played);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -212,6 +213,30 @@ public class MatchTests : MatchScreenTest
         cardMatchCtrl other = UserModalController._instance.timelineTable.GetComponentsInChildren<cardMatchCtrl>().Single(c => c._id == "card-p3");
         Assert.Equal("Active", other.statusLabel.text);
         Assert.False(other.doublePointsBtn.activeSelf || other.doubleTimeBtn.activeSelf);
+    }
+
+    [Fact]
+    public void PlayedPresetCardGoesOutAtTheClocksMinuteAndWaitsForItsPreset()
+    {
+        OpenMatch("ahmed", "free123", "m-cc-live");
+        Player.Wait(1);
+        string minute = Match.timelabel.text.TrimEnd('\'');
+
+        Player.Execute("call Main/match MatchCtrl.OpenPlayCards");
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.selectCard @Main/match/cardPlay/cardSlots[3]");
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.selectOption 0");
+        Player.Execute("call Main/match/cardPlay PlayCardCtrl.playCard");
+        Player.Execute("call Main/match MatchCtrl.tabSelect @Main/match/playedCards/Pending");
+
+        cardMatchCtrl waiting = Get<cardMatchCtrl>("Main/match/cards_table/" + minute);
+        Assert.Equal("Penalty", waiting.titleLabel.text);
+        Assert.Equal("Waiting", waiting.statusLabel.text);
+        Assert.DoesNotContain(Match.match_table.GetComponentsInChildren<cardMatchCtrl>(), c => c._id == waiting._id);
+
+        string body = "{\"event\":\"PresetActivated\",\"room\":\"m-cc-live\",\"data\":{\"id\":\"" + waiting._id + "\"}}";
+        new HttpClient().PostAsync(Server.BaseUrl + "/live/push", new StringContent(body)).Wait();
+        Until(() => Match.match_table.GetComponentsInChildren<cardMatchCtrl>().Any(c => c._id == waiting._id));
+        Assert.Equal("Active", Card(waiting._id).statusLabel.text);
     }
 
     [Fact]
