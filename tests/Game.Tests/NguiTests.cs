@@ -155,6 +155,25 @@ public class NguiTests : GameTest
     }
 
     [Fact]
+    public void TypedAddCommandsSetUpAnInventoryWhoseSlotsMoveAnItem()
+    {
+        string added = "";
+        foreach (var line in new[] {
+            @"add Items InvDatabase items=[{""id16"":1,""name"":""Sword"",""slot"":""Weapon""},{""id16"":2,""name"":""Shield"",""slot"":2}]",
+            "add Hero EquipItems itemIDs=[1,2]",
+            "add Bag UIItemStorage maxRows=0",
+            "add Bag/Slot0 UIStorageSlot storage=@Bag",
+            "add WeaponSlot UIEquipmentSlot equipment=@Hero slot=Weapon",
+            "click WeaponSlot", "click Bag/Slot0" })
+            added += Player.Execute(line);
+
+        Assert.Contains("Added UIEquipmentSlot to WeaponSlot; made WeaponSlot, WeaponSlot/icon", added);
+        Assert.Contains("WeaponSlot  [empty]", Player.Execute("screen WeaponSlot"));
+        Assert.Matches(@"Slot0  \[holds \w+ Sword \(level \d+\)\]", Player.Execute("screen Bag"));
+        Assert.Contains("=> True", Player.Execute("call Hero InvEquipment.HasEquipped Shield"));
+    }
+
+    [Fact]
     public void AnimatedFillOverridesTheSpriteFillEveryFrame()
     {
         var sprite = Make<UISprite>("Bar");

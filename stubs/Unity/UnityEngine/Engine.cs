@@ -48,6 +48,9 @@ namespace UnityEngine
             float h = orthographicSize * 2, w = r.height == 0 ? h : h * r.width / r.height;
             return new Vector3(r.x + (l.x / w + 0.5f) * r.width, r.y + (l.y / h + 0.5f) * r.height, l.z);
         }
+
+        /// <summary>Where on the screen the camera draws (its viewport) and how much it shows, or that it is off.</summary>
+        public override string ScreenText() => enabled ? "camera " + rect + " size " + orthographicSize.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture) : "camera off";
     }
 
     // ---------------------------------------------------------------- physics

@@ -195,6 +195,9 @@ namespace UnityEngine
                 case "click":
                     Click(args);
                     break;
+                case "add":
+                    Add(args);
+                    break;
                 case "key":
                     Input.Press(args[1]);
                     break;
@@ -202,7 +205,7 @@ namespace UnityEngine
                     Application.quitRequested = true;
                     return;
                 default:
-                    Console.WriteLine("Unknown command: " + args[0] + " (screen [path], call <path> <Component>.<method> [args], click <path> [x], key <name>, wait <seconds>, quit)");
+                    Console.WriteLine("Unknown command: " + args[0] + " (screen [path], call <path> <Component>.<method> [args], add <path> <Component> [field=value]..., click <path> [x], key <name>, wait <seconds>, quit)");
                     return;
             }
             Settle();
@@ -216,24 +219,30 @@ namespace UnityEngine
             {
                 if (char.IsWhiteSpace(line[i])) { i++; continue; }
                 var sb = new StringBuilder();
-                if (line[i] == '"')
-                {
-                    i++;
-                    while (i < line.Length && line[i] != '"')
-                    {
-                        if (line[i] == '\\' && i + 1 < line.Length) i++;
-                        sb.Append(line[i++]);
-                    }
-                    i++;
-                    list.Add("\"" + sb);
-                }
+                if (line[i] == '"') list.Add("\"" + Quoted(line, ref i));
                 else
                 {
-                    while (i < line.Length && !char.IsWhiteSpace(line[i])) sb.Append(line[i++]);
+                    // field="quoted value" keeps the quote mark, as a quoted word does
+                    while (i < line.Length && !char.IsWhiteSpace(line[i]))
+                        if (line[i] == '"' && sb.Length > 0 && sb[sb.Length - 1] == '=') sb.Append('"').Append(Quoted(line, ref i));
+                        else sb.Append(line[i++]);
                     list.Add(sb.ToString());
                 }
             }
             return list;
+        }
+
+        static string Quoted(string line, ref int i)
+        {
+            var sb = new StringBuilder();
+            i++;
+            while (i < line.Length && line[i] != '"')
+            {
+                if (line[i] == '\\' && i + 1 < line.Length) i++;
+                sb.Append(line[i++]);
+            }
+            i++;
+            return sb.ToString();
         }
 
         /// <summary>An object by path "Root/child/grandchild", active or not.</summary>
@@ -318,11 +327,90 @@ namespace UnityEngine
             if (!quoted && s == "null" && !type.IsValueType) return null;
             var u = Nullable.GetUnderlyingType(type) ?? type;
             if (u == typeof(string) || u == typeof(object)) return s;
+            if (u == typeof(Events.UnityEvent))
+            {
+                // A persistent call: the event runs the given call line.
+                var ev = new Events.UnityEvent();
+                var line = Tokenize("call " + s);
+                ev.AddListener(() => Call(line));
+                return ev;
+            }
+            if (!quoted && (s.StartsWith("[") || s.StartsWith("{"))) return FromJson(LitJson.JsonMapper.ToObject(s), u);
             if (u.IsEnum) return Enum.Parse(u, s, true);
             if (u.GetConstructor(new[] { typeof(object) }) is ConstructorInfo wrap) return wrap.Invoke(new object[] { s });
             if (u == typeof(bool)) return bool.Parse(s);
             return System.Convert.ChangeType(s, u, CultureInfo.InvariantCulture);
         }
+
+        /// <summary>A JSON array for an array or list, an object for a class or struct (its serialized fields by name), else a value as Convert takes it.</summary>
+        static object FromJson(LitJson.JsonData j, Type type)
+        {
+            if (j == null) return null;
+            if (!j.IsArray && !j.IsObject) return Convert(j.IsString ? (string)j : j.ToJson(), type);
+            if (j.IsArray)
+            {
+                var et = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
+                for (int i = 0; i < j.Count; i++) list.Add(FromJson(j[i], et));
+                if (!type.IsArray) return list;
+                var a = Array.CreateInstance(et, list.Count);
+                list.CopyTo(a, 0);
+                return a;
+            }
+            var o = Activator.CreateInstance(type, true);
+            foreach (string key in j.Keys)
+            {
+                var f = Field(type, key);
+                f.SetValue(o, FromJson(j[key], f.FieldType));
+            }
+            return o;
+        }
+
+        static FieldInfo Field(Type type, string name) =>
+            Serialization.Fields(type).FirstOrDefault(f => f.Name == name) ?? throw new ArgumentException("no serialized field " + name + " in " + type.Name);
+
+        /// <summary>add: puts the component on the object of the path (making the missing objects), with the named serialized fields set before it wakes.</summary>
+        static void Add(List<string> args)
+        {
+            var types = typeof(Player).Assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+            var type = args.Count < 3 ? null : types.FirstOrDefault(t => t.FullName == args[2]) ?? types.FirstOrDefault(t => t.Name == args[2]);
+            if (type == null) { Console.WriteLine(args.Count < 3 ? "Usage: add <path> <Component> [field=value]..." : "No component " + args[2]); return; }
+            var parts = args[1].Trim('/').Split('/');
+            GameObject g = null;
+            var made = new List<GameObject>();
+            for (int i = 0; i < parts.Length; i++)
+            {
+                var found = FindPath(string.Join("/", parts, 0, i + 1));
+                if (found == null)
+                {
+                    made.Add(found = new GameObject(parts[i]));
+                    if (g != null) found.transform.SetParent(g.transform, false);
+                }
+                g = found;
+            }
+            var before = g.Descend(true).ToList();
+            bool active = g.m_activeSelf;
+            g.m_activeSelf = false;   // it wakes once its fields are set, as on an inactive object
+            try
+            {
+                var c = g.AddComponent(type);
+                foreach (var a in args.Skip(3))
+                {
+                    var kv = a.Split('=', 2);
+                    var f = Field(type, kv[0]);
+                    f.SetValue(c, Convert(kv.Length < 2 ? throw new ArgumentException("field=value expected: " + a) : kv[1], f.FieldType));
+                }
+            }
+            finally
+            {
+                g.m_activeSelf = active;
+                if (g.activeInHierarchy) Life.Activate(g);
+            }
+            made.AddRange(g.Descend(true).Except(before));
+            Console.WriteLine("Added " + type.Name + " to " + args[1] + (made.Count > 0 ? "; made " + string.Join(", ", made.Select(PathOf)) : ""));
+        }
+
+        static string PathOf(GameObject g) => g.transform.m_parent == null ? g.name : PathOf(g.transform.m_parent.gameObject) + "/" + g.name;
 
         static void Click(List<string> args)
         {
