@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
@@ -21,9 +19,7 @@ public class FacebookTests : StartedGameTest
     [Fact]
     public void FriendsBoardListsTheIdentitysFriends()
     {
-        string file = Path.Combine(DataDir, "fb.json");
-        File.WriteAllText(file, "{\"id\":\"fb-3001\",\"name\":\"Tester\",\"friends\":[{\"id\":\"fb-1001\",\"name\":\"A\"},{\"id\":\"fb-1003\",\"name\":\"L\"}]}");
-        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", file);
+        FacebookIdentity("{\"id\":\"fb-3001\",\"name\":\"Tester\",\"friends\":[{\"id\":\"fb-1001\",\"name\":\"A\"},{\"id\":\"fb-1003\",\"name\":\"L\"}]}");
         AskForTheFriendsBoard();
 
         Assert.True(FB.IsLoggedIn);
@@ -44,12 +40,5 @@ public class FacebookTests : StartedGameTest
         Assert.True(string.IsNullOrEmpty(Main.AppUser.social_id));
         Assert.False(Find("App/Loader/spinner").activeSelf);
         Assert.Empty(Get<UIGrid>("Main/leaders/leadersgrid").GetChildList());
-    }
-
-    public override void Dispose()
-    {
-        FB.LogOut();
-        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", null);
-        base.Dispose();
     }
 }

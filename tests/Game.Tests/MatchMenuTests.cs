@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
@@ -32,9 +30,7 @@ public class MatchMenuTests : MatchScreenTest
     [Fact]
     public void MatchLeaderboardShowsTheUsersRowAndTheFriendsBoard()
     {
-        string file = Path.Combine(DataDir, "fb.json");
-        File.WriteAllText(file, "{\"id\":\"fb-2001\",\"name\":\"Yasmine\",\"friends\":[{\"id\":\"fb-1002\",\"name\":\"O\"}]}");
-        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", file);
+        FacebookIdentity("{\"id\":\"fb-2001\",\"name\":\"Yasmine\",\"friends\":[{\"id\":\"fb-1002\",\"name\":\"O\"}]}");
         OpenMatch("yasmine", "paid123", "m-cc-live");
         const string Leaders = "Main/match/botctrl/MatchLeadersCtrl";
 
@@ -52,9 +48,7 @@ public class MatchMenuTests : MatchScreenTest
     [Fact]
     public void FacebookQuestionAsksAndAnIdHeldByAnotherUserLowersTheLoader()
     {
-        string file = Path.Combine(DataDir, "fb.json");
-        File.WriteAllText(file, "{\"id\":\"fb-1001\",\"name\":\"Ahmad\",\"friends\":[]}");
-        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", file);
+        FacebookIdentity("{\"id\":\"fb-1001\",\"name\":\"Ahmad\",\"friends\":[]}");
         OpenMatch("ahmed", "free123", "m-cc-live");
 
         Player.Execute("call Main/match/botctrl/MatchLeadersCtrl matchLeadersCtrl.OpenFriendsMatchLeaders");
@@ -107,12 +101,5 @@ public class MatchMenuTests : MatchScreenTest
         Player.Execute("call Main/match/matchPrizes matchPrizesController.open");
         Assert.Equal(new[] { "1st place", "2nd - 3rd place", "4th - 10th place" },
             Get<UITable>("Main/match/matchPrizes/prizes_grid").GetChildList().Select(t => t.Find("BgTop").GetComponent<UILabel>().text));
-    }
-
-    public override void Dispose()
-    {
-        FB.LogOut();
-        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", null);
-        base.Dispose();
     }
 }

@@ -211,10 +211,7 @@ public class PaymentTests : StartedGameTest
         Server.Data.Find("users", "u-free")["subscription"]["provider"] = "Tpay";
         Server.Data.Find("users", "u-free")["subscription"]["receiptid"] = "30001";
         Server.Data.Table("contracts").Add(new JsonObject { ["subscriptionContractId"] = 30001, ["customerAccountId"] = "u-free", ["status"] = 2, ["lastPaymentDate"] = Store.Iso(System.DateTime.UtcNow.AddDays(-2)) });
-        var login = Get<LoginCtrl>("Main/login2");
-        login.username.value = "ahmed";
-        login.password.value = "free123";
-        Player.Execute("call Main/login2 LoginCtrl.login");
+        LogInThroughLogin2("ahmed", "free123");
         const string Info = Pay + "/subscriptionInfo/SubscriptionInfoPanel";
         Player.Execute("call Main/settings SettingsCtrl.subscription");
         Assert.Equal("Active", Get<UILabel>(Info + "/StatusInfoLabel").text);
@@ -258,18 +255,14 @@ public class PaymentTests : StartedGameTest
         MarkPaid("u-free");
         Server.Data.Find("users", "u-free")["unlockedmatches"] = new JsonArray("m-cc-live");
         ServerHost.BillingPaid = false;
-        var login = Get<LoginCtrl>("Main/login2");
-        login.username.value = "ahmed";
-        login.password.value = "free123";
-
-        Player.Execute("call Main/login2 LoginCtrl.login");
+        LogInThroughLogin2("ahmed", "free123");
         Assert.Equal("free", Main.AppUser.customerType);
         Assert.False(Main.isPaidCustomer());
         Assert.False(Main.canUseVipFeatures("m-cc-live"));
 
         ServerHost.BillingPaid = true;
         Player.Execute("call Main/settings SettingsCtrl.logout");
-        Player.Execute("call Main/login2 LoginCtrl.login");
+        LogInThroughLogin2("ahmed", "free123");
         Assert.True(Main.isPaidCustomer());
         Assert.True(Main.canUseVipFeatures("m-cc-live"));
     }

@@ -180,26 +180,16 @@ public class ScreensTests : StartedGameTest
     [Fact]
     public void TheFacebookPictureIsChosenAfterConnecting()
     {
-        string identity = Path.Combine(DataDir, "fb.json");
-        File.WriteAllText(identity, "{\"id\":\"fb-3001\",\"name\":\"Ahmed\",\"picture\":\"https://media.example/avatars/fb.png\",\"friends\":[]}");
-        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", identity);
-        try
-        {
-            StartSignedIn();
-            Player.Execute("call Main Main.openView userdata");
-            Player.Execute("call Main/userdata userDataCtrl.changeAvatar @Main/userdata/facebookPic");
-            Player.Execute("call App/FBModal FBModal.answer yes");
+        FacebookIdentity("{\"id\":\"fb-3001\",\"name\":\"Ahmed\",\"picture\":\"https://media.example/avatars/fb.png\",\"friends\":[]}");
+        StartSignedIn();
+        Player.Execute("call Main Main.openView userdata");
+        Player.Execute("call Main/userdata userDataCtrl.changeAvatar @Main/userdata/facebookPic");
+        Player.Execute("call App/FBModal FBModal.answer yes");
 
-            Assert.Equal("fb-3001", (string)ServerUser("u-free")["social_id"]);
-            Assert.Equal("fb:fb-3001", Main.AppUser.picture);
-            Assert.Equal("https://graph.facebook.com/fb-3001/picture?type=large", Get<UITexture>("Main/userdata/facebookPic/avatar").mainTexture.name);
-            Assert.Equal("https://graph.facebook.com/fb-3001/picture?type=large", Get<userDataCtrl>("Main/userdata").avatarSprite.mainTexture.name);
-        }
-        finally
-        {
-            Facebook.Unity.FB.LogOut();
-            Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", null);
-        }
+        Assert.Equal("fb-3001", (string)ServerUser("u-free")["social_id"]);
+        Assert.Equal("fb:fb-3001", Main.AppUser.picture);
+        Assert.Equal("https://graph.facebook.com/fb-3001/picture?type=large", Get<UITexture>("Main/userdata/facebookPic/avatar").mainTexture.name);
+        Assert.Equal("https://graph.facebook.com/fb-3001/picture?type=large", Get<userDataCtrl>("Main/userdata").avatarSprite.mainTexture.name);
     }
 
     [Fact]

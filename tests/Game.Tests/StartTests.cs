@@ -44,6 +44,23 @@ public abstract class StartedGameTest : GameTest
         user["subscription"] = new JsonObject { ["state"] = 1, ["stateVerbose"] = "Active", ["end"] = Store.Iso(DateTime.UtcNow.AddDays(7)), ["provider"] = "GooglePlay" };
     }
 
+    /// <summary>The Facebook stand-in's account for this test (its identity file); logged out after the test.</summary>
+    protected void FacebookIdentity(string json)
+    {
+        string file = Path.Combine(DataDir, "fb.json");
+        File.WriteAllText(file, json);
+        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", file);
+    }
+
+    /// <summary>Logs in through the login2 view, as a user types.</summary>
+    protected static void LogInThroughLogin2(string username, string password)
+    {
+        var login = Get<LoginCtrl>("Main/login2");
+        login.username.value = username;
+        login.password.value = password;
+        Player.Execute("call Main/login2 LoginCtrl.login");
+    }
+
     /// <summary>Quits and starts the game again against the same server, with the saved PlayerPrefs.</summary>
     protected static void Restart()
     {
@@ -60,6 +77,8 @@ public abstract class StartedGameTest : GameTest
     {
         base.Dispose();
         ServerHost.BillingPaid = false;
+        Facebook.Unity.FB.LogOut();
+        Environment.SetEnvironmentVariable("FB_IDENTITY_FILE", null);
         if (Server != null) Server.Dispose();
         Environment.SetEnvironmentVariable("GAME_SERVER", null);
         Environment.SetEnvironmentVariable("GAME_SERVER_SETTINGS", null);
