@@ -204,7 +204,8 @@ namespace GameServer
 
         /// <summary>
         /// Merges the posted fields into the user. "name" is the username; a social id already
-        /// linked to another user is refused (409).
+        /// linked to another user is refused (409). A saved subscription sets the customer type: "paid"
+        /// while it is Active (state 1), else "free".
         /// </summary>
         Reply PutUser(Request req)
         {
@@ -227,6 +228,8 @@ namespace GameServer
                     continue;
                 u[field.Key == "name" ? "username" : field.Key] = Store.Copy(field.Value);
             }
+            if (body.ContainsKey("subscription"))
+                u["customerType"] = Store.Int(u["subscription"], "state") == 1 ? "paid" : "free";
             return Reply.Json(OwnUser(u));
         }
 

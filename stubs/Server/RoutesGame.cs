@@ -362,7 +362,8 @@ namespace GameServer
 
         /// <summary>
         /// Subscriptions: a contract request is recorded (its PIN "sent"), the PIN is refused unless
-        /// a test set BillingPaid; the contracts listed are the customer's verified ones, none unless BillingPaid.
+        /// a test set BillingPaid; the contracts listed are the customer's verified ones, each answered as
+        /// Expired (status 4, no next payment) unless BillingPaid. A status filter compares the answered status.
         /// </summary>
         Reply Subscriptions(Request req)
         {
@@ -393,11 +394,19 @@ namespace GameServer
                 case "GetSubscriptionContracts":
                     string account = req.BodyString("customerAccountId"), status = req.BodyString("status");
                     JsonArray list = new JsonArray();
-                    foreach (JsonObject c in db.Rows("contracts").Where(c => paid && Store.Int(c, "status") >= 2
+                    foreach (JsonObject c in db.Rows("contracts").Where(c => Store.Int(c, "status") >= 2
                         && (account == null || Store.Str(c, "customerAccountId") == account)
-                        && (status == null || Store.Str(c, "status") == status)
                         && (contractId == null || Store.Str(c, "subscriptionContractId") == contractId)))
-                        list.Add(c.DeepClone());
+                    {
+                        JsonObject answered = (JsonObject)c.DeepClone();
+                        if (!paid)
+                        {
+                            answered["status"] = 4;
+                            answered["nextPaymentDate"] = null;
+                        }
+                        if (status == null || Store.Str(answered, "status") == status)
+                            list.Add(answered);
+                    }
                     return Reply.Json(list);
                 case "CancelSubscriptionContractRequest":
                     if (contract == null)

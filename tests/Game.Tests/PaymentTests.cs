@@ -190,6 +190,41 @@ public class PaymentTests : StartedGameTest
     }
 
     [Fact]
+    public void TpayRecheckOfAContractWhileBillingIsUnpaidEndsExpiredWithTheLoaderDown()
+    {
+        StartGame();
+        LogInThroughLogin2("omar", "omar123");
+        const string Info = Pay + "/subscriptionInfo/SubscriptionInfoPanel";
+        Player.Execute("call Main/settings SettingsCtrl.subscription");
+        Player.Execute("click " + Info + "/ReEvaluateButton");
+        Player.Wait(3);
+
+        Assert.Equal("Expired", Get<UILabel>(Info + "/StatusInfoLabel").text);
+        Assert.False(Get<InformationLoader>("App/InformationLoader").processing.activeInHierarchy);
+        Assert.False(Main.isPaidCustomer());
+    }
+
+    [Fact]
+    public void VipBoughtWithBillingPaidIsStillPaidAfterARestart()
+    {
+        OpenMatchEntryPaywall();
+        ServerHost.BillingPaid = true;
+        StandardPurchasingModule.PurchasesSucceed = true;
+        try
+        {
+            Player.Execute("click " + Pay + "/EnterMatch/VIP");
+            Player.Execute("click " + Pay + "/Payment_method_subscription/Store");
+        }
+        finally { StandardPurchasingModule.PurchasesSucceed = false; }
+        Assert.True(Main.isPaidCustomer());
+
+        Restart();
+        Assert.Equal("paid", Main.AppUser.customerType);
+        Assert.True(Main.isPaidCustomer());
+        Assert.False(Find("App/VipFreeInfoController/vipInfoGameObject").activeSelf);
+    }
+
+    [Fact]
     public void FreeUserIsOfferedVipOnceAfterLoginAndNotAfterDoNotShowAgain()
     {
         StartSignedIn();
