@@ -88,11 +88,13 @@ public class MatchMenuTests : MatchScreenTest
         QuestionModalController questions = Get<QuestionModalController>("App/QuestionModalController");
 
         Assert.True(questions.modal.activeSelf);
-        Assert.Equal("Prize question 1 of 3", questions.header.text);
-        Assert.Equal("Answer three questions right to take part in this match's prizes.", questions.info.text);
+        Assert.Equal("Prize question", questions.header.text);
+        Assert.StartsWith("Answer this question right to take part", questions.info.text);
         Assert.Equal("Which city do the Lions play in?", questions.question.text);
         Player.Execute("call App/QuestionModalController QuestionModalController.choose 2");
         Assert.Equal("How many points is a win worth?", questions.question.text);
+        Assert.Equal("Prize question: second try", questions.header.text);
+        Assert.Equal("Not quite. Answer this one right to take part in the prizes.", questions.info.text);
         Player.Execute("call App/QuestionModalController QuestionModalController.choose 2");
         Assert.False(questions.modal.activeSelf);
         Player.Wait(2);
