@@ -161,15 +161,20 @@ public class NguiTests : GameTest
         foreach (var line in new[] {
             @"add Items InvDatabase items=[{""id16"":1,""name"":""Sword"",""slot"":""Weapon""},{""id16"":2,""name"":""Shield"",""slot"":2}]",
             "add Hero EquipItems itemIDs=[1,2]",
-            "add Bag UIItemStorage maxRows=0",
-            "add Bag/Slot0 UIStorageSlot storage=@Bag",
+            "add Bag UIItemStorage maxItemCount=2",
             "add WeaponSlot UIEquipmentSlot equipment=@Hero slot=Weapon",
-            "click WeaponSlot", "click Bag/Slot0" })
+            "add LooseSlot UIEquipmentSlot equipment=null slot=Weapon",
+            "click WeaponSlot", "click LooseSlot", "click Bag/Slot1" })
             added += Player.Execute(line);
 
         Assert.Contains("Added UIEquipmentSlot to WeaponSlot; made WeaponSlot, WeaponSlot/icon", added);
         Assert.Contains("WeaponSlot  [empty]", Player.Execute("screen WeaponSlot"));
-        Assert.Matches(@"Slot0  \[holds \w+ Sword \(level \d+\)\]", Player.Execute("screen Bag"));
+        Assert.Contains("LooseSlot  [empty]", Player.Execute("screen LooseSlot"));
+        string bag = Player.Execute("screen Bag");
+        Assert.Matches(@"Slot1  \[holds \w+ Sword \(level \d+\)\]", bag);
+        Assert.Contains("Slot0  [empty]", bag);
+        Assert.DoesNotContain("Slot2", bag);
+        Assert.DoesNotContain("storage", bag);
         Assert.Contains("=> True", Player.Execute("call Hero InvEquipment.HasEquipped Shield"));
     }
 

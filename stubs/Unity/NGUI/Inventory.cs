@@ -218,6 +218,7 @@ public class UIItemStorage : MonoBehaviour
 			{
 				if (count >= maxItemCount) return;
 				GameObject go = NGUITools.AddChild(gameObject, template);
+				go.SetActive(false);   // the slot wakes once it knows its storage
 				go.name = "Slot" + count;
 				go.transform.localPosition = new Vector3(padding + (x + 0.5f) * spacing, -padding - (y + 0.5f) * spacing, 0f);
 				UIStorageSlot slot = go.GetComponent<UIStorageSlot>();

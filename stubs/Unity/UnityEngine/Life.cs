@@ -361,8 +361,9 @@ namespace UnityEngine
         }
 
         /// <summary>Fills the component's empty GameObject/Component fields (and the empty elements of sized arrays/lists).
-        /// A field whose type the component itself, or one being filled above it, has points at that one (a back reference).</summary>
-        public static void Fill(Component c)
+        /// A field whose type the component itself, or one being filled above it, has points at that one (a back reference).
+        /// The fields named in <paramref name="empty"/> stay empty, as fields left empty in a scene.</summary>
+        public static void Fill(Component c, ICollection<string> empty = null)
         {
             int depth = 0;
             for (var t = c.transform; t != null; t = t.m_parent) depth++;
@@ -372,7 +373,7 @@ namespace UnityEngine
             {
                 foreach (var f in Serialization.Fields(c.GetType()))
                 {
-                    if (f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine")) continue;
+                    if ((f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine")) || (empty != null && empty.Contains(f.Name))) continue;
                     var ft = f.FieldType;
                     if (IsFillable(ft))
                     {

@@ -369,7 +369,7 @@ namespace UnityEngine
         static FieldInfo Field(Type type, string name) =>
             Serialization.Fields(type).FirstOrDefault(f => f.Name == name) ?? throw new ArgumentException("no serialized field " + name + " in " + type.Name);
 
-        /// <summary>add: puts the component on the object of the path (making the missing objects), with the named serialized fields set before it wakes.</summary>
+        /// <summary>add: puts the component on the object of the path (making the missing objects), with the named serialized fields set before it wakes; a field set to null stays empty.</summary>
         static void Add(List<string> args)
         {
             var types = typeof(Player).Assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).ToList();
@@ -394,12 +394,15 @@ namespace UnityEngine
             try
             {
                 var c = g.AddComponent(type);
+                var empty = new List<string>();
                 foreach (var a in args.Skip(3))
                 {
                     var kv = a.Split('=', 2);
                     var f = Field(type, kv[0]);
                     f.SetValue(c, Convert(kv.Length < 2 ? throw new ArgumentException("field=value expected: " + a) : kv[1], f.FieldType));
+                    if (kv[1] == "null") empty.Add(kv[0]);
                 }
+                if (c is MonoBehaviour mb && mb.m_needsFill) { mb.m_needsFill = false; Placeholders.Fill(mb, empty); }
             }
             finally
             {
