@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using LetterboxCamera;
 using UnityEngine;
 using Xunit;
@@ -84,20 +85,26 @@ public class SmallBehaviourTests : GameTest
     [Fact]
     public void CrashReporterListsReportsAndRemovesOne()
     {
-        CrashReport.Add("stack of the crash", new DateTime(2026, 1, 2));
+        Directory.CreateDirectory(CrashReport.Folder);
+        string first = Path.Combine(CrashReport.Folder, "1.txt"), second = Path.Combine(CrashReport.Folder, "2.txt");
+        File.WriteAllText(first, "stack of the crash");
+        File.WriteAllText(second, "another crash");
+        File.SetLastWriteTime(first, new DateTime(2026, 1, 2));
+        File.SetLastWriteTime(second, new DateTime(2026, 1, 3));
         Make<LordezaCrashReporter>("Reporter");
         Player.Frame();
-        Assert.Contains("label: Crash reports:", GUILayout.lastPass);
+        Assert.Contains("[gui: Crash reports: | Crash: " + new DateTime(2026, 1, 2) + " | Log | Remove | Crash: " + new DateTime(2026, 1, 3) + " | Log | Remove]",
+            Player.Execute("screen Reporter"));
 
-        GUILayout.Click("Log");
-        var printed = Player.Execute("wait 0.04");
-        Assert.Contains("Log: stack of the crash", printed);
+        Assert.Contains("Log: stack of the crash", Player.Execute("click Reporter Log"));
 
-        GUILayout.Click("Remove");
-        Player.Frame();
-        Player.Frame();
+        Player.Execute("click Reporter Remove");
+        Assert.False(File.Exists(first));
+        Assert.Contains("[gui: Crash reports: | Crash: " + new DateTime(2026, 1, 3) + " | Log | Remove]", Player.Execute("screen Reporter"));
+
+        Player.Execute("click Reporter Remove");
         Assert.Empty(CrashReport.reports);
-        Assert.DoesNotContain("label: Crash reports:", GUILayout.lastPass);
+        Assert.DoesNotContain("gui:", Player.Execute("screen Reporter"));
     }
 
     [Fact]

@@ -44,11 +44,15 @@ namespace UnityEngine
         static JsonObject data;
         static string file;
 
+        /// <summary>Stand-in: the player's data folder, GAME_DATA (./playerdata when unset).</summary>
+        internal static string Folder
+        {
+            get { string dir = Environment.GetEnvironmentVariable("GAME_DATA"); return string.IsNullOrEmpty(dir) ? "playerdata" : dir; }
+        }
+
         internal static void Load()
         {
-            string dir = Environment.GetEnvironmentVariable("GAME_DATA");
-            if (string.IsNullOrEmpty(dir)) dir = "playerdata";
-            file = Path.Combine(dir, "playerprefs.json");
+            file = Path.Combine(Folder, "playerprefs.json");
             data = null;
             try { if (File.Exists(file)) data = JsonNode.Parse(File.ReadAllText(file)) as JsonObject; }
             catch (Exception e) { Debug.LogWarning("PlayerPrefs: " + e.Message); }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's built-in components and assets: Camera, Animation, Collider, Texture/Texture2D, GUILayout, CrashReport, attributes.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace UnityEngine
@@ -189,49 +190,53 @@ namespace UnityEngine
     }
 
     // ---------------------------------------------------------------- GUI (immediate mode)
-    /// <summary>Immediate-mode GUI with no screen: each OnGUI pass records what was drawn; a button reports a click once asked to by Click.</summary>
+    /// <summary>Immediate-mode GUI with no screen: each behaviour's OnGUI pass records what it drew; a button reports a click the player's click command asked for.</summary>
     public static class GUILayout
     {
-        /// <summary>Stand-in: the labels and buttons of the last finished OnGUI pass, in order ("label: ...", "button: ...").</summary>
-        public static readonly List<string> lastPass = new List<string>();
-        static readonly List<string> current = new List<string>();
-        static readonly List<string> clicks = new List<string>();
+        static List<string> drawn, clicks;
 
-        /// <summary>Stand-in: the next OnGUI pass reports a click on the first button with that text.</summary>
-        public static void Click(string buttonText) => clicks.Add(buttonText);
-
-        public static void Label(string text) => current.Add("label: " + text);
+        public static void Label(string text) => drawn?.Add(text);
         public static bool Button(string text)
         {
-            current.Add("button: " + text);
-            return clicks.Remove(text);
+            drawn?.Add(text);
+            return clicks != null && clicks.Remove(text);
         }
         public static void BeginHorizontal() { }
         public static void EndHorizontal() { }
 
-        internal static void BeginPass() => current.Clear();
-        internal static void EndPass()
+        /// <summary>An OnGUI pass of the behaviour: with clicks waiting, an event pass that reports them, then the repaint pass whose drawing the screen shows.</summary>
+        internal static void Pass(MonoBehaviour mb, Action onGui)
         {
-            lastPass.Clear(); lastPass.AddRange(current);
-            clicks.Clear();
+            try
+            {
+                if (mb.m_guiClicks.Count > 0)
+                {
+                    drawn = new List<string>(); clicks = mb.m_guiClicks;
+                    onGui();
+                    clicks.Clear(); clicks = null;
+                }
+                drawn = new List<string>();
+                onGui();
+                mb.m_guiDrawn = drawn;
+            }
+            finally { drawn = null; clicks = null; }
         }
-        internal static void ResetState() { current.Clear(); lastPass.Clear(); clicks.Clear(); }
     }
 
     // ---------------------------------------------------------------- crash reports
-    /// <summary>The crash reports the device kept from earlier runs (none unless a test adds one).</summary>
+    /// <summary>The crash reports the device kept from earlier runs: one file a report in the CrashReports folder of the player's data folder (its text the content, its time the last write time).</summary>
     public sealed class CrashReport
     {
-        static readonly List<CrashReport> all = new List<CrashReport>();
+        readonly string file;
         public readonly DateTime time;
         public readonly string text;
-        CrashReport(DateTime time, string text) { this.time = time; this.text = text; }
-        public static CrashReport[] reports => all.ToArray();
-        public void Remove() => all.Remove(this);
-        public static void RemoveAll() => all.Clear();
-        /// <summary>Stand-in: records a crash report as a crashed earlier run would have left it.</summary>
-        public static CrashReport Add(string text, DateTime time) { var r = new CrashReport(time, text); all.Add(r); return r; }
-        internal static void ResetState() => all.Clear();
+        CrashReport(string file) { this.file = file; time = File.GetLastWriteTime(file); text = File.ReadAllText(file); }
+
+        /// <summary>Stand-in: the folder the reports are kept in.</summary>
+        public static string Folder => Path.Combine(PlayerPrefs.Folder, "CrashReports");
+        public static CrashReport[] reports =>
+            Directory.Exists(Folder) ? Directory.GetFiles(Folder).Select(f => new CrashReport(f)).OrderBy(r => r.time).ThenBy(r => r.file, StringComparer.Ordinal).ToArray() : new CrashReport[0];
+        public void Remove() => File.Delete(file);
     }
 
 }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.MonoBehaviour: coroutines, Invoke, and the life-cycle state the player drives.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
@@ -9,6 +10,8 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal bool m_awoken, m_started, m_onEnableCalled, m_needsFill;
+        // what the last OnGUI pass drew, and the GUI buttons the next pass reports clicked
+        [NonSerialized] internal List<string> m_guiDrawn = new List<string>(), m_guiClicks = new List<string>();
 
         public static void print(object message) => Debug.Log(message);
 

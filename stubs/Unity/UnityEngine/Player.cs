@@ -78,9 +78,7 @@ namespace UnityEngine
                 try { t.action(); } catch (Exception e) { Debug.LogException(e); }
             }
             Each("LateUpdate");
-            GUILayout.BeginPass();
             Each("OnGUI");
-            GUILayout.EndPass();
             StepCoroutines(Coroutine.Phase.EndOfFrame);
             Coroutines.RemoveAll(c => c.done);
             var queue = DestroyQueue.ToList();
@@ -106,7 +104,10 @@ namespace UnityEngine
                 if (mb.m_destroyed || !mb.m_Enabled || !mb.gameObject.activeInHierarchy) continue;
                 Life.EnsureStarted(mb);
                 if (message != null && Life.Has(mb, message) && !mb.m_destroyed && mb.m_Enabled && mb.gameObject.activeInHierarchy)
-                    Life.Message(mb, message);
+                {
+                    if (message == "OnGUI") GUILayout.Pass(mb, () => Life.Message(mb, message));
+                    else Life.Message(mb, message);
+                }
             }
         }
 
@@ -157,8 +158,6 @@ namespace UnityEngine
             Application.ResetState();
             Screen.ResetState();
             Input.ResetState();
-            GUILayout.ResetState();
-            CrashReport.ResetState();
             Social.ResetState();
             SceneManagement.SceneManager.ResetState();
         }
@@ -205,7 +204,7 @@ namespace UnityEngine
                     Application.quitRequested = true;
                     return;
                 default:
-                    Console.WriteLine("Unknown command: " + args[0] + " (screen [path], call <path> <Component>.<method> [args], add <path> <Component> [field=value]..., click <path> [x], key <name>, wait <seconds>, quit)");
+                    Console.WriteLine("Unknown command: " + args[0] + " (screen [path], call <path> <Component>.<method> [args], add <path> <Component> [field=value]..., click <path> [x | button text], key <name>, wait <seconds>, quit)");
                     return;
             }
             Settle();
@@ -279,6 +278,7 @@ namespace UnityEngine
                 string s = null;
                 try { s = c.ScreenText(); } catch (Exception) { }
                 if (!string.IsNullOrEmpty(s)) sb.Append("  [").Append(s.Replace("\n", "\\n")).Append(']');
+                if (c is MonoBehaviour mb && mb.m_Enabled && mb.m_guiDrawn.Count > 0) sb.Append("  [gui: ").Append(string.Join(" | ", mb.m_guiDrawn)).Append(']');
             }
             Console.WriteLine(sb.ToString());
             foreach (var c in g.transform.m_children.ToArray()) Print(c.gameObject, depth + 1);
@@ -417,10 +417,18 @@ namespace UnityEngine
 
         static void Click(List<string> args)
         {
-            if (args.Count < 2) { Console.WriteLine("Usage: click <path> [x]"); return; }
+            if (args.Count < 2) { Console.WriteLine("Usage: click <path> [x | button text]"); return; }
             var g = FindPath(args[1]);
             if (g == null) { Console.WriteLine("No object " + args[1]); return; }
             if (!g.activeInHierarchy) { Console.WriteLine(args[1] + " is not active"); return; }
+            if (args.Count > 2 && (args[2].StartsWith("\"") || !float.TryParse(args[2], NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+            {
+                // a GUI button: the next OnGUI pass of the object's behaviours reports a click on its first button with that text
+                var guis = g.m_components.OfType<MonoBehaviour>().Where(mb => Life.Has(mb, "OnGUI")).ToList();
+                if (guis.Count == 0) Console.WriteLine("No OnGUI on " + args[1]);
+                foreach (var mb in guis) mb.m_guiClicks.Add(args[2].TrimStart('"'));
+                return;
+            }
             float x = args.Count > 2 ? float.Parse(args[2], CultureInfo.InvariantCulture) : 0f;
             var cam = typeof(Player).Assembly.GetType("UICamera");
             var f = cam?.GetField("lastWorldPosition", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
