@@ -209,7 +209,7 @@ namespace UnityEngine
         {
             try
             {
-                if (mb.m_guiClicks.Count > 0)
+                if (mb.m_guiClicks?.Count > 0)
                 {
                     drawn = new List<string>(); clicks = mb.m_guiClicks;
                     onGui();

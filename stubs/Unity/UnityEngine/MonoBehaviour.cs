@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool m_awoken, m_started, m_onEnableCalled, m_needsFill;
         // what the last OnGUI pass drew, and the GUI buttons the next pass reports clicked
-        [NonSerialized] internal List<string> m_guiDrawn = new List<string>(), m_guiClicks = new List<string>();
+        [NonSerialized] internal List<string> m_guiDrawn, m_guiClicks;
 
         public static void print(object message) => Debug.Log(message);
 

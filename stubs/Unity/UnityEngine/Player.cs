@@ -278,7 +278,7 @@ namespace UnityEngine
                 string s = null;
                 try { s = c.ScreenText(); } catch (Exception) { }
                 if (!string.IsNullOrEmpty(s)) sb.Append("  [").Append(s.Replace("\n", "\\n")).Append(']');
-                if (c is MonoBehaviour mb && mb.m_Enabled && mb.m_guiDrawn.Count > 0) sb.Append("  [gui: ").Append(string.Join(" | ", mb.m_guiDrawn)).Append(']');
+                if (c is MonoBehaviour mb && mb.m_Enabled && mb.m_guiDrawn?.Count > 0) sb.Append("  [gui: ").Append(string.Join(" | ", mb.m_guiDrawn)).Append(']');
             }
             Console.WriteLine(sb.ToString());
             foreach (var c in g.transform.m_children.ToArray()) Print(c.gameObject, depth + 1);
@@ -426,7 +426,7 @@ namespace UnityEngine
                 // a GUI button: the next OnGUI pass of the object's behaviours reports a click on its first button with that text
                 var guis = g.m_components.OfType<MonoBehaviour>().Where(mb => Life.Has(mb, "OnGUI")).ToList();
                 if (guis.Count == 0) Console.WriteLine("No OnGUI on " + args[1]);
-                foreach (var mb in guis) mb.m_guiClicks.Add(args[2].TrimStart('"'));
+                foreach (var mb in guis) (mb.m_guiClicks ??= new List<string>()).Add(args[2].TrimStart('"'));
                 return;
             }
             float x = args.Count > 2 ? float.Parse(args[2], CultureInfo.InvariantCulture) : 0f;
