@@ -35,6 +35,9 @@ namespace GameServer
         public Store Data { get; private set; }
         /// <summary>When set (the Exe sets it), every request is written to the console with its answer's status.</summary>
         public bool LogRequests;
+        /// <summary>A test's own call: requests whose path holds FailPath answer FailStatus, or are dropped unanswered while it is 0.</summary>
+        public string FailPath;
+        public int FailStatus;
 
         WebApplication app;
         readonly Router router = new Router();
@@ -106,7 +109,12 @@ namespace GameServer
             catch (Exception) { req.Body = null; }
 
             Reply reply;
-            try { lock (Data) reply = router.Dispatch(req); }
+            if (FailPath != null && req.Path.Contains(FailPath))
+            {
+                if (FailStatus == 0) { http.Abort(); return; }
+                reply = Reply.Text(FailStatus, "Failed by the test");
+            }
+            else try { lock (Data) reply = router.Dispatch(req); }
             catch (Exception e) { reply = Reply.Text(500, "Server error: " + e.Message); }
 
             if (LogRequests)

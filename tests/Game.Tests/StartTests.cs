@@ -69,6 +69,13 @@ public abstract class StartedGameTest : GameTest
         Player.Settle();
     }
 
+    /// <summary>From now on the server answers requests whose path holds this with the status, or drops them unanswered (0).</summary>
+    protected void Fail(string path, int status = 0)
+    {
+        Server.FailPath = path;
+        Server.FailStatus = status;
+    }
+
     protected static GameObject Find(string path) => Player.FindPath(path);
 
     protected static T Get<T>(string path) where T : Component => Player.FindPath(path).GetComponent<T>();
