@@ -17,7 +17,7 @@ public class AchievsCtrl : View {
 
 	/// <summary>
 	/// The view data's string form becomes the path segment before "/stats". The loader stays
-	/// visible until the response arrives.
+	/// visible until the response, or its failure, arrives.
 	/// </summary>
 	public void onTransitionInStart(viewData _viewData){
 		 hasLoaded = false;
@@ -45,10 +45,15 @@ public class AchievsCtrl : View {
 
 
 	/// <summary>
-	/// The body is parsed directly into ProfileStats, and every achievement gets a new grid row.
+	/// A failed request only hides the loader. Otherwise the body is parsed directly into
+	/// ProfileStats, and every achievement gets a new grid row.
 	/// </summary>
 	public void OnAchievsCallback(HTTPRequest req, HTTPResponse res) {
 		hasLoaded = true;
+		if (res == null || !res.IsSuccess) {
+			Loader.Visible(false);
+			return;
+		}
 		Debug.Log(res.DataAsText);
 		ProfileStats profileStats = LitJson.JsonMapper.ToObject<ProfileStats>(res.DataAsText);
 		Debug.Log(profileStats.user.level);

@@ -43,9 +43,13 @@ public class MailCtrl : View {
     public void OnGetMessagesCallback(HTTPRequest req, HTTPResponse res)
     {
         // 304 is accepted as success alongside 200, so a cached response still builds the list.
-        if (res.StatusCode != 200 && res.StatusCode != 304)
+        // A failure hides the loader and shows the server's reply text, if there is a reply.
+        if (res == null || res.StatusCode != 200 && res.StatusCode != 304)
         {
-            MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5, 0);
+            hasLoaded = true;
+            Loader.Visible(false);
+            if (res != null)
+                MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5, 0);
             return;
         }
 
@@ -173,7 +177,8 @@ public class MailCtrl : View {
         // succeeded.
         BedbugRest.API.Delete(Main.Settings.apis["users"] + "/" + Main.AppUser._id + "/messages/" + id, delegate (HTTPRequest req, HTTPResponse res) {
 
-            Debug.Log(res.DataAsText);
+            if (res != null)
+                Debug.Log(res.DataAsText);
             StartCoroutine(reposition());
         });
     }

@@ -58,11 +58,13 @@ public class MainTwitter : MonoBehaviour
 	private void OnDisable ()
 	{
 		this.mScrollView.onDragFinished -= new UIScrollView.OnDragNotification (this.reloadTweets);
+		this.mScrollView.onDragStarted -= new UIScrollView.OnDragNotification (this.OnDrag);
 	}
 
 	private void OnDestroy ()
 	{
 		this.mScrollView.onDragFinished -= new UIScrollView.OnDragNotification (this.reloadTweets);
+		this.mScrollView.onDragStarted -= new UIScrollView.OnDragNotification (this.OnDrag);
 	}
 
 	private void OnDrag ()

@@ -74,10 +74,11 @@ public class MessageCtrl : MonoBehaviour
     {
         if (!string.IsNullOrEmpty(linkText.text))
         {
-            // The link row gets 25 pixels of bottom room only when there is link text; hideLink
-            // sets it back to 10.
+            // The link row gets 25 pixels of bottom room and takes taps again only when there is
+            // link text; hideLink sets it back to 10.
             articleLinkWidget.bottomAnchor.absolute = -25;
             TweenAlpha.Begin(linkBtn, 0.3f, 1f);
+            linkBtn.GetComponent<Collider>().enabled = true;
         }
     }
 

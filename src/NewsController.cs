@@ -42,12 +42,15 @@ public class NewsController : MonoBehaviour {
 
     public void GetNewsCallback(HTTPRequest req, HTTPResponse res)
     {
-        Debug.Log(res.DataAsText);
+        Debug.Log(res != null ? res.DataAsText : null);
 
-        // On failure the server's reply text is shown as the message.
-        if (!res.IsSuccess)
+        // On failure the loader is hidden and the server's reply text, if any, is shown as the
+        // message.
+        if (res == null || !res.IsSuccess)
         {
-            MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5.0f);
+            Loader.Visible(false);
+            if (res != null)
+                MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5.0f);
             return;
         }
         
@@ -72,8 +75,8 @@ public class NewsController : MonoBehaviour {
     {
         foreach(Publication _publication in Publications)
         {
-            // Falls back to "en" when the article has no title in the current language. The title
-            // lookup below then relies on an "en" key.
+            // Falls back to "en" when the article has no title in the current language, and to its
+            // first title when it has no "en" one either.
             string lang = getUsedLang(_publication);
 
             GameObject go = NGUITools.AddChild(Grid.gameObject, newsItem);
@@ -137,8 +140,10 @@ public class NewsController : MonoBehaviour {
 
         if (_publication.publication.title.ContainsKey(LocalizationManager.CurrentLanguageCode))
             lang = LocalizationManager.CurrentLanguageCode;
-        else
+        else if (_publication.publication.title.ContainsKey("en"))
             lang = "en";
+        else
+            lang = _publication.publication.title.Keys.First();
 
         return lang;
     }

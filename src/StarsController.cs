@@ -38,7 +38,7 @@ public class StarsController : View {
         }
 
         int counter = 0;
-        if (res.IsSuccess)
+        if (res != null && res.IsSuccess)
         {
             List<EvmevikStar> m_stars = JsonMapper.ToObject<List<EvmevikStar>>(res.DataAsText);
             foreach (EvmevikStar star in m_stars)

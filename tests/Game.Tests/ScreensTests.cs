@@ -91,6 +91,21 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void NewsThatFailToLoadLowerTheLoader()
+    {
+        StartSignedIn();
+        Fail("/articles/search", 500);
+        Player.Execute("call Main Main.openView news");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
+
+        Fail("/articles/search");
+        Player.Execute("call Main Main.openView leaders");
+        Player.Execute("call Main Main.openView news");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
     public void MailMarksMessagesSinceTheLastVisitAndDeletesAfterConfirmation()
     {
         PlayerPrefs.SetString("last_mail_check", DateTime.UtcNow.AddDays(-1).ToString("o"));
@@ -115,6 +130,29 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void MailLinkShownAgainTakesTapsAndAFailedLoadLowersTheLoader()
+    {
+        StartSignedIn();
+        Player.Execute("call Main Main.openView mail");
+        string row = "Main/mail/grid/msg-free-2";
+        Get<UILabel>(row + "/linkText").text = "Read more";
+        Player.Execute("call " + row + " MessageCtrl.hideLink");
+        Player.Execute("call " + row + " MessageCtrl.showLink");
+        Assert.True(Get<Collider>(row + "/linkBtn").enabled);
+
+        Fail("/messages", 500);
+        Player.Execute("call Main Main.openView leaders");
+        Player.Execute("call Main Main.openView mail");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
+
+        Fail("/messages");
+        Player.Execute("call Main Main.openView leaders");
+        Player.Execute("call Main Main.openView mail");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
     public void StarsListEachStarWithTheirTitles()
     {
         StartSignedIn();
@@ -127,6 +165,20 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void StarsThatFailToLoadLowerTheLoader()
+    {
+        StartSignedIn();
+        Fail("/stars", 500);
+        Player.Execute("call Main Main.openView stars");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+
+        Fail("/stars");
+        Player.Execute("call Main Main.openView leaders");
+        Player.Execute("call Main Main.openView stars");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
     public void AchievementsShowProgressOfTheUser()
     {
         StartSignedIn();
@@ -136,6 +188,20 @@ public class ScreensTests : StartedGameTest
         Assert.Equal(3, rows.Length);
         Assert.Equal("3/10", rows[0].Find("Count/CountLabel").GetComponent<UILabel>().text);
         Assert.Equal(0.3f, rows[0].Find("Name&Fill/BarGreenFill").GetComponent<UISprite>().fillAmount, 3);
+    }
+
+    [Fact]
+    public void AchievementsThatFailToLoadLowerTheLoader()
+    {
+        StartSignedIn();
+        Fail("u-free/stats", 500);
+        Player.Execute("call Main Main.openView achievements u-free");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+
+        Fail("u-free/stats");
+        Player.Execute("call Main Main.openView leaders");
+        Player.Execute("call Main Main.openView achievements u-free");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
     }
 
     [Fact]
