@@ -91,8 +91,8 @@ public class LeadersCtrl : View
             playBannerAnim(.5f, -1);
         }
 
-        // The handler is added on every transition in and never removed in the shown code, so
-        // repeated entries attach selectThis more than once.
+        // The handler is removed before it is added, so repeated entries attach selectThis once.
+        _UniDropDown.OnSelect -= selectThis;
         _UniDropDown.OnSelect += selectThis;
 
         closeFBBanner();
@@ -219,7 +219,7 @@ public class LeadersCtrl : View
             playBannerAnim(.5f, 0f);
         }
 
-        friends = false;
+        friends = filter == "friends";
         StartCoroutine(PopulateLB(SeasonLeaders));
     }
 
@@ -332,6 +332,8 @@ public class LeadersCtrl : View
     // OnGetInfoCallback function for when the user data has been fetched
     public void OnGetData(IGraphResult result)
     {
+        BlockInput.@set(false);
+
         if (result.Error != null)
         {
             Debug.Log(result.Error);
@@ -396,6 +398,12 @@ public class LeadersCtrl : View
 
     void OnGetFriends(IGraphResult result)
     {
+        if (result.Error != null)
+        {
+            Debug.Log(result.Error);
+            Loader.Visible(false);
+            return;
+        }
         fbFriends = new List<string>();
         JsonData tResult = JsonMapper.ToObject(result.RawResult);
 

@@ -395,11 +395,17 @@ public class PaymentModule : MonoBehaviour
 
             API.PostOne(Main.Settings.apis["data"] + "/subscriptions/verify", purchaseInfo, (HTTPRequest req, HTTPResponse res) =>
             {
-                if (res.IsSuccess)
+                if (res != null && res.IsSuccess)
                 {
                     ServiceResponse response = JsonMapper.ToObject<ServiceResponse>(res.DataAsText);
                     if (OnSubscriptionValidated != null)
                         OnSubscriptionValidated(int.Parse(response.data["subscriptionStatus"].ToString()), System.Convert.ToDateTime(response.data["validUntil"].ToString()));
+                }
+                else
+                {
+                    InformationLoader.stopProcess(string.Empty, true, 1);
+                    if (OnSubscriptionValidated != null)
+                        OnSubscriptionValidated(-1, System.DateTime.Now);
                 }
             });
 		}
@@ -412,11 +418,17 @@ public class PaymentModule : MonoBehaviour
 			purchaseInfo.Add ("receipt", Main.AppUser.subscription.appleReceipt);
             API.PostOne(Main.Settings.apis["data"] + "/subscriptions/verify", purchaseInfo, (HTTPRequest req, HTTPResponse res) =>
             {
-                if (res.IsSuccess)
+                if (res != null && res.IsSuccess)
                 {
                     ServiceResponse response = JsonMapper.ToObject<ServiceResponse>(res.DataAsText);
                     if (OnSubscriptionValidated != null)
                         OnSubscriptionValidated(int.Parse(response.data["subscriptionStatus"].ToString()), System.Convert.ToDateTime(response.data["validUntil"].ToString()));
+                }
+                else
+                {
+                    InformationLoader.stopProcess(string.Empty, true, 1);
+                    if (OnSubscriptionValidated != null)
+                        OnSubscriptionValidated(-1, System.DateTime.Now);
                 }
             });
 		}
@@ -429,11 +441,17 @@ public class PaymentModule : MonoBehaviour
 			purchaseInfo.Add ("receipt", Main.AppUser.subscription.appleReceipt);
             API.PostOne(Main.Settings.apis["data"] + "/subscriptions/verify", purchaseInfo, (HTTPRequest req, HTTPResponse res) =>
             {
-                if (res.IsSuccess)
+                if (res != null && res.IsSuccess)
                 {
                     ServiceResponse response = JsonMapper.ToObject<ServiceResponse>(res.DataAsText);
                     if (OnSubscriptionValidated != null)
                         OnSubscriptionValidated(int.Parse(response.data["subscriptionStatus"].ToString()), System.Convert.ToDateTime(response.data["validUntil"].ToString()));
+                }
+                else
+                {
+                    InformationLoader.stopProcess(string.Empty, true, 1);
+                    if (OnSubscriptionValidated != null)
+                        OnSubscriptionValidated(-1, System.DateTime.Now);
                 }
             });
 		}
@@ -566,7 +584,10 @@ public class PaymentModule : MonoBehaviour
         StorePurchaseModule.payment_failed -= Instance.userPaymentFailed;
         StorePurchaseModule.payment_canceled -= Instance.userPaymentCanceled;
         StartCoroutine(yieldForNextUpdateToRegister());
-        
+        currentScreen.SetActive(true);
+
+        if (purchaseFailed != null)
+            purchaseFailed();
     }
 
     void userPaymentCanceled(){

@@ -158,6 +158,11 @@ public class SettingsCtrl : View
 
     void OnUpdatePassword(HTTPRequest req, HTTPResponse res)
     {
+        if (res == null || !res.IsSuccess)
+        {
+            MessagePanel.Instance.animMessage(res == null ? "No connection" : res.DataAsText, string.Empty, "evmevik-Logo", 5f, 0);
+            return;
+        }
         MessagePanel.Instance.animMessage(LocalizationManager.GetTermTranslation("_password_updated"), string.Empty, "evmevik-Logo", 5f, 0);
         JsonData response = JsonMapper.ToObject(ASCIIEncoding.ASCII.GetString(req.RawData));
         PlayerPrefs.SetString("password", response["password"].ToString());
@@ -182,6 +187,11 @@ public class SettingsCtrl : View
 
     void OnUpdateName(HTTPRequest req, HTTPResponse res)
     {
+        if (res == null || !res.IsSuccess)
+        {
+            MessagePanel.Instance.animMessage(res == null ? "No connection" : res.DataAsText, string.Empty, "evmevik-Logo", 5f, 0);
+            return;
+        }
         MessagePanel.Instance.animMessage(LocalizationManager.GetTermTranslation("_name_updated"), string.Empty, "evmevik-Logo", 5f, 0);
         closeAll();
     }
@@ -205,6 +215,7 @@ public class SettingsCtrl : View
         }
         else
         {
+            NGUITools.SetActive(stop, true);
             PlayerPrefs.SetString("sleep", "never");
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
         }
@@ -448,6 +459,11 @@ public class SettingsCtrl : View
 
     public void OnGetData(IGraphResult result)
     {
+        if (result.Error != null)
+        {
+            Debug.Log(result.Error);
+            return;
+        }
         JsonData json = JsonMapper.ToObject(result.RawResult);
         social_id = json["id"].ToString();
         Hashtable data = new Hashtable();
@@ -457,7 +473,7 @@ public class SettingsCtrl : View
 
     public void OnConnectCallback(HTTPRequest req, HTTPResponse res)
     {
-        if (res.StatusCode == 200)
+        if (res != null && res.StatusCode == 200)
         {
             MessagePanel.Instance.animMessage(LocalizationManager.GetTermTranslation("mess_facebookConnected"),
                 string.Empty, "evmevik-Logo", 5f, 0);

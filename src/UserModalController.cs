@@ -73,7 +73,7 @@ public class UserModalController : MonoBehaviour {
 
         if (useViewHooks)
         {
-            // Each call adds one more handler; closeModalOnViewChange removes one per view change.
+            // Each call adds one more handler; a full closeModal or closeModalOnViewChange removes it.
             Main.onViewChange += _instance.closeModalOnViewChange;
         }
 
@@ -424,6 +424,7 @@ public class UserModalController : MonoBehaviour {
         {
 			mainWidget.alpha = 0;
 			resetModal();
+			Main.onViewChange -= closeModalOnViewChange;
 
 			if (OnModalClose != null && _profile != null) {
 				OnModalClose(_profile.user._id);
@@ -504,13 +505,14 @@ public class UserModalController : MonoBehaviour {
     private static void handleUserObject(HTTPRequest originalRequest, HTTPResponse response) {
         _instance.loader.SetActive(false);
 
-        if (response.IsSuccess) {
+        if (response != null && response.IsSuccess) {
             _instance._profile = JsonMapper.ToObject<ProfileStats>(response.DataAsText);
             _instance.consumeProfile();
         }
         else {
             MessagePanel.Instance.animMessage(LocalizationManager.GetTermTranslation("_user_not_exists", true, 35, true), string.Empty, "evmevik-Logo", 5f );
 
+            _instance._profile = null;
             _instance.closeModal();
             return;
         }

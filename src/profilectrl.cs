@@ -426,12 +426,11 @@ public class profilectrl : View
                 if (profileData.user.rankingStats.bestRankMatch != null)
                 {
                     rank_dates.text = profileData.user.rankingStats.bestRankMatch.start.ToString("dd/MM HH:mm");
-                    // The team name is looked up by the current language code with no English
-                    // fallback, unlike getUsedLang for achievements, so a missing language key
-                    // throws here.
-                    rank_homename.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestRankMatch.home_team.name[Loc.CurrentLanguageCode], 0, false);
+                    // The team name is looked up with getUsedLang, as for achievements, so a
+                    // missing language falls back to English.
+                    rank_homename.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestRankMatch.home_team.name[getUsedLang(profileData.user.rankingStats.bestRankMatch.home_team.name)], 0, false);
                     BedBugTools.loadImageOnUITextureAndResize(rank_home, profileData.user.rankingStats.bestRankMatch.home_team.logo, 128, 128);
-                    rank_awayname.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestRankMatch.away_team.name[Loc.CurrentLanguageCode], 0, false);
+                    rank_awayname.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestRankMatch.away_team.name[getUsedLang(profileData.user.rankingStats.bestRankMatch.away_team.name)], 0, false);
                     BedBugTools.loadImageOnUITextureAndResize(rank_away, profileData.user.rankingStats.bestRankMatch.away_team.logo, 128, 128);
                     scoreRankLabel.text = profileData.user.rankingStats.bestRankMatch.home_score + "-" + profileData.user.rankingStats.bestRankMatch.away_score;
                 }
@@ -457,9 +456,9 @@ public class profilectrl : View
                 if (profileData.user.rankingStats.bestScoreMatch != null)
                 {
                     score_dates.text = profileData.user.rankingStats.bestScoreMatch.start.ToString("dd/MM HH:mm");
-                    score_homename.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestScoreMatch.home_team.name[Loc.CurrentLanguageCode], 0, false);
+                    score_homename.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestScoreMatch.home_team.name[getUsedLang(profileData.user.rankingStats.bestScoreMatch.home_team.name)], 0, false);
                     BedBugTools.loadImageOnUITextureAndResize(score_home, profileData.user.rankingStats.bestScoreMatch.home_team.logo, 128, 128);
-                    score_awayname.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestScoreMatch.away_team.name[Loc.CurrentLanguageCode], 0, false);
+                    score_awayname.text = Loc.FixRTL_IfNeeded(profileData.user.rankingStats.bestScoreMatch.away_team.name[getUsedLang(profileData.user.rankingStats.bestScoreMatch.away_team.name)], 0, false);
                     BedBugTools.loadImageOnUITextureAndResize(score_away, profileData.user.rankingStats.bestScoreMatch.away_team.logo, 128, 128);
                     scoreLabel.text = profileData.user.rankingStats.bestScoreMatch.home_score + "-" + profileData.user.rankingStats.bestScoreMatch.away_score;
                 }

@@ -250,10 +250,15 @@ public class userDataCtrl : View {
     {
         if (FB.IsLoggedIn) // Login with token
         {
-            // With a live session, the photo is fetched only when the account is already linked.
+            // With a live session, the photo is fetched when the account is already linked;
+            // otherwise the login is asked again so that its user_id links the account.
             if (!string.IsNullOrEmpty(Main.AppUser.social_id))  
             {
-                FB.API("me/picture.height(250)", HttpMethod.GET, OnGetPicture);
+                FB.API("me?fields=picture.height(250)", HttpMethod.GET, OnGetPicture);
+            }
+            else
+            {
+                FB.LogInWithReadPermissions(new List<string>() { "email,user_friends" }, OnFBLogin);
             }
         }
         else // Login with credentials
@@ -281,12 +286,16 @@ public class userDataCtrl : View {
             JsonData parsedJson = LitJson.JsonMapper.ToObject(fbresult.RawResult);
             Hashtable req = new Hashtable();           
 
-            // The login's user_id is sent as social_id on the user's record; without it nothing is
-            // sent.
+            // The login's user_id is sent as social_id on the user's record; without it (a
+            // cancelled login) nothing is sent and the loader is hidden.
             if (parsedJson.Keys.Contains("user_id"))
             {
                 req.Add("social_id", parsedJson["user_id"].ToString());
                 BedbugRest.API.PutOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id, req, OnConnectCallback);
+            }
+            else
+            {
+                Loader.Visible(false);
             }
 
         }
@@ -294,7 +303,7 @@ public class userDataCtrl : View {
 
     public void OnConnectCallback(HTTPRequest req, HTTPResponse res)
     {
-        if(res.StatusCode == 200)
+        if(res != null && res.StatusCode == 200)
         {
             MessagePanel.Instance.animMessage(I2.Loc.LocalizationManager.GetTermTranslation("mess_facebookConnected"), string.Empty, "evmevik-Logo", 5.0f, 0);
             // The id is kept in both PlayerPrefs and the user so the check in changeAvatar skips
@@ -312,6 +321,7 @@ public class userDataCtrl : View {
             // Any other status shows the already-connected message and ends the session, so the
             // next tap does not fetch this account's photo.
             FB.LogOut();
+            Loader.Visible(false);
             MessagePanel.Instance.animMessage(I2.Loc.LocalizationManager.GetTermTranslation("mess_facebookAlready"), string.Empty, "evmevik-Logo", 5.0f, 0);
         }
     }
@@ -324,6 +334,7 @@ public class userDataCtrl : View {
         if (result.Error != null)
         {
             Debug.Log(result.Error);
+            return;
         }
         JsonData parsedJson = LitJson.JsonMapper.ToObject(result.RawResult);
         // The picture is stored as "fb:" plus the Graph id, not a URL, e.g. id 123 gives "fb:123".
