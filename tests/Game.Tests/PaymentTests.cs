@@ -190,6 +190,24 @@ public class PaymentTests : StartedGameTest
     }
 
     [Fact]
+    public void ARecheckWhoseVerificationFailsStopsTheLoaderAndStaysUnpaid()
+    {
+        StartSignedIn();
+        const string Info = Pay + "/subscriptionInfo/SubscriptionInfoPanel";
+        Main.AppUser.subscription = new Subscription { state = 2, stateVerbose = "Expired", provider = "GooglePlay", purchaseToken = "ptok-unknown" };
+        Player.Execute("call Main/settings SettingsCtrl.subscription");
+        foreach (int status in new[] { 500, 0 })
+        {
+            Fail("subscriptions/verify", status);
+            Player.Execute("click " + Info + "/ReEvaluateButton");
+            Player.Wait(3);
+            Assert.False(Find("App/InformationLoader/panel").activeSelf);
+            Assert.False(Main.isPaidCustomer());
+            Assert.Equal("Expired", Get<UILabel>(Info + "/StatusInfoLabel").text);
+        }
+    }
+
+    [Fact]
     public void TpayRecheckOfAContractWhileBillingIsUnpaidEndsExpiredWithTheLoaderDown()
     {
         StartGame();

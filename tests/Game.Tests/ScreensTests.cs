@@ -41,6 +41,20 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void FriendsBoardAfterConnectingFacebookShowsTheInviteButton()
+    {
+        FacebookIdentity("{\"id\":\"fb-3001\",\"name\":\"Ahmed\",\"friends\":[{\"id\":\"fb-9\",\"name\":\"Omar\"}]}");
+        StartSignedIn();
+        Player.Execute("call Main Main.openView leaders");
+        Player.Execute("call Main/leaders LeadersCtrl.tabSelect @Main/leaders/friends");
+        Player.Execute("call App/FBModal FBModal.answer yes");
+
+        Assert.Equal("fb-3001", (string)ServerUser("u-free")["social_id"]);
+        Assert.True(Find("Main/leaders/InvButton").activeSelf);
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
     public void TopBarOpensSettingsWhoseAdminButtonOpensTheClosedAdminPanel()
     {
         StartSignedIn();
@@ -156,6 +170,18 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void ATeamNameWithoutTheAppLanguageShowsInEnglish()
+    {
+        StartSignedIn();
+        Server.Data.Find("teams", "t-ath")["name"].AsObject().Remove("fr");
+        I2.Loc.LocalizationManager.CurrentLanguageCode = "fr";
+        Player.Execute("call Main Main.openView userview u-omar");
+
+        Assert.Equal("Athens Lions", Text("Main/userview/rank_homename"));
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
     public void ProfileEditsAreSavedOnLeaving()
     {
         StartSignedIn();
@@ -193,6 +219,22 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void AFailedFacebookLinkLowersTheLoader()
+    {
+        FacebookIdentity("{\"id\":\"fb-3001\",\"name\":\"Ahmed\",\"friends\":[]}");
+        StartSignedIn();
+        Player.Execute("call Main Main.openView userdata");
+        foreach (int status in new[] { 409, 0 })
+        {
+            Fail("/users/u-free", status);
+            Player.Execute("call Main/userdata userDataCtrl.changeAvatar @Main/userdata/facebookPic");
+            Player.Execute("call App/FBModal FBModal.answer yes");
+            Assert.False(Find("App/Loader/spinner").activeSelf);
+            Assert.True(string.IsNullOrEmpty(Main.AppUser.social_id));
+        }
+    }
+
+    [Fact]
     public void SettingsChangeLanguageNotificationsPasswordSleepAndShowTheLinkCode()
     {
         StartSignedIn();
@@ -224,6 +266,21 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void ARefusedPasswordChangeKeepsTheSavedPassword()
+    {
+        StartSignedIn();
+        Player.Execute("call Main Main.openView settings");
+        foreach (int status in new[] { 500, 0 })
+        {
+            Fail("/users/u-free", status);
+            Player.Execute("call Main/settings SettingsCtrl.updatePass newpass1");
+            Assert.Equal("free123", PlayerPrefs.GetString("password"));
+            Assert.NotEqual("Your password has been updated.", Text("App/MessagePanel/panel/message"));
+        }
+        Assert.Equal("free123", (string)ServerUser("u-free")["password"]);
+    }
+
+    [Fact]
     public void UserModalBlocksAndUnblocksAndTheLeaderRowFollows()
     {
         StartSignedIn();
@@ -251,6 +308,26 @@ public class ScreensTests : StartedGameTest
 
         Player.Execute("call Main Main.openView mail");
         Assert.Equal(0f, Get<UIWidget>("App/UserModalController/mainWidget").alpha);
+    }
+
+    [Fact]
+    public void AClosedUserModalIsNotClosedAgainOnAViewChange()
+    {
+        StartSignedIn();
+        int closes = 0;
+        Action<string> count = id => closes++;
+        for (int i = 0; i < 3; i++)
+        {
+            Player.Execute("call App/UserModalController UserModalController.ViewUser u-omar true");
+            Player.Execute("call App/UserModalController UserModalController.closeModal");
+        }
+        UserModalController.OnModalClose += count;
+        try
+        {
+            Player.Execute("call Main Main.openView mail");
+            Assert.Equal(0, closes);
+        }
+        finally { UserModalController.OnModalClose -= count; }
     }
 
     [Fact]
