@@ -282,10 +282,13 @@ public class LeadersCtrl : View
         // If the user has connecter to Facebook send GET request with fields to read
         if (FB.IsLoggedIn)
         {
-            // When logged in but the user has no social_id, no request is sent here, so the loader
-            // stays visible.
+            // When logged in but the user has no social_id, the login is asked again so that its
+            // user_id links the account.
             if (!string.IsNullOrEmpty(Main.AppUser.social_id)) {
                 FB.API("me?fields=id,name,email", Facebook.Unity.HttpMethod.GET, OnGetData);
+            }
+            else {
+                FB.LogInWithReadPermissions(new List<string>() { "email,user_friends" }, OnFBLogin);
             }
         }
         else {
@@ -355,8 +358,8 @@ public class LeadersCtrl : View
     // OnConnectCallback function for when the request for social_id connect finishes
     public void OnConnectCallback(HTTPRequest req, HTTPResponse res)
     {
-        Debug.Log(res.DataAsText);
-        if (res.IsSuccess)
+        Debug.Log(res == null ? "No connection" : res.DataAsText);
+        if (res != null && res.IsSuccess)
         {
             // The social id is stored locally and on the user object only after the server
             // accepted the link; on failure the Facebook session is logged out so both sides stay
@@ -369,7 +372,8 @@ public class LeadersCtrl : View
         }
         else {
             FB.LogOut();
-            MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5f, 0f);
+            Loader.Visible(false);
+            MessagePanel.Instance.animMessage(res == null ? "No connection" : res.DataAsText, string.Empty, "evmevik-Logo", 5f, 0f);
         }
     }
 

@@ -41,11 +41,19 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
-    public void FriendsBoardAfterConnectingFacebookShowsTheInviteButton()
+    public void FriendsBoardAfterConnectingFacebookShowsTheInviteButtonAndARefusedLinkLowersTheLoader()
     {
         FacebookIdentity("{\"id\":\"fb-3001\",\"name\":\"Ahmed\",\"friends\":[{\"id\":\"fb-9\",\"name\":\"Omar\"}]}");
         StartSignedIn();
         Player.Execute("call Main Main.openView leaders");
+        foreach (int status in new[] { 409, 0 })
+        {
+            Fail("/users/u-free", status);
+            Player.Execute("call Main/leaders LeadersCtrl.tabSelect @Main/leaders/friends");
+            Player.Execute("call App/FBModal FBModal.answer yes");
+            Assert.False(Find("App/Loader/spinner").activeSelf);
+        }
+        Fail(null);
         Player.Execute("call Main/leaders LeadersCtrl.tabSelect @Main/leaders/friends");
         Player.Execute("call App/FBModal FBModal.answer yes");
 
