@@ -338,6 +338,7 @@ public class MatchCtrl : View
 		ConnectionManager.OnCardResumedEvent -= OnCardResumedReceived;
 		ConnectionManager.OnPresetActivated -= OnPresetActivatedReceived;
 
+		OnPowerUp -= PowerUpPlayed;
 		onDoublePointsActivated -= DoublePointsActive;
 		ConnectionManager.OnMatchReload -= OnMatchReload;
 
@@ -1684,12 +1685,10 @@ public class MatchCtrl : View
 				{
 					if (ctrl._id == card.id)
 					{
-                        //Return a special to the counter if the won card had doublepoints on
+                        //Stop the doublepoints counter if the won card had doublepoints on
                         if (ctrl.card.specials.DoublePoints.status == 1)
                         {
                             ctrl.cancelDoublePointsCounter();
-                            specials += 1;
-                            specialsLeftLabel.text = specials.ToString();
                         }
 
                         Debug.Log("card found, finalizing");
@@ -2304,7 +2303,7 @@ public class MatchCtrl : View
     void TimeCount()
     {
 		DateTime serverTime = DateTime.UtcNow.Add(-server_time_offset);
-		if ((serverTime - start).Hours > 0)
+		if ((serverTime - liveMatch.matchData.timeline[liveMatch.matchData.state].start.ToUniversalTime()).Hours > 0)
         {
 			hours = ((serverTime - liveMatch.matchData.timeline[liveMatch.matchData.state].start.ToUniversalTime()).Hours * 60);
         }

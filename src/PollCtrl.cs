@@ -254,6 +254,10 @@ public class PollCtrl : MonoBehaviour
 	private void OnPollPost(BestHTTP.HTTPRequest originalRequest, BestHTTP.HTTPResponse response)
 	{
 		Loader.Visible(false);
+		if (response == null || !response.IsSuccess)
+		{
+			return;
+		}
 		Debug.Log(response.DataAsText);
 		// The server reply is read as the updated poll; marking it voted switches the card to the
 		// results bars.

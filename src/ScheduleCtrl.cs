@@ -271,7 +271,7 @@ public class ScheduleCtrl : View
             }
 
             if (mat.home_team == null) Debug.Log(mat._id);
-            BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team1").GetComponentInChildren<UITexture>(), mat.home_team.logo, 256, 256, FadeInOnLoad);
+            else BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team1").GetComponentInChildren<UITexture>(), mat.home_team.logo, 256, 256, FadeInOnLoad);
             BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team2").GetComponentInChildren<UITexture>(), mat.away_team.logo, 256, 256, FadeInOnLoad);
 
             UILabel[] ScoreLabels = tempObject.transform.Find("centerMatchScore").GetComponentsInChildren<UILabel>();
@@ -307,7 +307,7 @@ public class ScheduleCtrl : View
                 scoreTimeLabel.text = mat.time.ToString() + "'";
             }
 
-            tempObject.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.home_team.name));
+            tempObject.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.home_team?.name));
             tempObject.transform.Find("nameteam2").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.away_team.name));
 
             matchesCount++;
@@ -338,8 +338,10 @@ public class ScheduleCtrl : View
     {
         // This is set before the success check, so a failed request also counts as loaded.
         hasLoaded = true;
-        if (!res.IsSuccess)
+        if (res == null || !res.IsSuccess)
         {
+            Loader.Visible(false);
+            if (res == null) return;
             Debug.Log(res.StatusCode);
             MessagePanel.Instance.animMessage(res.DataAsText, "", "evmevik-Logo", 5f, 0f);
             return;

@@ -62,7 +62,8 @@ public class ScheduleCtrl1 : View
 	public override void selectionChanged(string selection)
 	{
 		base.selectionChanged(selection);
-		StartCoroutine(PopulateSchedule(selection));
+		StopCoroutine("PopulateSchedule");
+		StartCoroutine("PopulateSchedule", selection);
 	}
 
 	private void GetSchedule()
@@ -72,13 +73,15 @@ public class ScheduleCtrl1 : View
 	}
 
 	/// <summary>
-	/// Only 200 and 304 count as success; any other status shows the response body as a message and
-	/// leaves the list unchanged.
+	/// Only 200 and 304 count as success; any other status shows the response body as a message, and
+	/// a failure (or no answer) hides the loader and leaves the list unchanged.
 	/// </summary>
 	public void GetScheduleCallback(HTTPRequest req, HTTPResponse res)
 	{
-		if (res.StatusCode != 200 && res.StatusCode != 304)
+		if (res == null || res.StatusCode != 200 && res.StatusCode != 304)
 		{
+			Loader.Visible(false);
+			if (res == null) return;
 			print(res.StatusCode);
 			MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5, 0);
 			return;
@@ -90,7 +93,7 @@ public class ScheduleCtrl1 : View
 		comp.Clear();
 		// Popup items are the distinct competition names in the current language, then "All
 		// Games", which is selected last.
-		comp.items = Schedule.Select(x => x.competition.name[LocalizationManager.CurrentLanguageCode]).OfType<string>().Distinct().ToList();
+		comp.items = Schedule.Select(x => x.competition?.name[LocalizationManager.CurrentLanguageCode]).OfType<string>().Distinct().ToList();
 		comp.AddItem("All Games");
 		comp.value = "All Games";
 
@@ -122,7 +125,7 @@ public class ScheduleCtrl1 : View
 
 
 		Dates.Clear();
-		todayDatesCount = 0;
+		todayDatesCount = -1;
 		string lastDate = string.Empty;
 
 		todayCentered = false;
@@ -147,18 +150,15 @@ public class ScheduleCtrl1 : View
 
 		for (int i = 0; i < Dates.Count; i++)
 		{
-			// Only the day of year is compared, so the same calendar day in another year also
-			// counts as today; the last match wins.
-			if (Dates[i].DayOfYear == DateTime.Today.DayOfYear)
+			if (Dates[i].Date == DateTime.Today)
 			{
 				todayDatesCount = i;
 				print("date Exists in list and its at index: " + todayDatesCount);
 			}
 		}
 
-		// Index 0 also means today was found first in the list; that case still re-adds today and
-		// ends up with a duplicate entry.
-		if (todayDatesCount == 0)
+		// -1 means today is not in the list, so it is added in its place.
+		if (todayDatesCount == -1)
 		{
 			Dates.Add(DateTime.Today);
 			Dates.Sort();
@@ -177,9 +177,8 @@ public class ScheduleCtrl1 : View
 			{
 				if (Schedule[i].start < DateTime.Today)
 				{
-					// A new divider is added whenever the day number changes; comparing only Day
-					// means two months with the same day number in a row share one divider.
-					if (Schedule[i].start.Day != current.Day)
+					// A new divider is added whenever the date changes.
+					if (Schedule[i].start.Date != current.Date)
 					{
 						// The short waits stagger each row's slide-in animation one after another.
 						yield return new WaitForSeconds(0.1f);
@@ -249,7 +248,7 @@ public class ScheduleCtrl1 : View
 				}
 				else if (Schedule[i].start > DateTime.Today)
 				{
-					if (Schedule[i].start.Day != current.Day)
+					if (Schedule[i].start.Date != current.Date)
 					{
 						yield return new WaitForSeconds(0.1f);
 						div = NGUITools.AddChild(scheduleGrid.gameObject, divider);
@@ -294,7 +293,7 @@ public class ScheduleCtrl1 : View
 
 				print("Lets create a banner");
 				// fill graphics for the corresponded competition
-				if (Schedule[i].competition.graphics != null)
+				if (Schedule[i].competition != null && Schedule[i].competition.graphics != null)
 				{
 					print("There is a graphics");
 					if (Schedule[i].competition.graphics.ContainsKey("banner_strip"))

@@ -122,11 +122,12 @@ public class StandingsCtrl : View
     public void GetStandingsCallback(HTTPRequest req, HTTPResponse res)
     {
         hasLoaded = true;
-        API.Log(res.DataAsText);
+        API.Log(res?.DataAsText);
 
-        if (res.StatusCode != 200 && res.StatusCode != 304)
+        if (res == null || res.StatusCode != 200 && res.StatusCode != 304)
         {
-            MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5, 0);
+            Loader.Visible(false);
+            if (res != null) MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5, 0);
             return;
         }
 

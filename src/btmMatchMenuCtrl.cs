@@ -93,9 +93,10 @@ public class btmMatchMenuCtrl : MonoBehaviour {
     public void OnGetMatchLeaders(HTTPRequest req, HTTPResponse res)
     {
         // 304 counts as success. Other codes show the response body as a message.
-        if (res.StatusCode != 200 && res.StatusCode != 304)
+        if (res == null || res.StatusCode != 200 && res.StatusCode != 304)
         {
-            MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5f);
+            Loader.Visible(false);
+            if (res != null) MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo", 5f);
             return;
         }
 
@@ -320,15 +321,13 @@ public class btmMatchMenuCtrl : MonoBehaviour {
 
 	public void openPlayCards()
     {
-        // History registration and the close handler are added before the completed-match and
-        // no-cards check, so they happen even when that check returns.
-        Main.registerOverlayHistory("Match", "cardPlayOverlay");
-        Main.onOverlayItemClosed += onOverlayItemClosed;
-
         if (matchControl.liveMatch.matchData.completed || MatchCtrl.cardsLeft == 0)
         {
             return;
         }
+
+        Main.registerOverlayHistory("Match", "cardPlayOverlay");
+        Main.onOverlayItemClosed += onOverlayItemClosed;
 
         playcards.GetComponent<PlayCardCtrl>().CardsOpenCheck = true;
         TweenAlpha.Begin(playcards,0.5f,1);
@@ -369,10 +368,10 @@ public class btmMatchMenuCtrl : MonoBehaviour {
 	public void changeScrollviewDepth(GameObject parent,string tag, int depth){
 		Transform parentTransform = parent.transform;
 
-				// Only direct children tagged "scrollview" get the depth; deeper descendants are
+				// Only direct children with the given tag get the depth; deeper descendants are
 				// not touched.
 				foreach (Transform child in parentTransform) {
-				if(child.gameObject.tag == "scrollview"){
+				if(child.gameObject.tag == tag){
 					child.GetComponent<UIPanel>().depth = depth;
 				}
 		}

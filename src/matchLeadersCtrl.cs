@@ -137,11 +137,12 @@ public class matchLeadersCtrl : MonoBehaviour {
 	{
 	    if (FB.IsLoggedIn)
 	    {
-            // An account that already has a social id is not linked again; only a message is
-            // shown.
+            // An account that already has a social id is not linked again; a message is shown and
+            // the friends board is requested.
             if(!string.IsNullOrEmpty(Main.AppUser.social_id))
             {
                 MessagePanel.Instance.animMessage(I2.Loc.LocalizationManager.GetTermTranslation("_facebook_already_connected", true, 35, true), string.Empty, "evmevik-Logo", 5);
+                FB.API("me?fields=friends",HttpMethod.GET,OnGetFriends);
                 return;
             }
             

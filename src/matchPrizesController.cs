@@ -33,10 +33,11 @@ public class matchPrizesController : MonoBehaviour
 
     public void OnResponse(HTTPRequest req, HTTPResponse res)
     {
-        // On failure the loader is left visible and the server text is shown as the message.
-        if (res.IsSuccess == false)
+        // On failure the loader is hidden and the server text is shown as the message.
+        if (res == null || res.IsSuccess == false)
         {
-            MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo");
+            Loader.Visible(false);
+            if (res != null) MessagePanel.Instance.animMessage(res.DataAsText, string.Empty, "evmevik-Logo");
             return;
         }
 
