@@ -28,6 +28,21 @@ public class MatchMenuTests : MatchScreenTest
     }
 
     [Fact]
+    public void MenuLeadersThatFailOrGoUnansweredLowerTheLoader()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+
+        Fail("/GR/match/m-cc-live", 500);
+        Player.Execute("call Main/match/botctrl btmMatchMenuCtrl.openMatchLeaders");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
+
+        Fail("/GR/match/m-cc-live");
+        Player.Execute("call Main/match/botctrl btmMatchMenuCtrl.openMatchLeaders");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
     public void MatchLeaderboardShowsTheUsersRowAndTheFriendsBoard()
     {
         FacebookIdentity("{\"id\":\"fb-2001\",\"name\":\"Yasmine\",\"friends\":[{\"id\":\"fb-1002\",\"name\":\"O\"}]}");
@@ -82,6 +97,24 @@ public class MatchMenuTests : MatchScreenTest
     }
 
     [Fact]
+    public void VoteThatFailsOrGoesUnansweredKeepsTheChoices()
+    {
+        OpenMatch("ahmed", "free123", "m-cc-live");
+        Player.Execute("call Main/match/matchPolls matchPollsCtrl.openMatchPolls");
+        PollCtrl poll = Get<PollCtrl>("Main/match/matchPolls/polls_grid/pollPrefab");
+        const string Vote = "call Main/match/matchPolls/polls_grid/pollPrefab PollCtrl.updateAnswer @Main/match/matchPolls/polls_grid/pollPrefab/choices/choicesTable/pa-dub";
+
+        foreach (int status in new[] { 500, 0 })
+        {
+            Fail("/vote", status);
+            Assert.DoesNotContain("Exception:", Player.Execute(Vote));
+            Assert.False(Find("App/Loader/spinner").activeSelf);
+            Assert.True(poll.choicesTable.transform.parent.gameObject.activeSelf);
+            Assert.Equal("32%", poll.persantages[2].text);
+        }
+    }
+
+    [Fact]
     public void PrizesByPlaceAndTheEligibilityQuestionsMarkTheUser()
     {
         OpenMatch("yasmine", "paid123", "m-cc-live");
@@ -103,5 +136,20 @@ public class MatchMenuTests : MatchScreenTest
         Player.Execute("call Main/match/matchPrizes matchPrizesController.open");
         Assert.Equal(new[] { "1st place", "2nd - 3rd place", "4th - 10th place" },
             Get<UITable>("Main/match/matchPrizes/prizes_grid").GetChildList().Select(t => t.Find("BgTop").GetComponent<UILabel>().text));
+    }
+
+    [Fact]
+    public void PrizesThatFailOrGoUnansweredLowerTheLoader()
+    {
+        OpenMatch("ahmed", "free123", "m-cc-live");
+
+        Fail("/pools/forgame/", 404);
+        Player.Execute("call Main/match/matchPrizes matchPrizesController.open");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
+
+        Fail("/pools/forgame/");
+        Player.Execute("call Main/match/matchPrizes matchPrizesController.open");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
     }
 }

@@ -194,6 +194,25 @@ public class MatchTests : MatchScreenTest
     }
 
     [Fact]
+    public void CardWonWhileItsDoublePointsActivateReturnsTheSpecialOnceWithThePlayedCardsShown()
+    {
+        OpenMatch("yasmine", "paid123", "m-cc-live");
+        JsonObject played = Server.Data.Find("played", "card-p3");
+        played["isDoublePoints"] = true;
+        played["specials"] = new JsonObject { ["DoublePoints"] = new JsonObject { ["status"] = 1, ["activationLatency"] = 300,
+            ["creationTime"] = GameServer.Store.Iso(DateTime.UtcNow), ["activationTime"] = GameServer.Store.Iso(DateTime.UtcNow.AddMinutes(5)) } };
+        Player.Execute("call Main/match MatchCtrl.OnMatchReload m-cc-live");
+        Player.Execute("call Main/match MatchCtrl.playedCardsAction");
+        Player.Execute("call Main/match MatchCtrl.tabSelect @Main/match/playedCards/All");
+        Assert.Contains(Match.cards_table.GetComponentsInChildren<cardMatchCtrl>(), c => c._id == "card-p3");
+        Assert.Equal("0", Match.specialsLeftLabel.text);
+
+        Push("CardWonEvent", "m-cc-live", "{\"id\":\"card-p3\",\"cardType\":\"Instant\",\"status\":2,\"pointsAwarded\":30}");
+        Until(() => Match.user_score.text != "76");
+        Assert.Equal("1", Match.specialsLeftLabel.text);
+    }
+
+    [Fact]
     public void TimelineCardSpecialsClickOnceAfterAReloadAndStayOffAnotherUsersTimeline()
     {
         OpenMatch("ahmed", "free123", "m-cc-live");

@@ -51,6 +51,54 @@ public class ScheduleTests : StartedGameTest
     }
 
     [Fact]
+    public void ScheduleThatFailsLowersTheLoaderAndAMatchWithoutItsHomeTeamStillListsTheRest()
+    {
+        SignIn("ahmed", "free123");
+        foreach (int status in new[] { 500, 0 })
+        {
+            Fail("/schedule/country/", status);
+            Player.Execute("call Main/matches ScheduleCtrl.GetSchedule");
+            Assert.False(Find("App/Loader/spinner").activeSelf);
+        }
+
+        Fail(null);
+        Server.Data.Find("matches", "m-cc-up1")["home_team"] = "t-none";
+        Player.Execute("call Main/matches ScheduleCtrl.GetSchedule");
+        Player.Execute("call Main/matches ScheduleCtrl.selectTimeGroup \"2\"");
+        Player.Wait(2);
+        Assert.Equal(new[] { "m-cc-up1", "m-sl-up1", "m-cc-up2", "m-sl-up2" }, Rows());
+        Assert.Equal(1f, Get<UIPanel>("Main/matches/matchesScroll").alpha);
+    }
+
+    [Fact]
+    public void EarlierScheduleScreenLowersTheLoaderOnFailureAndFillsOnceForTheLastChoice()
+    {
+        SignIn("ahmed", "free123");
+        ScheduleCtrl schedule = Get<ScheduleCtrl>("Main/matches");
+        GameObject go = Placeholders.Make("schedule1", null);
+        go.SetActive(false);
+        ScheduleCtrl1 earlier = go.AddComponent<ScheduleCtrl1>();
+        earlier.Match = schedule.Match;
+        earlier.divider = schedule.divider;
+        go.SetActive(true);
+        foreach (int status in new[] { 500, 0 })
+        {
+            Fail("/schedule/country/", status);
+            Player.Execute("call schedule1 ScheduleCtrl1.onTransitionInStart");
+            Assert.False(Find("App/Loader/spinner").activeSelf);
+        }
+
+        Fail(null);
+        Player.Execute("call schedule1 ScheduleCtrl1.onTransitionInStart");
+        Player.Execute("call schedule1 ScheduleCtrl1.selectionChanged \"All Games\"");
+        Player.Execute("call schedule1 ScheduleCtrl1.selectionChanged \"All Games\"");
+        Player.Wait(30);
+        var rows = earlier.scheduleGrid.GetComponentsInChildren<scrollMatchCtrl>().Select(r => r.match_id).ToList();
+        Assert.Equal(11, rows.Count);
+        Assert.Equal(rows.Count, rows.Distinct().Count());
+    }
+
+    [Fact]
     public void RowOpensTheMatchOnlyAfterTheEntryPaywallForAFreeUser()
     {
         SignIn("ahmed", "free123");

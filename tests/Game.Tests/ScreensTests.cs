@@ -76,6 +76,22 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
+    public void StandingsThatFailOrGoUnansweredLowerTheLoader()
+    {
+        StartSignedIn();
+        Player.Execute("call Main Main.openView standings");
+
+        Fail("/standings/", 500);
+        Player.Execute("call Main/standings StandingsCtrl.selectionMade @Main/standings/flags/c-super");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
+
+        Fail("/standings/");
+        Player.Execute("call Main/standings StandingsCtrl.selectionMade @Main/standings/flags/c-super");
+        Assert.False(Find("App/Loader/spinner").activeSelf);
+    }
+
+    [Fact]
     public void NewsComeNewestFirstWithCleanTitlesAndAnArticleOpens()
     {
         StartSignedIn();
