@@ -119,7 +119,7 @@ public class ScheduleCtrl : View
         {
             // This matches against the competition name in the current language, so the dropdown
             // entries must use that same language.
-            subGroupSchedule = Schedule.Where(x => x.competition.name[LocalizationManager.CurrentLanguageCode] == selection).ToList();
+            subGroupSchedule = Schedule.Where(x => x.competition?.name[LocalizationManager.CurrentLanguageCode] == selection).ToList();
         }
         else
         {
@@ -264,7 +264,7 @@ public class ScheduleCtrl : View
             tempctrl.completed = mat.completed;
             tempctrl.matchInfo = mat;
 
-            if (mat.competition.graphics != null && mat.competition.graphics.ContainsKey("banner_strip") && mat.competition.graphics["banner_strip"] != null)
+            if (mat.competition?.graphics != null && mat.competition.graphics.ContainsKey("banner_strip") && mat.competition.graphics["banner_strip"] != null)
             {
                 BedBugTools.loadImageOnUITextureAndResize(tempctrl.competition_banner, mat.competition.graphics["banner_strip"], 450, 38, FadeInOnLoad);
 
@@ -354,7 +354,7 @@ public class ScheduleCtrl : View
         string ALL_GAMES = LocalizationManager.GetTermTranslation("all_games");
         // OfType<string> drops competitions whose name resolves to null before duplicates are
         // removed.
-        var comps = Schedule.Select(x => BedBugTools.GetStringByLocPrefs(x.competition.name)).OfType<string>().Distinct().ToList();
+        var comps = Schedule.Select(x => BedBugTools.GetStringByLocPrefs(x.competition?.name)).OfType<string>().Distinct().ToList();
         comps.Insert(0, ALL_GAMES);
 
         _UniDropDown.UpdateOptions(comps);

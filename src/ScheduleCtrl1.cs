@@ -304,7 +304,8 @@ public class ScheduleCtrl1 : View
 					}
 				}
 
-				BedBugTools.loadImageOnUITextureAndResize(matchGO.transform.Find("Team1").GetComponentInChildren<UITexture>(), Schedule[i].home_team.logo, 128, 128, FadeInOnLoad, loadIn: true);
+				if (Schedule[i].home_team != null)
+					BedBugTools.loadImageOnUITextureAndResize(matchGO.transform.Find("Team1").GetComponentInChildren<UITexture>(), Schedule[i].home_team.logo, 128, 128, FadeInOnLoad, loadIn: true);
 				BedBugTools.loadImageOnUITextureAndResize(matchGO.transform.Find("Team2").GetComponentInChildren<UITexture>(), Schedule[i].away_team.logo, 128, 128, FadeInOnLoad, loadIn: true);
 
 				UILabel[] matchinfo = matchGO.transform.Find("centerMatchScore").GetComponentsInChildren<UILabel>();
@@ -340,7 +341,7 @@ public class ScheduleCtrl1 : View
 
 				// Team names are picked from the short name first, then the current language, then
 				// English.
-				matchGO.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = BedBugTools.GetStringByOrder(new List<string>() { "short", LocalizationManager.CurrentLanguageCode, "en" }, Schedule[i].home_team.name);
+				matchGO.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = BedBugTools.GetStringByOrder(new List<string>() { "short", LocalizationManager.CurrentLanguageCode, "en" }, Schedule[i].home_team?.name);
 				matchGO.transform.Find("nameteam2").GetComponentInChildren<UILabel>().text = BedBugTools.GetStringByOrder(new List<string>() { "short", LocalizationManager.CurrentLanguageCode, "en" }, Schedule[i].away_team.name);
 
 

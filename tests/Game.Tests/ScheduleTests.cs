@@ -71,7 +71,7 @@ public class ScheduleTests : StartedGameTest
     }
 
     [Fact]
-    public void EarlierScheduleScreenLowersTheLoaderOnFailureAndFillsOnceForTheLastChoice()
+    public void EarlierScheduleScreenLowersTheLoaderOnFailureAndListsEachMatchOnceForTheLastChoice()
     {
         SignIn("ahmed", "free123");
         ScheduleCtrl schedule = Get<ScheduleCtrl>("Main/matches");
@@ -89,6 +89,7 @@ public class ScheduleTests : StartedGameTest
         }
 
         Fail(null);
+        Server.Data.Find("matches", "m-cc-up1")["home_team"] = "t-none";
         Player.Execute("call schedule1 ScheduleCtrl1.onTransitionInStart");
         Player.Execute("call schedule1 ScheduleCtrl1.selectionChanged \"All Games\"");
         Player.Execute("call schedule1 ScheduleCtrl1.selectionChanged \"All Games\"");
