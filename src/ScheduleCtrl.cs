@@ -119,7 +119,7 @@ public class ScheduleCtrl : View
         {
             // This matches against the competition name in the current language, so the dropdown
             // entries must use that same language.
-            subGroupSchedule = Schedule.Where(x => x.competition.name[LocalizationManager.CurrentLanguageCode] == selection).ToList();
+            subGroupSchedule = Schedule.Where(x => x.competition?.name[LocalizationManager.CurrentLanguageCode] == selection).ToList();
         }
         else
         {
@@ -264,14 +264,14 @@ public class ScheduleCtrl : View
             tempctrl.completed = mat.completed;
             tempctrl.matchInfo = mat;
 
-            if (mat.competition.graphics != null && mat.competition.graphics.ContainsKey("banner_strip") && mat.competition.graphics["banner_strip"] != null)
+            if (mat.competition?.graphics != null && mat.competition.graphics.ContainsKey("banner_strip") && mat.competition.graphics["banner_strip"] != null)
             {
                 BedBugTools.loadImageOnUITextureAndResize(tempctrl.competition_banner, mat.competition.graphics["banner_strip"], 450, 38, FadeInOnLoad);
 
             }
 
             if (mat.home_team == null) Debug.Log(mat._id);
-            BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team1").GetComponentInChildren<UITexture>(), mat.home_team.logo, 256, 256, FadeInOnLoad);
+            else BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team1").GetComponentInChildren<UITexture>(), mat.home_team.logo, 256, 256, FadeInOnLoad);
             BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team2").GetComponentInChildren<UITexture>(), mat.away_team.logo, 256, 256, FadeInOnLoad);
 
             UILabel[] ScoreLabels = tempObject.transform.Find("centerMatchScore").GetComponentsInChildren<UILabel>();
@@ -307,7 +307,7 @@ public class ScheduleCtrl : View
                 scoreTimeLabel.text = mat.time.ToString() + "'";
             }
 
-            tempObject.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.home_team.name));
+            tempObject.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.home_team?.name));
             tempObject.transform.Find("nameteam2").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.away_team.name));
 
             matchesCount++;
@@ -338,8 +338,10 @@ public class ScheduleCtrl : View
     {
         // This is set before the success check, so a failed request also counts as loaded.
         hasLoaded = true;
-        if (!res.IsSuccess)
+        if (res == null || !res.IsSuccess)
         {
+            Loader.Visible(false);
+            if (res == null) return;
             Debug.Log(res.StatusCode);
             MessagePanel.Instance.animMessage(res.DataAsText, "", "evmevik-Logo", 5f, 0f);
             return;
@@ -352,7 +354,7 @@ public class ScheduleCtrl : View
         string ALL_GAMES = LocalizationManager.GetTermTranslation("all_games");
         // OfType<string> drops competitions whose name resolves to null before duplicates are
         // removed.
-        var comps = Schedule.Select(x => BedBugTools.GetStringByLocPrefs(x.competition.name)).OfType<string>().Distinct().ToList();
+        var comps = Schedule.Select(x => BedBugTools.GetStringByLocPrefs(x.competition?.name)).OfType<string>().Distinct().ToList();
         comps.Insert(0, ALL_GAMES);
 
         _UniDropDown.UpdateOptions(comps);
