@@ -28,18 +28,12 @@ public class MatchMenuTests : MatchScreenTest
     }
 
     [Fact]
-    public void MenuLeadersThatFailOrGoUnansweredLowerTheLoader()
+    public void MenuLeadersAndPrizesThatFailOrGoUnansweredLowerTheLoader()
     {
-        OpenMatch("yasmine", "paid123", "m-cc-live");
-
-        Fail("/GR/match/m-cc-live", 500);
-        Player.Execute("call Main/match/botctrl btmMatchMenuCtrl.openMatchLeaders");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
+        OpenMatch("ahmed", "free123", "m-cc-live");
+        FailingRequestsLowerTheLoader("/GR/match/m-cc-live", "call Main/match/botctrl btmMatchMenuCtrl.openMatchLeaders");
         Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
-
-        Fail("/GR/match/m-cc-live");
-        Player.Execute("call Main/match/botctrl btmMatchMenuCtrl.openMatchLeaders");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
+        FailingRequestsLowerTheLoader("/pools/forgame/", "call Main/match/matchPrizes matchPrizesController.open");
     }
 
     [Fact]
@@ -136,20 +130,5 @@ public class MatchMenuTests : MatchScreenTest
         Player.Execute("call Main/match/matchPrizes matchPrizesController.open");
         Assert.Equal(new[] { "1st place", "2nd - 3rd place", "4th - 10th place" },
             Get<UITable>("Main/match/matchPrizes/prizes_grid").GetChildList().Select(t => t.Find("BgTop").GetComponent<UILabel>().text));
-    }
-
-    [Fact]
-    public void PrizesThatFailOrGoUnansweredLowerTheLoader()
-    {
-        OpenMatch("ahmed", "free123", "m-cc-live");
-
-        Fail("/pools/forgame/", 404);
-        Player.Execute("call Main/match/matchPrizes matchPrizesController.open");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
-        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
-
-        Fail("/pools/forgame/");
-        Player.Execute("call Main/match/matchPrizes matchPrizesController.open");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
     }
 }

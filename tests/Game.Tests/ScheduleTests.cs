@@ -54,14 +54,7 @@ public class ScheduleTests : StartedGameTest
     public void ScheduleThatFailsLowersTheLoaderAndAMatchWithoutItsHomeTeamStillListsTheRest()
     {
         SignIn("ahmed", "free123");
-        foreach (int status in new[] { 500, 0 })
-        {
-            Fail("/schedule/country/", status);
-            Player.Execute("call Main/matches ScheduleCtrl.GetSchedule");
-            Assert.False(Find("App/Loader/spinner").activeSelf);
-        }
-
-        Fail(null);
+        FailingRequestsLowerTheLoader("/schedule/country/", "call Main/matches ScheduleCtrl.GetSchedule");
         Server.Data.Find("matches", "m-cc-up1")["home_team"] = "t-none";
         Player.Execute("call Main/matches ScheduleCtrl.GetSchedule");
         Player.Execute("call Main/matches ScheduleCtrl.selectTimeGroup \"2\"");
@@ -81,14 +74,7 @@ public class ScheduleTests : StartedGameTest
         earlier.Match = schedule.Match;
         earlier.divider = schedule.divider;
         go.SetActive(true);
-        foreach (int status in new[] { 500, 0 })
-        {
-            Fail("/schedule/country/", status);
-            Player.Execute("call schedule1 ScheduleCtrl1.onTransitionInStart");
-            Assert.False(Find("App/Loader/spinner").activeSelf);
-        }
-
-        Fail(null);
+        FailingRequestsLowerTheLoader("/schedule/country/", "call schedule1 ScheduleCtrl1.onTransitionInStart");
         Server.Data.Find("matches", "m-cc-up1")["home_team"] = "t-none";
         Player.Execute("call schedule1 ScheduleCtrl1.onTransitionInStart");
         Player.Execute("call schedule1 ScheduleCtrl1.selectionChanged \"All Games\"");

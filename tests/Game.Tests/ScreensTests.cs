@@ -98,19 +98,17 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
-    public void StandingsThatFailOrGoUnansweredLowerTheLoader()
+    public void ScreensWhoseRequestFailsOrGoesUnansweredLowerTheLoader()
     {
         StartSignedIn();
         Player.Execute("call Main Main.openView standings");
-
-        Fail("/standings/", 500);
-        Player.Execute("call Main/standings StandingsCtrl.selectionMade @Main/standings/flags/c-super");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
+        FailingRequestsLowerTheLoader("/standings/", "call Main/standings StandingsCtrl.selectionMade @Main/standings/flags/c-super");
         Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
 
-        Fail("/standings/");
-        Player.Execute("call Main/standings StandingsCtrl.selectionMade @Main/standings/flags/c-super");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
+        FailingRequestsLowerTheLoader("/articles/search", "call Main Main.openView leaders", "call Main Main.openView news");
+        FailingRequestsLowerTheLoader("/messages", "call Main Main.openView leaders", "call Main Main.openView mail");
+        FailingRequestsLowerTheLoader("/stars", "call Main Main.openView leaders", "call Main Main.openView stars");
+        FailingRequestsLowerTheLoader("u-free/stats", "call Main Main.openView leaders", "call Main Main.openView achievements u-free");
     }
 
     [Fact]
@@ -126,21 +124,6 @@ public class ScreensTests : StartedGameTest
         var web = UnityEngine.Object.FindObjectOfType<UniWebView>();
         Assert.Equal(Main.Settings.apis["data"] + "/articles/art-eagles/render/en", web.url);
         Assert.Contains("loaded shown", web.ScreenText());
-    }
-
-    [Fact]
-    public void NewsThatFailToLoadLowerTheLoader()
-    {
-        StartSignedIn();
-        Fail("/articles/search", 500);
-        Player.Execute("call Main Main.openView news");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
-        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
-
-        Fail("/articles/search");
-        Player.Execute("call Main Main.openView leaders");
-        Player.Execute("call Main Main.openView news");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
     }
 
     [Fact]
@@ -168,7 +151,7 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
-    public void MailLinkShownAgainTakesTapsAndAFailedLoadLowersTheLoader()
+    public void MailLinkShownAgainTakesTaps()
     {
         StartSignedIn();
         Player.Execute("call Main Main.openView mail");
@@ -177,17 +160,6 @@ public class ScreensTests : StartedGameTest
         Player.Execute("call " + row + " MessageCtrl.hideLink");
         Player.Execute("call " + row + " MessageCtrl.showLink");
         Assert.True(Get<Collider>(row + "/linkBtn").enabled);
-
-        Fail("/messages", 500);
-        Player.Execute("call Main Main.openView leaders");
-        Player.Execute("call Main Main.openView mail");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
-        Assert.Equal("Failed by the test", MessagePanel.Instance.message.text);
-
-        Fail("/messages");
-        Player.Execute("call Main Main.openView leaders");
-        Player.Execute("call Main Main.openView mail");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
     }
 
     [Fact]
@@ -203,20 +175,6 @@ public class ScreensTests : StartedGameTest
     }
 
     [Fact]
-    public void StarsThatFailToLoadLowerTheLoader()
-    {
-        StartSignedIn();
-        Fail("/stars", 500);
-        Player.Execute("call Main Main.openView stars");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
-
-        Fail("/stars");
-        Player.Execute("call Main Main.openView leaders");
-        Player.Execute("call Main Main.openView stars");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
-    }
-
-    [Fact]
     public void AchievementsShowProgressOfTheUser()
     {
         StartSignedIn();
@@ -226,20 +184,6 @@ public class ScreensTests : StartedGameTest
         Assert.Equal(3, rows.Length);
         Assert.Equal("3/10", rows[0].Find("Count/CountLabel").GetComponent<UILabel>().text);
         Assert.Equal(0.3f, rows[0].Find("Name&Fill/BarGreenFill").GetComponent<UISprite>().fillAmount, 3);
-    }
-
-    [Fact]
-    public void AchievementsThatFailToLoadLowerTheLoader()
-    {
-        StartSignedIn();
-        Fail("u-free/stats", 500);
-        Player.Execute("call Main Main.openView achievements u-free");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
-
-        Fail("u-free/stats");
-        Player.Execute("call Main Main.openView leaders");
-        Player.Execute("call Main Main.openView achievements u-free");
-        Assert.False(Find("App/Loader/spinner").activeSelf);
     }
 
     [Fact]

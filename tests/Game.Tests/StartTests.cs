@@ -76,6 +76,19 @@ public abstract class StartedGameTest : GameTest
         Server.FailStatus = status;
     }
 
+    /// <summary>Runs the commands while the path's requests answer 500, then while they go unanswered: the loader ends down each time.</summary>
+    protected void FailingRequestsLowerTheLoader(string path, params string[] commands)
+    {
+        foreach (int status in new[] { 500, 0 })
+        {
+            Fail(path, status);
+            foreach (string command in commands)
+                Player.Execute(command);
+            Assert.False(Find("App/Loader/spinner").activeSelf);
+        }
+        Fail(null);
+    }
+
     protected static GameObject Find(string path) => Player.FindPath(path);
 
     protected static T Get<T>(string path) where T : Component => Player.FindPath(path).GetComponent<T>();
