@@ -46,14 +46,7 @@ public class ScreensTests : StartedGameTest
         FacebookIdentity("{\"id\":\"fb-3001\",\"name\":\"Ahmed\",\"friends\":[{\"id\":\"fb-9\",\"name\":\"Omar\"}]}");
         StartSignedIn();
         Player.Execute("call Main Main.openView leaders");
-        foreach (int status in new[] { 409, 0 })
-        {
-            Fail("/users/u-free", status);
-            Player.Execute("call Main/leaders LeadersCtrl.tabSelect @Main/leaders/friends");
-            Player.Execute("call App/FBModal FBModal.answer yes");
-            Assert.False(Find("App/Loader/spinner").activeSelf);
-        }
-        Fail(null);
+        FailingRequestsLowerTheLoader("/users/u-free", "call Main/leaders LeadersCtrl.tabSelect @Main/leaders/friends", "call App/FBModal FBModal.answer yes");
         Player.Execute("call Main/leaders LeadersCtrl.tabSelect @Main/leaders/friends");
         Player.Execute("call App/FBModal FBModal.answer yes");
 
