@@ -166,9 +166,9 @@ public class MatchCtrl : View
 		SpriteNames.Add ("Own_Goal", "own-goal");
 		SpriteNames.Add ("ref", "kickoff");
 
-		foreach(GameObject obt in optionGOs)
+		foreach(GameObject optionObject in optionGOs)
 		{
-			optionOpened.Add (obt.name, false);
+			optionOpened.Add (optionObject.name, false);
 		}
 
 		colors.Add ("W", WinColor);     
@@ -243,10 +243,10 @@ public class MatchCtrl : View
 
         //Manage Head to Head visibility
         NGUITools.SetActive(headToheadObj, true);
-        for (int soh = 0; soh<5; soh++)
+        for (int i = 0; i<5; i++)
         {
-            hthsprites[soh].color = new Color32(255, 255, 255, 1);
-            hthlabels[soh].text = string.Empty;
+            hthsprites[i].color = new Color32(255, 255, 255, 1);
+            hthlabels[i].text = string.Empty;
         }
 
 
@@ -743,13 +743,13 @@ public class MatchCtrl : View
 
 			if(liveMatch.matchData.settings.gameCards.ContainsKey("totalcards"))
             {
-                int tc = liveMatch.matchData.settings.gameCards["totalcards"];
+                int totalCards = liveMatch.matchData.settings.gameCards["totalcards"];
 				if (!Main.canUseVipFeatures(matchid) && _MatchRules != null && _MatchRules.freeUserCardsCap)
                 {
-                    tc = _MatchRules.freeUserCardsLimit;
+                    totalCards = _MatchRules.freeUserCardsLimit;
                 }
 
-				cardsLeft = tc - liveMatch.playedCards.Count;
+				cardsLeft = totalCards - liveMatch.playedCards.Count;
 			}
             else
             {
