@@ -2489,12 +2489,11 @@ public class MatchCtrl : View
 
 		public void changeScrollviewAlpha(GameObject parent, String tag, float alpha, bool instant)
 		{
-			Transform children = parent.transform;
-			foreach (Transform grandchildren in children) {
-				if(grandchildren.gameObject.tag == "scrollview")
+			foreach (Transform child in parent.transform) {
+				if(child.gameObject.tag == "scrollview")
 				{
-					if (!instant)TweenAlpha.Begin(grandchildren.gameObject, 1, alpha);
-					else grandchildren.GetComponent<UIPanel>().alpha = 0;
+					if (!instant)TweenAlpha.Begin(child.gameObject, 1, alpha);
+					else child.GetComponent<UIPanel>().alpha = 0;
 
 				}
 			}
