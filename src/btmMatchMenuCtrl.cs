@@ -172,7 +172,7 @@ public class btmMatchMenuCtrl : MonoBehaviour {
 
             }
 
-            c.transform.Find("Level_widget").GetComponentInChildren<level_widget_controller>().level = (float)leaderboard.leaderboad[i].level;
+            c.transform.Find("Level_widget").GetComponentInChildren<level_widget_controller>().level = leaderboard.leaderboad[i].level;
             // The block marker shows (alpha 1) only for users in the player's blocked list.
             c.transform.Find("block").GetComponentInChildren<UISprite>().alpha = Main.AppUser.blockedusers.Contains(leaderboard.leaderboad[i]._id) ? 1 : 0;
 
@@ -366,11 +366,9 @@ public class btmMatchMenuCtrl : MonoBehaviour {
 	}
 
 	public void changeScrollviewDepth(GameObject parent,string tag, int depth){
-		Transform parentTransform = parent.transform;
-
 				// Only direct children with the given tag get the depth; deeper descendants are
 				// not touched.
-				foreach (Transform child in parentTransform) {
+				foreach (Transform child in parent.transform) {
 				if(child.gameObject.tag == tag){
 					child.GetComponent<UIPanel>().depth = depth;
 				}
