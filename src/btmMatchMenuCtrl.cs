@@ -139,52 +139,52 @@ public class btmMatchMenuCtrl : MonoBehaviour {
             if (i > 99)
                 continue;
 
-            GameObject c;
+            GameObject row;
 
             // Row 0 uses the leader prefab. After that, even indices are light and odd indices are
             // dark.
             if (i == 0)
             {
-                c = NGUITools.AddChild(leaders_grid.gameObject, leader_user);
+                row = NGUITools.AddChild(leaders_grid.gameObject, leader_user);
             }
             else
             {
                 if (i % 2 == 0)
                 {
-                    c = NGUITools.AddChild(leaders_grid.gameObject, user_light);
+                    row = NGUITools.AddChild(leaders_grid.gameObject, user_light);
                 }
                 else
                 {
-                    c = NGUITools.AddChild(leaders_grid.gameObject, user_dark);
+                    row = NGUITools.AddChild(leaders_grid.gameObject, user_dark);
                 }
             }
            
             // The row is named after the user id so that OpenProfile and handleUserModalClose can
             // find it.
-            c.name = leaderboard.leaderboad[i]._id;
-            NGUITools.SetActive(c, true);
+            row.name = leaderboard.leaderboad[i]._id;
+            NGUITools.SetActive(row, true);
 
             
             if (leaderboard.leaderboad[i].pic != null)
             {
                 // load imgae texture
-                BedBugTools.loadImageOnUITextureAndResize(c.transform.GetComponentInChildren<UITexture>(), leaderboard.leaderboad[i].pic, 128, 128);
+                BedBugTools.loadImageOnUITextureAndResize(row.transform.GetComponentInChildren<UITexture>(), leaderboard.leaderboad[i].pic, 128, 128);
 
             }
 
-            c.transform.Find("Level_widget").GetComponentInChildren<level_widget_controller>().level = leaderboard.leaderboad[i].level;
+            row.transform.Find("Level_widget").GetComponentInChildren<level_widget_controller>().level = leaderboard.leaderboad[i].level;
             // The block marker shows (alpha 1) only for users in the player's blocked list.
-            c.transform.Find("block").GetComponentInChildren<UISprite>().alpha = Main.AppUser.blockedusers.Contains(leaderboard.leaderboad[i]._id) ? 1 : 0;
+            row.transform.Find("block").GetComponentInChildren<UISprite>().alpha = Main.AppUser.blockedusers.Contains(leaderboard.leaderboad[i]._id) ? 1 : 0;
 
-            c.transform.Find("index").GetComponentInChildren<UILabel>().text = (i + 1).ToString();
+            row.transform.Find("index").GetComponentInChildren<UILabel>().text = (i + 1).ToString();
 
-            c.transform.Find("points").GetComponentInChildren<UILabel>().text = leaderboard.leaderboad[i].score.ToString()+"pts";
+            row.transform.Find("points").GetComponentInChildren<UILabel>().text = leaderboard.leaderboad[i].score.ToString()+"pts";
             // Names with Arabic characters always get the RTL fix; other names get it only where
             // needed.
             if(BedBugTools.HasArabicCharacters(leaderboard.leaderboad[i].name)){
-                c.transform.Find("name").GetComponentInChildren<UILabel>().text = LocalizationManager.ApplyRTLfix(leaderboard.leaderboad[i].name);
+                row.transform.Find("name").GetComponentInChildren<UILabel>().text = LocalizationManager.ApplyRTLfix(leaderboard.leaderboad[i].name);
             }else{
-            c.transform.Find("name").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(leaderboard.leaderboad[i].name);
+            row.transform.Find("name").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(leaderboard.leaderboad[i].name);
             }
         }
 
