@@ -46,14 +46,14 @@ public class matchPrizesController : MonoBehaviour
 
         Debug.Log(res.DataAsText);
 
-        List<Pool> polls = JsonMapper.ToObject<List<Pool>>(res.DataAsText);
+        List<Pool> pools = JsonMapper.ToObject<List<Pool>>(res.DataAsText);
 
         // Only the first pool returned is used; an empty list shows the info panel and builds no
         // rows.
-        if (polls.Count > 0)
+        if (pools.Count > 0)
         {
             info.SetActive(false);
-            _pool = polls[0];
+            _pool = pools[0];
         }
         else
         {
