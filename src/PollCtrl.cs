@@ -79,8 +79,7 @@ public class PollCtrl : MonoBehaviour
 			}
 			NGUITools.SetActive(answerObjs[j], true);
 			// Percent arrives as a whole number, e.g. 37 becomes 0.37 for the bar.
-			float num = (float)poll.answers[j].percent / 100f;
-			fillToAmount(num, 3.5f, progresses[j]);
+			fillToAmount(poll.answers[j].percent / 100f, 3.5f, progresses[j]);
 			// Shows the final figure at once; the tween callbacks then overwrite it from 0%
 			// upward.
 			persantages[j].text = poll.answers[j].percent + "%";
@@ -199,10 +198,10 @@ public class PollCtrl : MonoBehaviour
 
 	private void FadeInOnLoad(UITexture texture)
 	{
-		if ((bool)texture)
+		if (texture)
 		{
 			UITweener component = texture.GetComponent<UITweener>();
-			if ((bool)component)
+			if (component)
 			{
 				component.PlayForward();
 			}
