@@ -200,10 +200,10 @@ public class PollCtrl : MonoBehaviour
 	{
 		if (texture)
 		{
-			UITweener component = texture.GetComponent<UITweener>();
-			if (component)
+			UITweener tween = texture.GetComponent<UITweener>();
+			if (tween)
 			{
-				component.PlayForward();
+				tween.PlayForward();
 			}
 			else
 			{

@@ -392,14 +392,14 @@ public class ScheduleCtrl : View
         else if (panel != null && panel.clipping != UIDrawCall.Clipping.None)
         {
             UnityEngine.Debug.Log("Scrolling to:" + go.name);
-            UIScrollView component = panel.GetComponent<UIScrollView>();
+            UIScrollView scrollView = panel.GetComponent<UIScrollView>();
             // Negating the target's position in panel space gives the panel offset that brings the
             // target to the panel origin.
             Vector3 v = -panel.cachedTransform.InverseTransformPoint(go.transform.position);
 
-            if (!component.canMoveHorizontally)
+            if (!scrollView.canMoveHorizontally)
                 v.x = panel.cachedTransform.localPosition.x;
-            if (!component.canMoveVertically)
+            if (!scrollView.canMoveVertically)
                 v.y = panel.cachedTransform.localPosition.y + 100f;
 
             v.y += OffsetScrollPosition;
