@@ -248,9 +248,7 @@ public class ScheduleCtrl : View
 
             }
 
-            GameObject tempObject = null;
-
-            tempObject = NGUITools.AddChild(scheduleGrid.gameObject, Match);
+            GameObject tempObject = NGUITools.AddChild(scheduleGrid.gameObject, Match);
             tempObject.transform.localPosition = new Vector2(0, tempObject.transform.localPosition.y);
             // The name combines matches and dividers placed so far, so names keep rising. For
             // example, two matches on day one get "1" and "2", and the first match after the
