@@ -248,31 +248,31 @@ public class ScheduleCtrl : View
 
             }
 
-            GameObject tempObject = NGUITools.AddChild(scheduleGrid.gameObject, Match);
-            tempObject.transform.localPosition = new Vector2(0, tempObject.transform.localPosition.y);
+            GameObject matchRow = NGUITools.AddChild(scheduleGrid.gameObject, Match);
+            matchRow.transform.localPosition = new Vector2(0, matchRow.transform.localPosition.y);
             // The name combines matches and dividers placed so far, so names keep rising. For
             // example, two matches on day one get "1" and "2", and the first match after the
             // second divider gets "4".
-            tempObject.name = (matchesCount + names).ToString();
+            matchRow.name = (matchesCount + names).ToString();
 
-            NGUITools.SetActive(tempObject, true);
+            NGUITools.SetActive(matchRow, true);
 
-            scrollMatchCtrl tempctrl = tempObject.GetComponent<scrollMatchCtrl>();
-            tempctrl.match_id = mat._id;
-            tempctrl.completed = mat.completed;
-            tempctrl.matchInfo = mat;
+            scrollMatchCtrl rowCtrl = matchRow.GetComponent<scrollMatchCtrl>();
+            rowCtrl.match_id = mat._id;
+            rowCtrl.completed = mat.completed;
+            rowCtrl.matchInfo = mat;
 
             if (mat.competition?.graphics != null && mat.competition.graphics.ContainsKey("banner_strip") && mat.competition.graphics["banner_strip"] != null)
             {
-                BedBugTools.loadImageOnUITextureAndResize(tempctrl.competition_banner, mat.competition.graphics["banner_strip"], 450, 38, FadeInOnLoad);
+                BedBugTools.loadImageOnUITextureAndResize(rowCtrl.competition_banner, mat.competition.graphics["banner_strip"], 450, 38, FadeInOnLoad);
 
             }
 
             if (mat.home_team == null) Debug.Log(mat._id);
-            else BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team1").GetComponentInChildren<UITexture>(), mat.home_team.logo, 256, 256, FadeInOnLoad);
-            BedBugTools.loadImageOnUITextureAndResize(tempObject.transform.Find("Team2").GetComponentInChildren<UITexture>(), mat.away_team.logo, 256, 256, FadeInOnLoad);
+            else BedBugTools.loadImageOnUITextureAndResize(matchRow.transform.Find("Team1").GetComponentInChildren<UITexture>(), mat.home_team.logo, 256, 256, FadeInOnLoad);
+            BedBugTools.loadImageOnUITextureAndResize(matchRow.transform.Find("Team2").GetComponentInChildren<UITexture>(), mat.away_team.logo, 256, 256, FadeInOnLoad);
 
-            UILabel[] ScoreLabels = tempObject.transform.Find("centerMatchScore").GetComponentsInChildren<UILabel>();
+            UILabel[] ScoreLabels = matchRow.transform.Find("centerMatchScore").GetComponentsInChildren<UILabel>();
             // The three labels are taken by child order under centerMatchScore (score, then time,
             // then date), so reordering the prefab changes which text lands where.
             var scoreLabel = ScoreLabels[0];
@@ -305,8 +305,8 @@ public class ScheduleCtrl : View
                 scoreTimeLabel.text = mat.time.ToString() + "'";
             }
 
-            tempObject.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.home_team?.name));
-            tempObject.transform.Find("nameteam2").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.away_team.name));
+            matchRow.transform.Find("nameteam1").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.home_team?.name));
+            matchRow.transform.Find("nameteam2").GetComponentInChildren<UILabel>().text = LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByOrder(new List<string> { "short", LocalizationManager.CurrentLanguageCode, "en" }, mat.away_team.name));
 
             matchesCount++;
 
