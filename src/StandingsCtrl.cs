@@ -211,9 +211,9 @@ public class StandingsCtrl : View
 
         foreach (var stage in thisLeague.knockouts.rounds)
         {
-            var cardGo = NGUITools.AddChild(GroupKnockoutsTable.gameObject, StagePrototype);
+            var stageGo = NGUITools.AddChild(GroupKnockoutsTable.gameObject, StagePrototype);
 
-            StandingsStageController controller = cardGo.GetComponent<StandingsStageController>();
+            StandingsStageController controller = stageGo.GetComponent<StandingsStageController>();
 
             controller.create(stage);
         }

@@ -21,12 +21,12 @@ public class StandingsGroupController : MonoBehaviour
         if (StageGrid == null)
             StageGrid = NGUITools.FindInParents<UITable>(this.gameObject);
 
-        foreach (Standing s in _group.teams)
+        foreach (Standing standing in _group.teams)
         {
-            GameObject matchItem = NGUITools.AddChild(StageGrid.gameObject, TeamStandingPrerfab);
-            matchItem.name = s.teamId;
-            TeamStandingController tmc = matchItem.GetComponent<TeamStandingController>();
-            tmc.create(s);
+            GameObject teamItem = NGUITools.AddChild(StageGrid.gameObject, TeamStandingPrerfab);
+            teamItem.name = standing.teamId;
+            TeamStandingController teamController = teamItem.GetComponent<TeamStandingController>();
+            teamController.create(standing);
         }
 
     }

@@ -20,11 +20,11 @@ public class StandingsStageController : MonoBehaviour
         if (StageGrid == null)
             StageGrid = NGUITools.FindInParents<UITable>(this.gameObject);
 
-        foreach (ScheduledMatch kr in _knockoutRound.events)
+        foreach (ScheduledMatch match in _knockoutRound.events)
         {
             GameObject knockoutResultObj = NGUITools.AddChild(StageGrid.gameObject, KnockoutMatchPrefab);
-            StandingsKnockoutMatchController toc = knockoutResultObj.GetComponent<StandingsKnockoutMatchController>();
-            toc.create(kr);
+            StandingsKnockoutMatchController matchController = knockoutResultObj.GetComponent<StandingsKnockoutMatchController>();
+            matchController.create(match);
         }
     }
 
