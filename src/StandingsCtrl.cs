@@ -114,7 +114,6 @@ public class StandingsCtrl : View
     }
     private void GetStandings(string selection)
     {
-        Hashtable headers = new Hashtable();
         Loader.Visible(true);
         API.GetAll(Main.Settings.apis["data"] + StandingsEndpoint + selection, GetStandingsCallback);
     }
