@@ -1370,8 +1370,7 @@ public class MatchCtrl : View
         }
 
 		if (gevent.type.Contains("End") || gevent.type.Contains("Starts")) {
-		string fitname =	gevent.type.Replace ("_", " ");
-			bannerAnimator.eventStatePlay(fitname);
+			bannerAnimator.eventStatePlay(gevent.type.Replace ("_", " "));
 			print ("----------------  GAME ANIMATION REQUEST ---------------------");
 		
 		}
