@@ -812,9 +812,9 @@ public class LeadersCtrl : View
         DateTime termStart = DateTime.Today;
 
         // Get current day of week:
-        var dof = DateTime.Today.DayOfWeek;
+        var dayOfWeek = DateTime.Today.DayOfWeek;
         // Calculate how many days to subtract, assuming Sunday is treated as the first day of the week:
-        int daysToSubtract = -1 * (int)dof;
+        int daysToSubtract = -1 * (int)dayOfWeek;
 
         // Subtract that many from days from today:
         termStart = termStart.AddDays(daysToSubtract);
@@ -838,20 +838,20 @@ public class LeadersCtrl : View
         }
     }
 
-    void handleUserModalClose(string obj)
+    void handleUserModalClose(string userId)
     {
         // The handler unsubscribes itself on first call, so each opened profile gets exactly one
         // refresh.
         UserModalController.OnModalClose -= handleUserModalClose;
         
-        if (!string.IsNullOrEmpty(obj)) {
+        if (!string.IsNullOrEmpty(userId)) {
 
-            Transform row = leadersgrid.transform.Find(obj);
+            Transform row = leadersgrid.transform.Find(userId);
 
             if (row != null) {
                 Transform block = row.Find("block");
                 if (block != null) {
-                    block.GetComponentInChildren<UISprite>().alpha = (Main.AppUser.blockedusers.Contains(obj)) ? 1 : 0;
+                    block.GetComponentInChildren<UISprite>().alpha = (Main.AppUser.blockedusers.Contains(userId)) ? 1 : 0;
                 }
             }
         }
