@@ -197,7 +197,7 @@ public class UserModalController : MonoBehaviour {
             profileWidget.gameObject.SetActive(false);
             loader.SetActive(true);
 
-            API.GetOne(Main.Settings.apis["data"] + "/match/" + matchid + "/user/" + _profile.user._id + "/gamecards", handeGameCardsResponse);
+            API.GetOne(Main.Settings.apis["data"] + "/match/" + matchid + "/user/" + _profile.user._id + "/gamecards", handleGameCardsResponse);
         }
         else
         {
@@ -213,7 +213,7 @@ public class UserModalController : MonoBehaviour {
                 profileWidget.gameObject.SetActive(false);
                 loader.SetActive(true);
 
-                API.GetOne(Main.Settings.apis["data"] + "/match/" + matchid + "/user/" + _profile.user._id + "/gamecards", handeGameCardsResponse);
+                API.GetOne(Main.Settings.apis["data"] + "/match/" + matchid + "/user/" + _profile.user._id + "/gamecards", handleGameCardsResponse);
             };
 
             // Whether the match is completed decides which product is offered.
@@ -233,7 +233,7 @@ public class UserModalController : MonoBehaviour {
     /// One row per played card: Instant and PresetInstant cards use cardviewPrefab, all others
     /// overallcardviewPrefab.
     /// </summary>
-    private void handeGameCardsResponse(HTTPRequest originalRequest, HTTPResponse response) {
+    private void handleGameCardsResponse(HTTPRequest originalRequest, HTTPResponse response) {
         // MatchInfo supplies the team logos for every row.
         if (MatchInfo == null) MatchInfo = FindObjectOfType<MatchCtrl>();
         
@@ -336,7 +336,7 @@ public class UserModalController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Profile stays hidden behind the loader until handeBlockResponse restores it. The event is
+    /// Profile stays hidden behind the loader until handleBlockResponse restores it. The event is
     /// logged when the request is sent, before any reply.
     /// </summary>
     public void blockUser()
@@ -345,7 +345,7 @@ public class UserModalController : MonoBehaviour {
 
         profileWidget.alpha = 0;
         
-        API.GetOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id + "/block/" + _profile.user._id +"/true", handeBlockResponse);
+        API.GetOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id + "/block/" + _profile.user._id +"/true", handleBlockResponse);
         
 		ReportingModule.LogEvent( "User blocked", new Dictionary<string, string>()
 		{
@@ -360,14 +360,14 @@ public class UserModalController : MonoBehaviour {
 
         profileWidget.alpha = 0;
 
-        API.GetOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id + "/block/" + _profile.user._id + "/false", handeBlockResponse);
+        API.GetOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id + "/block/" + _profile.user._id + "/false", handleBlockResponse);
     }
 
     /// <summary>
     /// Buttons and the local blockedusers list follow the server's blocked field, read as a string
     /// and compared with "true".
     /// </summary>
-    private void handeBlockResponse(HTTPRequest originalRequest, HTTPResponse response) {
+    private void handleBlockResponse(HTTPRequest originalRequest, HTTPResponse response) {
         loader.SetActive(false);
 
         if (response.IsSuccess) {
