@@ -373,9 +373,7 @@ public class UserModalController : MonoBehaviour {
         if (response.IsSuccess) {
             var json = JsonMapper.ToObject<JsonData>(response.DataAsText);
 
-            string val = (string)json["blocked"];
-
-            if (val == "true")
+            if ((string)json["blocked"] == "true")
             {
                 BlockButton.SetActive(false);
                 UnBlockButton.SetActive(true);
