@@ -245,7 +245,7 @@ public class profilectrl : View
 
         // Achievements are added only when starsfill is assigned, so profiles shown without the
         // stars bar get no achievement entries.
-        if ((UnityEngine.Object)starsfill != (UnityEngine.Object)null)
+        if (starsfill != null)
         {  
             starsfill.fillAmount = (float)profileData.user.level;
             // Update the achievements
