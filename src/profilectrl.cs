@@ -594,14 +594,14 @@ public class profilectrl : View
         liveGreen.fillAmount = newValue;
     }
 
-    private IEnumerator lerpFill(UISprite fiilSprite, float fillTo = 0.5f, float fillSpeed = 5f)
+    private IEnumerator lerpFill(UISprite fillSprite, float fillTo = 0.5f, float fillSpeed = 5f)
     {
         float timer = 0f;
         timer = 0f;
         while (timer < fillSpeed)
         {
             timer += Time.deltaTime;
-            fiilSprite.fillAmount = Mathf.Lerp(0f, fillTo, timer / fillSpeed);
+            fillSprite.fillAmount = Mathf.Lerp(0f, fillTo, timer / fillSpeed);
             yield return null;
         }
         yield return null;
