@@ -8,8 +8,7 @@ public class paymentVIPSubscriptionButton : MonoBehaviour {
         string format = LocalizationManager.GetTermTranslation("vip_price_android");
         // The term holds a literal backslash-n; replacing it yields a real line break before
         // formatting.
-        var text = string.Format(format.Replace("\\n", "\n"), Main.vip_subscription_price_localized_text);
-        priceText.text = text;    
+        priceText.text = string.Format(format.Replace("\\n", "\n"), Main.vip_subscription_price_localized_text);
 	}
 	
 	public void click_button(){
