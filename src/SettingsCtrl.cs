@@ -146,11 +146,11 @@ public class SettingsCtrl : View
         ReportingModule.LogEvent("VIEW_Change_Password", new Dictionary<string, string>());
     }
 
-    public void updatePass( string newPAss )
+    public void updatePass( string newPass )
     {
 
         Hashtable data = new Hashtable();
-        data.Add("password", newPAss);
+        data.Add("password", newPass);
         BedbugRest.API.PutOne( Main.Settings.apis["users"] + "/" + Main.AppUser._id ,data,OnUpdatePassword); 
 
         print("Password update requested");
