@@ -284,14 +284,14 @@ public class userDataCtrl : View {
             }
             //need to send logins user_id as connection
             JsonData parsedJson = LitJson.JsonMapper.ToObject(fbresult.RawResult);
-            Hashtable req = new Hashtable();           
+            Hashtable parameters = new Hashtable();           
 
             // The login's user_id is sent as social_id on the user's record; without it (a
             // cancelled login) nothing is sent and the loader is hidden.
             if (parsedJson.Keys.Contains("user_id"))
             {
-                req.Add("social_id", parsedJson["user_id"].ToString());
-                BedbugRest.API.PutOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id, req, OnConnectCallback);
+                parameters.Add("social_id", parsedJson["user_id"].ToString());
+                BedbugRest.API.PutOne(Main.Settings.apis["users"] + "/" + Main.AppUser._id, parameters, OnConnectCallback);
             }
             else
             {
