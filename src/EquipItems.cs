@@ -18,7 +18,7 @@ public class EquipItems : MonoBehaviour
 			if (eq == null) eq = gameObject.AddComponent<InvEquipment>();
 			// Quality is drawn from 0 to 11, because integer Random.Range excludes the upper
 			// bound.
-			int qualityRange = 12;
+			int qualityRange = (int)InvGameItem.Quality._LastDoNotUse;
 
 			for (int i = 0, imax = itemIDs.Length; i < imax; ++i)
 			{

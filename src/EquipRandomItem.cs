@@ -12,7 +12,7 @@ public class EquipRandomItem : MonoBehaviour
 		var keys = InvDatabase.list[0].items;
 		if (keys.Count == 0) return;
 
-		int qualityRange = 12;
+		int qualityRange = (int)InvGameItem.Quality._LastDoNotUse;
 		int index = Random.Range(0, keys.Count);
 		InvBaseItem bi = keys[index];
 		InvGameItem item = new InvGameItem(index, bi);
