@@ -9,12 +9,12 @@ public class EquipRandomItem : MonoBehaviour
 	{
 		if (equipment == null) return;
 		// Picks only from the first database, and the list index is used as the item ID.
-		var keys = InvDatabase.list[0].items;
-		if (keys.Count == 0) return;
+		var items = InvDatabase.list[0].items;
+		if (items.Count == 0) return;
 
 		int qualityRange = (int)InvGameItem.Quality._LastDoNotUse;
-		int index = Random.Range(0, keys.Count);
-		InvBaseItem bi = keys[index];
+		int index = Random.Range(0, items.Count);
+		InvBaseItem bi = items[index];
 		InvGameItem item = new InvGameItem(index, bi);
 		item.quality = (InvGameItem.Quality)Random.Range(0, qualityRange);
 		item.itemLevel = NGUITools.RandomRange(bi.minItemLevel, bi.maxItemLevel);
