@@ -21,14 +21,14 @@ public class PGSButton : MonoBehaviour {
 			Disconnected.SetActive(true);
 		} else {
 			Debug.Log ("Is not authenticated");
-			Social.localUser.Authenticate (proccessAuthentication);
+			Social.localUser.Authenticate (processAuthentication);
 		}
 	}
 
 	/// <summary>
 	/// The bool is ignored; state is reread from Social.localUser.authenticated.
 	/// </summary>
-	void proccessAuthentication(bool obj) {
+	void processAuthentication(bool success) {
 		Debug.Log ("finished authentication");
 		Connected.SetActive (Social.localUser.authenticated);
 		Disconnected.SetActive (!Social.localUser.authenticated);
