@@ -69,7 +69,7 @@ public class NewsItemCtrl : MonoBehaviour {
         CheckVisible();
     }
 
-    void imageLoaded(UITexture obj)
+    void imageLoaded(UITexture texture)
     {
         foreach(UITweener tween in ImageTweens)
         {
