@@ -40,15 +40,15 @@ public class StarsController : View {
         int counter = 0;
         if (res != null && res.IsSuccess)
         {
-            List<EvmevikStar> m_stars = JsonMapper.ToObject<List<EvmevikStar>>(res.DataAsText);
-            foreach (EvmevikStar star in m_stars)
+            List<EvmevikStar> stars = JsonMapper.ToObject<List<EvmevikStar>>(res.DataAsText);
+            foreach (EvmevikStar star in stars)
             {
                 GameObject starItem = NGUITools.AddChild(StarsGrid.gameObject, prefab);
-                starsItemPrototypeController btmpc = starItem.GetComponent<starsItemPrototypeController>();
-                btmpc.set(star, counter > 0);
+                starsItemPrototypeController itemCtrl = starItem.GetComponent<starsItemPrototypeController>();
+                itemCtrl.set(star, counter > 0);
                 counter++;
             }
-            if (m_stars.Count == 0)
+            if (stars.Count == 0)
             {
                 if (LocalizationManager.CurrentLanguageCode == "ar")
                 {
