@@ -16,22 +16,22 @@ public class starsItemPrototypeController : MonoBehaviour
         divider.SetActive(showDivider);
     }
 
-    internal void set(EvmevikStar ss, bool showDivider= true )
+    internal void set(EvmevikStar star, bool showDivider= true )
     {
 
         divider.SetActive(showDivider);
-        BedBugTools.LoadCircularImageAndCrop(userTexture, ss.user.picture, 64, 64, null, 1f, true);
-        if (ss.user.username.HasArabicCharacters())
-            userName.text = LocalizationManager.ApplyRTLfix(ss.user.username, 0, true);
+        BedBugTools.LoadCircularImageAndCrop(userTexture, star.user.picture, 64, 64, null, 1f, true);
+        if (star.user.username.HasArabicCharacters())
+            userName.text = LocalizationManager.ApplyRTLfix(star.user.username, 0, true);
         else
-            userName.text = ss.user.username;
+            userName.text = star.user.username;
         
-        userLevel.text = ss.titles.Count.ToString();
-        foreach (StarTitle st in ss.titles)
+        userLevel.text = star.titles.Count.ToString();
+        foreach (StarTitle st in star.titles)
         {
-            GameObject matchItem = NGUITools.AddChild(titlesGrid.gameObject, titlePrefab);
-            starsTitlePrototypeController btmpc = matchItem.GetComponent<starsTitlePrototypeController>();
-            btmpc.set(st);
+            GameObject titleItem = NGUITools.AddChild(titlesGrid.gameObject, titlePrefab);
+            starsTitlePrototypeController titleCtrl = titleItem.GetComponent<starsTitlePrototypeController>();
+            titleCtrl.set(st);
             titlesGrid.repositionNow = true;
         }
         titlesGrid.repositionNow = true;
