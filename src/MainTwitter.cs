@@ -77,9 +77,8 @@ public class MainTwitter : MonoBehaviour
 		if (dragging) {
 			// A positive y offset means the content is pulled past its constrained edge. This only
 			// raises showingLoader, which ResultsCallBack clears.
-			Vector2 vector = this.tweetUIPanel.CalculateConstrainOffset ((Vector2)this.mScrollView.bounds.min, (Vector2)this.mScrollView.bounds.max);
-			var percentAtBottom = vector.y;
-			if (percentAtBottom > 0 && !this.showingLoader) {
+			Vector2 offset = this.tweetUIPanel.CalculateConstrainOffset ((Vector2)this.mScrollView.bounds.min, (Vector2)this.mScrollView.bounds.max);
+			if (offset.y > 0 && !this.showingLoader) {
 				this.showingLoader = true;
 			}	
 		}
