@@ -77,7 +77,7 @@ public class MainTwitter : MonoBehaviour
 		if (dragging) {
 			// A positive y offset means the content is pulled past its constrained edge. This only
 			// raises showingLoader, which ResultsCallBack clears.
-			Vector2 offset = this.tweetUIPanel.CalculateConstrainOffset ((Vector2)this.mScrollView.bounds.min, (Vector2)this.mScrollView.bounds.max);
+			Vector2 offset = this.tweetUIPanel.CalculateConstrainOffset (this.mScrollView.bounds.min, this.mScrollView.bounds.max);
 			if (offset.y > 0 && !this.showingLoader) {
 				this.showingLoader = true;
 			}	
@@ -91,7 +91,7 @@ public class MainTwitter : MonoBehaviour
 		// A reload starts only when no load is running and the release leaves the content more
 		// than 250 units past its limit.
 		if (!this.loadingTweets) {
-			if (this.tweetUIPanel.CalculateConstrainOffset ((Vector2)this.mScrollView.bounds.min, (Vector2)this.mScrollView.bounds.max).y > 250f) {
+			if (this.tweetUIPanel.CalculateConstrainOffset (this.mScrollView.bounds.min, this.mScrollView.bounds.max).y > 250f) {
 				this.loadingTweets = true;
 				this.getTweets ();
 			}
