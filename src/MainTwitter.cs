@@ -134,9 +134,7 @@ public class MainTwitter : MonoBehaviour
 
 			BedBugTools.loadImageOnUITextureAndResize (goChild.transform.Find ("pic").GetComponent<UITexture> (), data.profileImageUrl, 128, 128, null, 1f, true);
 
-			string tweet = data.tweetText;
-
-			goChild.transform.Find ("tweet").GetComponent<UILabel> ().text = tweet;
+			goChild.transform.Find ("tweet").GetComponent<UILabel> ().text = data.tweetText;
 
 
 			goChild.transform.Find ("tweetname").GetComponent<UILabel> ().text = data.screenName;
