@@ -109,12 +109,12 @@ public class btmMenuCtrl : MonoBehaviour {
         lockBottomMenu();
 
 
-        publicationQuerry _q = new publicationQuerry();
-        _q.limit = 30;
-        _q.type = "News";
+        publicationQuerry query = new publicationQuerry();
+        query.limit = 30;
+        query.type = "News";
 
         // News also highlights immediately, with a query for 30 "News" items.
-        Main.Instance.openView("news",_q,false);
+        Main.Instance.openView("news",query,false);
         openLine(4);
 
 	}
