@@ -85,8 +85,7 @@ public class MailCtrl : View {
                 ctrl.title.text = I2.Loc.LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByLocPrefs(_message.title));
             if (_message.msg != null)
             {
-                var _text = BedBugTools.GetStringByLocPrefs(_message.msg);
-                ctrl.text.text = I2.Loc.LocalizationManager.FixRTL_IfNeeded(_text, 40, true);
+                ctrl.text.text = I2.Loc.LocalizationManager.FixRTL_IfNeeded(BedBugTools.GetStringByLocPrefs(_message.msg), 40, true);
             }
             // The expand button is shown only for texts longer than 70 characters; shorter ones
             // fit without it.
