@@ -59,17 +59,17 @@ public class AchievsCtrl : View {
 		Debug.Log(profileStats.user.level);
 		starsfill.fillAmount = (float)profileStats.user.level;
 		foreach (Achievement achievement in profileStats.user.achievements) {
-			GameObject i = NGUITools.AddChild(ach_grid.gameObject, AchPrefab);
-            achievement_prototype_controller AchCtrl = i.GetComponent<achievement_prototype_controller>();
+			GameObject row = NGUITools.AddChild(ach_grid.gameObject, AchPrefab);
+            achievement_prototype_controller AchCtrl = row.GetComponent<achievement_prototype_controller>();
             BedBugTools.loadImageOnUITextureAndResize(AchCtrl.icon, achievement.icon, 100, 100, null, 1, true);
 
-			NGUITools.SetActive(i, true);
-			i.transform.Find("Name&Fill/TitleLabel").GetComponent<UILabel>().text = I2.Loc.LocalizationManager.FixRTL_IfNeeded(achievement.title[getUsedLang(achievement.title)]);
+			NGUITools.SetActive(row, true);
+			row.transform.Find("Name&Fill/TitleLabel").GetComponent<UILabel>().text = I2.Loc.LocalizationManager.FixRTL_IfNeeded(achievement.title[getUsedLang(achievement.title)]);
 			// The progress bar is has/total. For example, 3 of 4 gives 0.75. With total 0 the
 			// float division yields NaN or infinity rather than throwing.
-			i.transform.Find("Name&Fill/BarGreenFill").GetComponent<UISprite>().fillAmount = (float)achievement.has / (float)achievement.total;
-			i.transform.Find("Name&Fill/DescriptionLabel").GetComponent<UILabel>().text = I2.Loc.LocalizationManager.FixRTL_IfNeeded(achievement.text[getUsedLang(achievement.text)],28);
-			i.transform.Find("Count/CountLabel").GetComponent<UILabel>().text = achievement.has.ToString() + "/" + achievement.total.ToString();
+			row.transform.Find("Name&Fill/BarGreenFill").GetComponent<UISprite>().fillAmount = (float)achievement.has / (float)achievement.total;
+			row.transform.Find("Name&Fill/DescriptionLabel").GetComponent<UILabel>().text = I2.Loc.LocalizationManager.FixRTL_IfNeeded(achievement.text[getUsedLang(achievement.text)],28);
+			row.transform.Find("Count/CountLabel").GetComponent<UILabel>().text = achievement.has.ToString() + "/" + achievement.total.ToString();
 		}
 		// Reposition only after all rows exist, then reset the scroll view so the list starts at
 		// the top.
