@@ -2591,7 +2591,7 @@ public class MatchCtrl : View
             }
             else
             {
-                shareLink = shareLink = path + lastwoncard.primaryStatistic.ToLower() + "_" + I2.Loc.LocalizationManager.CurrentLanguageCode.ToLower() + ".html";
+                shareLink = path + lastwoncard.primaryStatistic.ToLower() + "_" + I2.Loc.LocalizationManager.CurrentLanguageCode.ToLower() + ".html";
             }
 
 			ReportingModule.LogEvent("Facebook Share", new Dictionary<string, string>()

@@ -153,7 +153,6 @@ public class PlayCard : MonoBehaviour {
         iconSprite.keepAspectRatio = UIWidget.AspectRatioSource.BasedOnHeight;
         iconSprite.height = 30;
 
-        text = text;
 		cardCollider.enabled = true;
 
         if (emptyCardObj != null) NGUITools.SetActive(emptyCardObj, false);

@@ -191,7 +191,6 @@ public class ScheduleCtrl1 : View
 						names++;
 						div.transform.localPosition = new Vector3(0, placeHeight, 0);
 						topY = div.transform.localPosition.y;
-						topY = topY;
 						// Dividers take 45 units of height and match rows take 55, stacked
 						// downwards from 0.
 						placeHeight -= 45;
@@ -227,7 +226,6 @@ public class ScheduleCtrl1 : View
 						names++;
 						div.transform.localPosition = new Vector3(0, placeHeight, 0);
 						topY = div.transform.localPosition.y;
-						topY = topY;
 						placeHeight -= 45;
 						iTween.MoveFrom(div, iTween.Hash("y", topY, "x", 350, "time", 0.4f, "easetype", iTween.EaseType.easeOutCirc, "islocal", true));
 						yield return new WaitForSeconds(0.3f);
@@ -260,7 +258,6 @@ public class ScheduleCtrl1 : View
 						names++;
 						div.transform.localPosition = new Vector3(0, placeHeight, 0);
 						topY = div.transform.localPosition.y;
-						topY = topY;
 						placeHeight -= 45;
 						iTween.MoveFrom(div, iTween.Hash("y", topY, "x", 350, "time", 0.4f, "easetype", iTween.EaseType.easeOutCirc, "islocal", true));
 						yield return new WaitForSeconds(0.3f);
